@@ -1,0 +1,10 @@
+using Evnorio.Smcl.DOM;
+using Evnorio.Smcl.Schema;
+
+namespace Evnorio.Smcl.Debug {
+	/// <summary>
+	/// Severity order goes from Info to Error.
+	/// </summary>
+	public enum SmclLogSeverityType {Info, Warning, Error}
+	public enum SmclLogSourceType {SmclForm, SmclDocument}
+}

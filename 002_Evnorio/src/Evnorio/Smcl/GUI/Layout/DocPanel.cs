@@ -1,0 +1,1848 @@
+using Evnorio.Smcl.DOM;
+using Evnorio.Smcl.GUI;
+using Evnorio.Smcl.GUI.Controls;
+using Evnorio.Smcl.GUI.CopyPaste;
+using Evnorio.Smcl.GUI.Layout;
+using Evnorio.Smcl.GUI.ValueTypes;
+using Evnorio.Smcl.SOM;
+using Evnorio.Smcl.UI;
+using Evnorio.Smcl.VOC;
+using Evnorio.Xmcl.OID;
+using SMCLForms;
+using SMCLForms.Controls;
+using SMCLForms.Layout;
+using System;
+using System.Collections;
+using System.Drawing;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+namespace Evnorio.Smcl.GUI.Layout
+{
+	public class DocPanel : Control
+	{
+		private const int border_width = 0;
+		public Form1 _formMain;
+		private DocumentLayout _docLayout;
+		private int _NextSelectorID;
+		private int _NextTableID;
+		public int nLastRowBottom;
+		public TableCell FocusedCell;
+		public int FocusedCellIndex;
+		public ArrayList SimpleControlTableCells;
+		public ArrayList HyperLinkCells;
+		public ArrayList Tables;
+		public ArrayList RowSelectors;
+		public int ControlHeight;
+		private int nFullWidth;
+		private NavigateAnchorEvent navHandler;
+		private ChangedEventHandler changedHandler;
+		private bool _Painting;
+		public Font LabelFont;
+		public TableCell ErroneousCell;
+		private SmclSubform currentSubForm;
+		private EventHandler ChildrenChangeHandler;
+		public Graphics grfx;
+		private bool _Rebuilding;
+		private string _CloseWarning;
+		public event ChangedEventHandler Changed
+		{
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			add
+			{
+				this.changedHandler += value;
+			}
+			[MethodImpl(MethodImplOptions.Synchronized)]
+			remove
+			{
+				this.changedHandler -= value;
+			}
+		}
+		protected virtual void OnChanged(EventArgs e)
+		{
+			if (this.changedHandler != null)
+			{
+				this.changedHandler(this, e);
+			}
+		}
+		public DocumentLayout currentLayout
+		{
+			get
+			{
+				return this._docLayout;
+			}
+		}
+		public SmclSubform currentForm
+		{
+			get
+			{
+				return this.currentSubForm;
+			}
+		}
+		public string CloseWarning
+		{
+			get
+			{
+				return this._CloseWarning;
+			}
+		}
+		public void ClearWarning()
+		{
+			this._CloseWarning = "";
+		}
+		public int AddSimpleControlToList(TableCell t)
+		{
+			this.SimpleControlTableCells.Add(t);
+			return this.SimpleControlTableCells.Count - 1;
+		}
+		public TableCell SearchSimpleControlByIndex(int index)
+		{
+			// The upper bound excludes the last element, so the final registered cell is never
+			// returned by index.
+			if (index < 0 || index >= this.SimpleControlTableCells.Count - 1)
+			{
+				return null;
+			}
+			if (this.SimpleControlTableCells[index] is TableCell)
+			{
+				return (TableCell)this.SimpleControlTableCells[index];
+			}
+			return null;
+		}
+		private void onErrDataMessage(object sender, ErrDataEventArgs e)
+		{
+			// A ControlID of -1 clears the warning instead of reporting one.
+			if (e.ControlID == -1L)
+			{
+				this._CloseWarning = null;
+				return;
+			}
+			if (e.Name != null)
+			{
+				this._CloseWarning = "Элeмент \"" + e.Name + "\" " + e.Message;
+			}
+			else
+			{
+				this._CloseWarning = "Элeмент " + e.Message;
+			}
+			// During a rebuild the message is kept in CloseWarning instead of being shown, so it
+			// is not displayed in the middle of layout construction.
+			if (!this._Rebuilding)
+			{
+				MessageBox.Show(this, this._CloseWarning);
+				this._CloseWarning = null;
+			}
+		}
+		private void onLastControlLeave(object sender, EventArgs e)
+		{
+			this._formMain.DocTreeView.Focus();
+		}
+		public int NextSelectorID()
+		{
+			return this._NextSelectorID = this._NextSelectorID + 1;
+		}
+		public int NextTableID()
+		{
+			return this._NextTableID = this._NextTableID + 1;
+		}
+		public int RowHeight
+		{
+			get
+			{
+				// The row height is 1.25 times the font height. Example: a 16 px font gives 20.
+				return (int)((double)this.Font.Height * 1.25);
+			}
+		}
+		private void disposeChildControls(Control ctrl)
+		{
+			ctrl.Tag = null;
+			foreach (Control control in ctrl.Controls)
+			{
+				if (control != null)
+				{
+					this.disposeChildControls(control);
+					control.Dispose();
+				}
+			}
+			ctrl.Controls.Clear();
+		}
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				foreach (Control control in base.Controls)
+				{
+					if (control != null)
+					{
+						control.Dispose();
+					}
+				}
+				base.Controls.Clear();
+				foreach (Table table in this.Tables)
+				{
+					table.Dispose();
+				}
+				this.Tables.Clear();
+				this.grfx.Dispose();
+			}
+			base.Dispose(disposing);
+		}
+		public void Clear()
+		{
+			try
+			{
+				this._Rebuilding = true;
+				if (this.selectedArrayRow != null)
+				{
+					this.selectedArrayRow.Selected = false;
+					this.selectedArrayRow = null;
+				}
+				this.ClearFocusedCell();
+				foreach (Table table in this.Tables)
+				{
+					table.Dispose();
+				}
+				this.SimpleControlTableCells.Clear();
+				this.HyperLinkCells.Clear();
+				this.RowSelectors.Clear();
+				this.FocusedCell = null;
+				this.FocusedCellIndex = -1;
+				this.Tables.Clear();
+				if (base.Controls != null && base.Controls.Count > 0)
+				{
+					base.Controls.Clear();
+				}
+				this.nLastRowBottom = 1;
+				this._NextSelectorID = 0;
+				this._NextTableID = 0;
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(ex.Message);
+			}
+			finally
+			{
+				this._Rebuilding = false;
+			}
+		}
+		public void Copy(Control ctrlStartFrom)
+		{
+			foreach (Control control in ctrlStartFrom.Controls)
+			{
+				if (control.Focused)
+				{
+					try
+					{
+						TextBox textBox = (TextBox)control;
+						textBox.SelectAll();
+						textBox.Copy();
+						break;
+					}
+					catch (Exception)
+					{
+					}
+					try
+					{
+						Evnorio.Smcl.GUI.Controls.DateControl dateControl = (Evnorio.Smcl.GUI.Controls.DateControl)control;
+						dateControl.Copy();
+						break;
+					}
+					catch (Exception)
+					{
+					}
+					break;
+				}
+				this.Copy(control);
+			}
+		}
+		public void Paste(Control ctrlStartFrom)
+		{
+			foreach (Control control in ctrlStartFrom.Controls)
+			{
+				if (control.Focused)
+				{
+					try
+					{
+						TextBox textBox = (TextBox)control;
+						textBox.SelectAll();
+						textBox.Paste();
+						break;
+					}
+					catch (Exception)
+					{
+					}
+					try
+					{
+						Evnorio.Smcl.GUI.Controls.DateControl dateControl = (Evnorio.Smcl.GUI.Controls.DateControl)control;
+						dateControl.Paste();
+						break;
+					}
+					catch (Exception)
+					{
+					}
+					break;
+				}
+				this.Paste(control);
+			}
+		}
+		public void Del(Control ctrlStartFrom)
+		{
+			foreach (Control control in ctrlStartFrom.Controls)
+			{
+				if (control.Focused)
+				{
+					try
+					{
+						TextBox textBox = (TextBox)control;
+						textBox.SelectAll();
+						textBox.Text = "";
+						break;
+					}
+					catch (Exception)
+					{
+					}
+					try
+					{
+						Evnorio.Smcl.GUI.Controls.DateControl dateControl = (Evnorio.Smcl.GUI.Controls.DateControl)control;
+						dateControl.StrVal = "..";
+						break;
+					}
+					catch (Exception)
+					{
+					}
+					break;
+				}
+				this.Del(control);
+			}
+		}
+		public void Undo(Control ctrlStartFrom)
+		{
+			foreach (Control control in ctrlStartFrom.Controls)
+			{
+				if (control.Focused)
+				{
+					try
+					{
+						TextBox textBox = (TextBox)control;
+						textBox.SelectAll();
+						textBox.Undo();
+						break;
+					}
+					catch (Exception)
+					{
+					}
+				}
+				this.Undo(control);
+			}
+		}
+		public void Cut(Control ctrlStartFrom)
+		{
+			foreach (Control control in ctrlStartFrom.Controls)
+			{
+				if (control.Focused)
+				{
+					try
+					{
+						TextBox textBox = (TextBox)control;
+						textBox.SelectAll();
+						textBox.Cut();
+						break;
+					}
+					catch (Exception)
+					{
+					}
+					try
+					{
+						Evnorio.Smcl.GUI.Controls.DateControl dateControl = (Evnorio.Smcl.GUI.Controls.DateControl)control;
+						dateControl.Cut();
+						break;
+					}
+					catch (Exception)
+					{
+					}
+					break;
+				}
+				this.Cut(control);
+			}
+		}
+		public Font font
+		{
+			get
+			{
+				return this.Font;
+			}
+			set
+			{
+				this.Font = value;
+				// LabelFont is the panel font with underline style.
+				this.LabelFont = this.Font;
+				this.LabelFont = new Font(this.Font.Name, this.Font.Size, FontStyle.Underline);
+			}
+		}
+		private Evnorio.Smcl.GUI.Controls.TableRowSelector selectedArrayRow = null;
+		private int CurrentSelectorID = 0;
+		public DocPanel(Form formMain, DocumentLayout parent)
+		{
+			this.TabStop = false;
+			this._Painting = false;
+			this.FocusedCell = null;
+			this._NextSelectorID = 0;
+			this.SimpleControlTableCells = new ArrayList();
+			this.HyperLinkCells = new ArrayList();
+			this.RowSelectors = new ArrayList();
+			this.FocusedCellIndex = -1;
+			this.Tables = new ArrayList();
+			this._NextTableID = 0;
+			this._Rebuilding = false;
+			this._formMain = (Form1)formMain;
+			this._docLayout = parent;
+			this.BackColor = this._docLayout._panelParent.BackColor;
+			this.nLastRowBottom = 0;
+			this.ErroneousCell = null;
+			this.ChildrenChangeHandler = new EventHandler(this._docLayout.onChildrenChange);
+			this.nLastRowBottom = 1;
+			this.grfx = base.CreateGraphics();
+			this.Width = this.nFullWidth;
+			this.ResizeRedraw = true;
+		}
+		public int FullWidth
+		{
+			get
+			{
+				return this.nFullWidth;
+			}
+			set
+			{
+				this.nFullWidth = value;
+			}
+		}
+		private ErrDataEventArgs checkControl(TableCell tc)
+		{
+			ErrDataEventArgs errDataEventArgs = null;
+			// The first cell that fails to save is scrolled into view and ends the search, so only
+			// one error is reported per check.
+			if (tc.isSimpleControl)
+			{
+				try
+				{
+					errDataEventArgs = tc.SaveValue(false);
+				}
+				catch (Exception ex)
+				{
+					MessageBox.Show(this, ex.Message);
+				}
+				if (errDataEventArgs != null)
+				{
+					try
+					{
+						this._docLayout._panelParent.ScrollControlIntoView(tc.ActivateSimpleControl());
+					}
+					catch (Exception ex2)
+					{
+						MessageBox.Show(this, ex2.Message);
+					}
+					return errDataEventArgs;
+				}
+			}
+			foreach (TableCell tc2 in tc.Controls)
+			{
+				errDataEventArgs = this.checkControl(tc2);
+				if (errDataEventArgs != null)
+				{
+					return errDataEventArgs;
+				}
+			}
+			return null;
+		}
+		private ErrDataEventArgs checkFocusedControl()
+		{
+			ErrDataEventArgs errDataEventArgs = null;
+			if (this.FocusedCell != null && this.FocusedCell.isSimpleControl && this.FocusedCell.isFocused())
+			{
+				errDataEventArgs = this.FocusedCell.SaveValue(false);
+				if (errDataEventArgs != null)
+				{
+					this._docLayout._panelParent.ScrollControlIntoView(this.FocusedCell.ActivateSimpleControl());
+				}
+				else
+				{
+					// A successful save is still reported with a non-null result carrying no
+					// Message, so callers can tell "saved" from "nothing focused".
+					errDataEventArgs = new ErrDataEventArgs();
+					errDataEventArgs.Message = null;
+					errDataEventArgs.ControlID = this.FocusedCell.SimpleNodeID;
+					errDataEventArgs.tCell = this.FocusedCell;
+					errDataEventArgs.Name = null;
+				}
+				return errDataEventArgs;
+			}
+			return null;
+		}
+		public ErrDataEventArgs CheckAndSaveSimpleControls()
+		{
+			foreach (object current in this.Tables)
+			{
+				if (current is Table)
+				{
+					Table table = (Table)current;
+					foreach (object control in table.Controls)
+					{
+						if (control is TableCell)
+						{
+							TableCell tc = (TableCell)control;
+							ErrDataEventArgs errDataEventArgs = this.checkControl(tc);
+							if (errDataEventArgs != null)
+							{
+								return errDataEventArgs;
+							}
+						}
+					}
+				}
+			}
+			return null;
+		}
+		public ErrDataEventArgs CheckAndSaveFocusedControl()
+		{
+			ErrDataEventArgs errDataEventArgs = this.checkFocusedControl();
+			if (errDataEventArgs != null)
+			{
+				return errDataEventArgs;
+			}
+			return null;
+		}
+		public long GetFocusedControlID()
+		{
+			if (this.FocusedCell == null)
+			{
+				return -1L;
+			}
+			return this.FocusedCell.SimpleNodeID;
+		}
+		public void ClearFocusedCell()
+		{
+			this.FocusedCell = null;
+			this.FocusedCellIndex = -1;
+		}
+		public bool SetFocusByID(long ControlID)
+		{
+			bool result;
+			foreach (TableCell tableCell in this.SimpleControlTableCells)
+			{
+				if (tableCell.SimpleNodeID == ControlID)
+				{
+					tableCell.PrepareSimpleControl();
+					tableCell.SetFocus();
+					result = true;
+					return result;
+				}
+			}
+			result = false;
+			return result;
+		}
+		private bool SetFocusByID(object startCtrl, long ControlID)
+		{
+			if (startCtrl is TableCell)
+			{
+				TableCell tableCell = (TableCell)startCtrl;
+				if (tableCell.SimpleNodeID == ControlID)
+				{
+					tableCell.SetFocus();
+					return true;
+				}
+				foreach (object current in tableCell.Controls)
+				{
+					if (this.SetFocusByID(current, ControlID))
+					{
+						return true;
+					}
+				}
+				return false;
+			}
+			if (startCtrl is Table)
+			{
+				Table table = (Table)startCtrl;
+				foreach (object current in table.Controls)
+				{
+					TableRow tableRow = (TableRow)current;
+					if (this.SetFocusByID(table, ControlID))
+					{
+						return true;
+					}
+				}
+				return false;
+			}
+			if (startCtrl is DocPanel)
+			{
+				DocPanel docPanel = (DocPanel)startCtrl;
+				foreach (Control current2 in docPanel.Controls)
+				{
+					if (this.SetFocusByID(current2, ControlID))
+					{
+						return true;
+					}
+				}
+			}
+			return false;
+		}
+		public Table GetTableByID(long TagVal)
+		{
+			Table result = null;
+			string tagString = TagVal.ToString();
+			foreach (Table table in this.Tables)
+			{
+				if (table.TableTag != null && table.TableTag.ToString() == tagString)
+				{
+					result = table;
+					return result;
+				}
+				result = this.GetTableByID(table, TagVal);
+				if (result != null)
+				{
+					return result;
+				}
+			}
+			return null;
+		}
+		private Table GetTableByID(TableCell startCtrl, long idToFind)
+		{
+			Table table = null;
+			string tagString = idToFind.ToString();
+			foreach (TableCell tableCell in startCtrl.Controls)
+			{
+				if (tableCell is Table)
+				{
+					table = (Table)tableCell;
+					if (table.TableTag != null && table.TableTag.ToString() == tagString)
+					{
+						return table;
+					}
+				}
+				table = this.GetTableByID(tableCell, idToFind);
+				if (table != null)
+				{
+					return table;
+				}
+			}
+			return null;
+		}
+		public long GetFirstControlInTheNextRow(long currentRowID, long TableIndex)
+		{
+			bool flag = false;
+			try
+			{
+				Table tableByID = this.GetTableByID(TableIndex);
+				if (tableByID == null)
+				{
+					return -1L;
+				}
+				foreach (TableRow tableRow in tableByID.Controls)
+				{
+					if (flag)
+					{
+						foreach (TableCell tableCell in tableRow.Controls)
+						{
+							if (tableCell.CanHaveFocus())
+							{
+								long simpleNodeID = tableCell.SimpleNodeID;
+								return simpleNodeID;
+							}
+						}
+						return -1L;
+					}
+					if (tableRow.SelectorID == currentRowID)
+					{
+						flag = true;
+					}
+				}
+			}
+			catch (Exception)
+			{
+				return -1L;
+			}
+			return -1L;
+		}
+		public long GetFirstControlInTheRow(long RowID, long TableIndex)
+		{
+			try
+			{
+				Table tableByID = this.GetTableByID(TableIndex);
+				if (tableByID == null)
+				{
+					return -1L;
+				}
+				foreach (TableRow tableRow in tableByID.Controls)
+				{
+					if (tableRow.SelectorID == RowID)
+					{
+						foreach (TableCell tableCell in tableRow.Controls)
+						{
+							if (tableCell.CanHaveFocus())
+							{
+								long simpleNodeID = tableCell.SimpleNodeID;
+								return simpleNodeID;
+							}
+						}
+						return -1L;
+					}
+				}
+				return -1L;
+			}
+			catch (Exception)
+			{
+				return -1L;
+			}
+		}
+		private void onChangeCopyPasteMode(object sender, CopyPasteEventArgs e)
+		{
+			this._formMain.SetCopyPaste(e.Copy, e.Paste, e.Delete, e.Undo, e.Layout, e.VocControl);
+		}
+		public void LinkEventHandlers()
+		{
+			if (this.currentSubForm != null)
+			{
+				this.LinkEventHandlerRecursively(this.currentSubForm, this.ChildrenChangeHandler, true);
+			}
+		}
+		private void UnLinkEventHahdlerRecursively(SmclLayoutObjectBase vLayout, EventHandler eHandler)
+		{
+			vLayout.ChildrenChange -= eHandler;
+			foreach (SmclLayoutObjectBase vLayout2 in (IEnumerable)vLayout.Children)
+			{
+				this.UnLinkEventHahdlerRecursively(vLayout2, eHandler);
+			}
+		}
+		private void LinkEventHandlerRecursively(SmclLayoutObjectBase vLayout, EventHandler eHandler, bool bLinkToRoot)
+		{
+			if (bLinkToRoot)
+			{
+				vLayout.ChildrenChange += eHandler;
+			}
+			foreach (SmclLayoutObjectBase vLayout2 in (IEnumerable)vLayout.Children)
+			{
+				this.LinkEventHandlerRecursively(vLayout2, eHandler, true);
+			}
+		}
+		public void UnlinkEventHandlers()
+		{
+			if (this.currentSubForm != null)
+			{
+				this.UnLinkEventHahdlerRecursively(this.currentSubForm, this.ChildrenChangeHandler);
+				this.currentSubForm = null;
+			}
+		}
+		public bool Rebuilding
+		{
+			get
+			{
+				return this._Rebuilding;
+			}
+		}
+		public bool BuildLayout(SmclSubform subform)
+		{
+			Cursor.Current = Cursors.WaitCursor;
+			// PageParams is created once per subform and cleared on later builds.
+			if (subform.Tag["PageParams"] == null)
+			{
+				subform.Tag["PageParams"] = new PageParams(32000);
+			}
+			else if (subform.Tag["PageParams"] is PageParams)
+			{
+				((PageParams)subform.Tag["PageParams"]).Clear();
+			}
+			// A temporary TextBox is used to measure the height of a single-line edit control in
+			// the panel font.
+			TextBox textBox = new TextBox();
+			textBox.Font = this.Font;
+			this.ControlHeight = textBox.Height;
+			textBox.Dispose();
+			this.Width = this.nFullWidth;
+			this._Rebuilding = true;
+			this.ClearFocusedCell();
+			// Toggling Enabled off and on is done for its side effects; the original state is
+			// restored.
+			bool enabled = base.Enabled;
+			base.Enabled = false;
+			base.Enabled = enabled;
+			bool visible = this.Visible;
+			this.Visible = false;
+			base.SuspendLayout();
+			this.SimpleControlTableCells.Clear();
+			this.selectedArrayRow = null;
+			this._formMain.DisableRowInserting();
+			this._formMain.DisableRowDeleting();
+			this.currentSubForm = subform;
+			string typeName = ((SmclNode)subform.DataSource).NodeType.Title;
+			TableCell tableCell = new TableCell(this);
+			tableCell.Width = this.nFullWidth;
+			tableCell.InsertTitle(0, typeName, null);
+			TableRow tableRow = new TableRow(this);
+			tableRow.Width = this.nFullWidth;
+			tableRow.Add(tableCell);
+			tableRow.Close();
+			Table table = new Table(this, this.nFullWidth);
+			table.TableTag = null;
+			table.Add(tableRow);
+			table.Close();
+			// The subform title is placed as a one-row table at the top, before the content tables
+			// are stacked below it.
+			this.PlaceInnerCellVLayout(this.nLastRowBottom, table);
+			this.nLastRowBottom += table.Height;
+			try
+			{
+				this.BuildLayout(subform.Tables, this, this.nFullWidth);
+				this._Rebuilding = false;
+				// Only the first and last editable cells get live controls up front; the others
+				// are prepared on demand as focus moves.
+				if (this.SimpleControlTableCells.Count > 0)
+				{
+					TableCell tableCell2 = (TableCell)this.SimpleControlTableCells[0];
+					tableCell2.PrepareSimpleControl();
+					if (this.SimpleControlTableCells.Count > 1)
+					{
+						tableCell2 = (TableCell)this.SimpleControlTableCells[this.SimpleControlTableCells.Count - 1];
+					}
+					tableCell2.PrepareSimpleControl();
+				}
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(this, ex.Message);
+			}
+			finally
+			{
+				base.ResumeLayout(false);
+				this.Visible = visible;
+				Cursor.Current = Cursors.Default;
+				// The panel size is taken from the extent of the placed tables plus a
+				// one-font-height margin, and passed to the form as its scroll size.
+				int num = 0;
+				int num2 = 0;
+				foreach (Table table2 in this.Tables)
+				{
+					num = Math.Max(num, table2.Left + table2.Width);
+					num2 = Math.Max(num2, table2.Top + table2.Height);
+				}
+				this.Width = num + this.Font.Height;
+				this.Height = num2 + this.Font.Height;
+				this._formMain.SetScrollSize(new Size(this.Width, this.Height));
+			}
+			return true;
+		}
+		public void ResizePanel()
+		{
+			int num = 0;
+			int num2 = 0;
+			foreach (Table table in this.Tables)
+			{
+				num = Math.Max(num, table.Left + table.Width);
+				num2 = Math.Max(num2, table.Top + table.Height);
+			}
+			this.Width = num + this.Font.Height;
+			this.Height = num2 + this.Font.Height;
+			this._formMain.SetScrollSize(new Size(this.Width, this.Height));
+		}
+		private void BuildSummaryTable_Structure(SmclTable table, ref Table tCell, int nWidth)
+		{
+			foreach (SmclTableRow smclTableRow in table.Rows)
+			{
+				TableRow tableRow = new TableRow(this);
+				tableRow.Width = nWidth;
+				if (smclTableRow.Title != null)
+				{
+					TableCell tableCell = new TableCell(this);
+					tableCell.Width = this.nFullWidth;
+					tableCell.InsertHyperLink(smclTableRow.Title, smclTableRow.Anchor);
+					tableCell.FitSizeToContent();
+					tableRow.Add(tableCell);
+				}
+				foreach (SmclTableCell smclTableCell in smclTableRow.Cells)
+				{
+					TableCell tableCell2 = new TableCell(this);
+					tableCell2.Border = 0;
+					tableCell2.Width = nWidth;
+					tableCell2.FullWidth = tableCell2.Width;
+					tableCell2.Left = 0;
+					if (smclTableCell.SimpleContent != null)
+					{
+						SmclSimpleNode simpleContent = smclTableCell.SimpleContent;
+						SmclNodeType nodeType = simpleContent.NodeType;
+						string text = nodeType.Title;
+						string titleString = text + ":";
+						if (simpleContent.Value != null)
+						{
+							titleString += simpleContent.Value.ToString();
+						}
+						tableCell2.InsertHyperLink(titleString, smclTableRow.Anchor);
+					}
+					tableCell2.FitSizeToContent();
+					tableRow.Add(tableCell2);
+				}
+				tableRow.Close();
+				tableRow.FitSizeToContent();
+				tCell.Add(tableRow);
+			}
+			tCell.Close();
+		}
+		private void BuildSummaryTable_Array(SmclTable table, ref Table tCell, int nWidth)
+		{
+			int num = this.Font.Height + 2;
+			TableCell tableCell = null;
+			string text = " ";
+			if (table.Rows.Length > 1 && table.Rows[1].Title != null)
+			{
+				text = table.Rows[1].Title;
+			}
+			tableCell = new TableCell(this);
+			tableCell.Width = this.nFullWidth;
+			tableCell.InsertTitle(0, text, null);
+			tableCell.FitSizeToContent();
+			TableRow tableRow = new TableRow(this);
+			tableRow.Width = this.nFullWidth;
+			tableRow.Add(tableCell);
+			tableRow.Close();
+			tableRow.FitSizeToContent();
+			tCell.Add(tableRow);
+			tCell.cellBorder = 15;
+			foreach (SmclTableRow smclTableRow in table.Rows)
+			{
+				TableRow tableRow2 = new TableRow(this);
+				tableRow2.Width = nWidth;
+				tableCell = new TableCell(this);
+				tableCell.Border = 5;
+				tableCell.BorderColor = SystemColors.ControlText;
+				tableCell.Width = num;
+				Evnorio.Smcl.GUI.Controls.TableRowSelector tableRowSelector = null;
+				if (smclTableRow.CanDuplicate || smclTableRow.CanDelete)
+				{
+					tableRowSelector = new Evnorio.Smcl.GUI.Controls.TableRowSelector(this);
+					tableRowSelector.SmclRowTag = smclTableRow;
+					tableCell.InsertSelector(tableRowSelector);
+					tableRowSelector.Left = 3;
+					tableRowSelector.Top = 2;
+					tableRow2.SelectorID = tableRowSelector.ID;
+				}
+				tableRow2.Add(tableCell);
+				foreach (SmclTableCell smclTableCell in smclTableRow.Cells)
+				{
+					tableCell = new TableCell(this);
+					tableCell.Border = 5;
+					tableCell.BorderColor = SystemColors.ControlText;
+					tableCell.Left = 0;
+					tableCell.Width = (this.nFullWidth - num) * smclTableCell.Width / 100;
+					tableCell.FullWidth = tableCell.Width;
+					string text2 = "";
+					if (smclTableCell.Title != null)
+					{
+						text2 = smclTableCell.Title;
+					}
+					if (smclTableRow.Anchor != null)
+					{
+						tableCell.InsertHyperLink(text2, smclTableRow.Anchor);
+					}
+					else
+					{
+						tableCell.InsertTitle(0, text2, null);
+					}
+					smclTableCell.ValueChange += new EventHandler(tableCell.onCellValueChange);
+					tableRow2.Add(tableCell);
+				}
+				tableRow2.Close();
+				if (tableRowSelector != null)
+				{
+					tableRowSelector.Top = (tableRow2.Height - tableRowSelector.Height) / 2;
+				}
+				tCell.Add(tableRow2);
+			}
+			tCell.Close();
+		}
+		private void OnNavByLink(object sender, EventArgs ea)
+		{
+			if (sender is TableCell)
+			{
+				TableCell tableCell = (TableCell)sender;
+				tableCell.NavByLink();
+			}
+		}
+		private int BuildSummaryTable(SmclTable table, ref Table tCell, int nWidth)
+		{
+			int result = 0;
+			try
+			{
+				string text = ((SmclNode)table.Parent.DataSource).NodeType.TypeName;
+				if (table.Rows[0].DataSource != null)
+				{
+					text = ((SmclNodeType)table.Rows[0].DataSource.NodeType).TypeName;
+				}
+				tCell.SummaryType = text;
+				switch (text)
+				{
+					case "STRUCTURE":
+						this.BuildSummaryTable_Structure(table, ref tCell, nWidth);
+						break;
+					case "ARRAY":
+						this.BuildSummaryTable_Array(table, ref tCell, nWidth);
+						result = 1;
+						break;
+					default:
+						MessageBox.Show(this, "Unknown type of the summary table");
+						break;
+				}
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(this, "Internal error (BuildSummaryTable):" + ex.Message);
+			}
+			return result;
+		}
+		private void BuildExplicitTable(SmclTable table, ref Table tCell, int nWidth)
+		{
+			TableCell tableCell = null;
+			TableCell tableCell2 = null;
+			tCell.Layout = "Explicit";
+			tCell.cellBorder = 15;
+			double num = 0.0;
+			double num2 = 0.0;
+			double num3 = 0.0;
+			int num4 = this.Font.Height - 5;
+			int width = table.Width;
+			if (width > 0)
+			{
+				tCell.Width = width * this.nFullWidth / 100;
+			}
+			else
+			{
+				tCell.Width = nWidth;
+			}
+			int num5 = 0;
+			foreach (SmclTableRow smclTableRow in table.Rows)
+			{
+				int num6 = 0;
+				Evnorio.Smcl.GUI.Controls.TableRowSelector tableRowSelector = null;
+				TableRow tableRow = new TableRow(this);
+				tableRow.IndexInParent = num5++;
+				tableRow.Width = tCell.Width;
+				// The selector column is num4 pixels wide, expressed as a percentage of full width
+				// plus 1. Example: font 13, full width 800 gives 8/800*100+1 = 2%, which is 16 px.
+				num2 = (double)num4 * 100.0 / (double)this.nFullWidth + 1.0;
+				tableCell = new TableCell(this);
+				tableCell.Border = 4;
+				tableCell.BorderColor = SystemColors.ControlText;
+				tableCell.Width = (int)(num2 * (double)this.nFullWidth / 100.0);
+				tableCell.Left = 0;
+				tableCell.IndexInParent = num6++;
+				if (smclTableRow.CanDelete || smclTableRow.CanDuplicate)
+				{
+					tableRowSelector = new Evnorio.Smcl.GUI.Controls.TableRowSelector(this);
+					tableRowSelector.SmclRowTag = smclTableRow;
+					tableCell.InsertSelector(tableRowSelector);
+					tableRowSelector.Left = 2;
+					tableRowSelector.Top = 2;
+					tableRow.SelectorID = tableRowSelector.ID;
+				}
+				tableRow.Add(tableCell);
+				tableCell2 = null;
+				foreach (SmclTableCell smclTableCell in smclTableRow.Cells)
+				{
+					num3 = 0.0;
+					HorizontalBorder horizontalBorder = smclTableCell.HorizontalBorder;
+					tableCell = new TableCell(this);
+					tableCell.IndexInParent = num6++;
+					num3 = (double)smclTableCell.Width;
+					tableCell.Border = 4;
+					// The border code starts at 4; TOP adds 1 and BOTTOM adds 2.
+					if ((horizontalBorder & HorizontalBorder.TOP) != 0)
+					{
+						tableCell.Border++;
+					}
+					if ((horizontalBorder & HorizontalBorder.BOTTOM) != 0)
+					{
+						tableCell.Border += 2;
+					}
+					tableCell.BorderColor = SystemColors.ControlText;
+					if (num3 > 0.0)
+					{
+						// Each cell starts at the running percentage and is 1 px wider than its
+						// share so that neighbouring borders overlap.
+						num = num3 * (double)this.nFullWidth / 100.0 + 1.0;
+						tableCell.Width = (int)num;
+						tableCell.Left = (int)(num2 * (double)this.nFullWidth / 100.0);
+					}
+					else
+					{
+						tableCell.Width = nWidth;
+						tableCell.Left = 0;
+					}
+					num2 += num3;
+					// The previous cell is trimmed or stretched to end exactly where this one
+					// starts, because integer rounding of the percentages can leave gaps.
+					if (tableCell2 != null && tableCell2.Width != tableCell.Left - tableCell2.Left + 1)
+					{
+						tableCell2.SetExplicitWidth(tableCell.Left - tableCell2.Left + 1);
+					}
+					tableCell2 = tableCell;
+					tableCell.TableType = "Explicit";
+					tableCell.FullWidth = tableCell.Width;
+					if (smclTableCell.SimpleContent != null)
+					{
+						SmclSimpleNode simpleContent = smclTableCell.SimpleContent;
+						SmclNodeType nodeType = simpleContent.NodeType;
+						string title = nodeType.Title;
+						string typeName = nodeType.TypeName;
+						string posTitle = nodeType.PosTitle;
+						tableCell.AddSimpleControl("Explicit", simpleContent, tableCell.Width);
+						tableCell.CopyPasteChanged += new CopyPasteEventHandler(this.onChangeCopyPasteMode);
+						tableCell.ErrDataFilled += new ErrDataEventHandler(this.onErrDataMessage);
+						tableCell.DataChanged += new DataChangeHandler(this._docLayout.onDataChange);
+					}
+					tableCell.FitHeightToContent();
+					tableRow.Add(tableCell);
+				}
+				tableRow.Close();
+				if (tableRowSelector != null)
+				{
+					tableRowSelector.Top = (tableRow.Height - this.Font.Height) / 2;
+				}
+				tCell.Add(tableRow);
+			}
+			tCell.Close();
+		}
+		private void BuildNormalLayout(SmclTable table, ref Table tCell, int nWidth)
+		{
+			int num = table.Width;
+			tCell.Layout = "Layout";
+			foreach (SmclTableRow smclTableRow in table.Rows)
+			{
+				TableRow tableRow = new TableRow(this);
+				if (num > 0)
+				{
+					tableRow.Width = num * this.nFullWidth / 100;
+				}
+				else
+				{
+					tableRow.Width = nWidth;
+				}
+				if (smclTableRow.Title != null)
+				{
+					MessageBox.Show(this, "Row title in the normal layout" + smclTableRow.Title);
+				}
+				foreach (SmclTableCell smclTableCell in smclTableRow.Cells)
+				{
+					string text = "1";
+					int num2 = 1;
+					TableCell tableCell = new TableCell(this);
+					tableCell.Border = 0;
+					tableCell.Width = ((nWidth > 4) ? nWidth : 4);
+					tableCell.FullWidth = tableCell.Width;
+					tableCell.Left = 2;
+					if (smclTableCell.SimpleContent != null)
+					{
+						SmclSimpleNode simpleContent = smclTableCell.SimpleContent;
+						text = simpleContent.NodeType["SKIPS"];
+						SmclNodeType nodeType = simpleContent.NodeType;
+						string title = nodeType.Title;
+						string typeName = nodeType.TypeName;
+						string posTitle = nodeType.PosTitle;
+						tableCell.Left = tableRow.RightPos;
+						tableCell.AddSimpleControl("Layout", simpleContent, tableCell.Width);
+						tableCell.CopyPasteChanged += new CopyPasteEventHandler(this.onChangeCopyPasteMode);
+						tableCell.ErrDataFilled += new ErrDataEventHandler(this.onErrDataMessage);
+						tableCell.DataChanged += new DataChangeHandler(this._docLayout.onDataChange);
+					}
+					if (smclTableCell.ComplexContent != null)
+					{
+						text = ((SmclNode)smclTableCell.ComplexContent.DataSource).NodeType["SKIPS"];
+						string text2 = "";
+						int num3 = 0;
+						// Titles of nested Summary content are not placed here.
+						if (smclTableCell.ComplexContent.DataSource != null && smclTableCell.ComplexContent.Tables[0].TableType.ToString() != "Summary")
+						{
+							text2 = ((SmclNode)smclTableCell.ComplexContent.DataSource).NodeType.Title;
+							num3 = ((SmclNode)smclTableCell.ComplexContent.DataSource).NodeType.PosTitle * this.nFullWidth / 100;
+							if (text2 != "")
+							{
+								TableRow tableRow2 = new TableRow(this);
+								tableRow2.InsertTitle(num3, text2, this.font);
+								tableRow2.FitSizeToContent();
+								tCell.Add(tableRow2);
+							}
+						}
+						int width = nWidth;
+						if (width < 4)
+						{
+							width = 4;
+						}
+						this.BuildLayout(smclTableCell.ComplexContent.Tables, tableCell, width);
+						tableCell.Left = 0;
+					}
+					tableCell.FitSizeToContent();
+					// SKIPS gives vertical spacing. A value of 1 or less places the cell inline in
+					// the row; N places it below the previous content after N-1 blank font-height
+					// lines. Convert.ToInt32 throws on non-numeric text.
+					if (text != "")
+					{
+						num2 = Convert.ToInt32(text);
+					}
+					if (num2 <= 1)
+					{
+						tableRow.Add(tableCell);
+					}
+					else
+					{
+						// The stacked position is tracked in the row's own nLastRowBottom,
+						// separate from the panel's.
+						tableRow.PlaceInnerCellVLayout(tableRow.nLastRowBottom + this.Font.Height * (num2 - 1), tableCell);
+						tableRow.nLastRowBottom += tableCell.Height + this.Font.Height * (num2 - 1);
+					}
+				}
+				tableRow.Close();
+				tableRow.FitSizeToContent();
+				tCell.Add(tableRow);
+			}
+			tCell.Close();
+		}
+		public void BuildLayout(SmclTable[] sTables, DocPanel dp, int nWidth)
+		{
+			foreach (SmclTable table in sTables)
+			{
+				int width = table.Width;
+				int num = 0;
+				Table table2;
+				if (width > 0)
+				{
+					table2 = new Table(this, width * this.nFullWidth / 100);
+				}
+				else
+				{
+					table2 = new Table(this, nWidth);
+				}
+				table2.TableTag = null;
+				string text = table.TableType.ToString();
+				switch (text)
+				{
+					case "Layout":
+						this.BuildNormalLayout(table, ref table2, nWidth);
+						break;
+					case "Summary":
+						num = this.BuildSummaryTable(table, ref table2, nWidth);
+						// At the top level only array summaries get a table ID, but nested
+						// summaries always get one.
+						if (table2.SummaryType == "ARRAY")
+						{
+							table2.TableTag = this.NextTableID();
+						}
+						break;
+					case "Explicit":
+						this.BuildExplicitTable(table, ref table2, nWidth);
+						table2.TableTag = this.NextTableID();
+						break;
+					default:
+						MessageBox.Show(this, "Wrong table type:" + text);
+						break;
+				}
+				// An array summary reserves one extra font-height of space above the table.
+				if (num > 0)
+				{
+					this.nLastRowBottom += this.Font.Height * num;
+				}
+				this.PlaceInnerCellVLayout(this.nLastRowBottom, table2);
+				this.nLastRowBottom += table2.Height;
+			}
+		}
+		public void BuildLayout(SmclTable[] sTables, TableCell tc, int nWidth)
+		{
+			foreach (SmclTable table in sTables)
+			{
+				int width = table.Width;
+				int num = 0;
+				Table table2;
+				if (width > 0)
+				{
+					table2 = new Table(this, width * this.nFullWidth / 100);
+				}
+				else
+				{
+					table2 = new Table(this, nWidth);
+				}
+				table2.TableTag = null;
+				string text = table.TableType.ToString();
+				switch (text)
+				{
+					case "Layout":
+						this.BuildNormalLayout(table, ref table2, nWidth);
+						break;
+					case "Summary":
+						num = this.BuildSummaryTable(table, ref table2, nWidth);
+						table2.TableTag = this.NextTableID();
+						break;
+					case "Explicit":
+						this.BuildExplicitTable(table, ref table2, nWidth);
+						table2.TableTag = this.NextTableID();
+						break;
+					default:
+						MessageBox.Show(this, "1. Wrong table type:" + text);
+						break;
+				}
+				if (num > 0)
+				{
+					// Nested tables stack inside the cell using the cell's own nLastRowBottom.
+					tc.nLastRowBottom += this.Font.Height * num;
+				}
+				tc.PlaceInnerCellVLayout(tc.nLastRowBottom, table2);
+				tc.nLastRowBottom += table2.Height;
+			}
+		}
+		public Evnorio.Smcl.GUI.Controls.TableRowSelector SelectedRow
+		{
+			get
+			{
+				return this.selectedArrayRow;
+			}
+			set
+			{
+				if (value == null)
+				{
+					if (this.selectedArrayRow != null)
+					{
+						this.selectedArrayRow.Selected = false;
+					}
+					this.selectedArrayRow = null;
+					this._formMain.DisableRowInserting();
+					this._formMain.DisableRowDeleting();
+					return;
+				}
+				// Selecting the same selector again does nothing; a new selection deselects the
+				// old one and enables insert and delete according to the row's flags.
+				if (!value.Equals(this.selectedArrayRow))
+				{
+					if (this.selectedArrayRow != null)
+					{
+						this.selectedArrayRow.Selected = false;
+					}
+					this.selectedArrayRow = value;
+					this.selectedArrayRow.Selected = true;
+					SmclTableRow smclTableRow = (SmclTableRow)this.selectedArrayRow.SmclRowTag;
+					if (smclTableRow.CanDuplicate)
+					{
+						this._formMain.EnableRowInserting();
+					}
+					else
+					{
+						this._formMain.DisableRowInserting();
+					}
+					if (smclTableRow.CanDelete)
+					{
+						this._formMain.EnableRowDeleting();
+						return;
+					}
+					this._formMain.DisableRowDeleting();
+				}
+			}
+		}
+		public void RowSelector_Click(object sender)
+		{
+			Evnorio.Smcl.GUI.Controls.TableRowSelector tableRowSelector = (Evnorio.Smcl.GUI.Controls.TableRowSelector)sender;
+			if (!tableRowSelector.Selected)
+			{
+				tableRowSelector.Selected = true;
+			}
+		}
+		private Evnorio.Smcl.GUI.Controls.TableRowSelector GetSelectorByID(int SelectorID)
+		{
+			foreach (TableCell tableCell in this.RowSelectors)
+			{
+				Evnorio.Smcl.GUI.Controls.TableRowSelector selector = tableCell.GetSelector();
+				if (selector != null && selector.ID == SelectorID)
+				{
+					return selector;
+				}
+			}
+			return null;
+		}
+		public void MakeSelectorVisible()
+		{
+			Evnorio.Smcl.GUI.Controls.TableRowSelector selectorByID = this.GetSelectorByID(this.CurrentSelectorID);
+		}
+		private long TableIndex(SmclTable table)
+		{
+			SmclVerticalLayout parent = table.Parent;
+			long num = 0L;
+			foreach (SmclTable smclTable in parent.Tables)
+			{
+				// Returns the position of the table within its parent, or -1 when it is not found.
+				if (((object)smclTable).Equals(table))
+				{
+					return num;
+				}
+				num += 1L;
+			}
+			return -1L;
+		}
+		public void PasteDataFromExcel(ExcelClipBoard cb)
+		{
+			if (cb.Columns == 0 || cb.Rows == 0)
+			{
+				return;
+			}
+			if (this.FocusedCell == null)
+			{
+				return;
+			}
+			if (this.FocusedCell.TableType != "Explicit")
+			{
+				return;
+			}
+			try
+			{
+				int indexInParent = this.FocusedCell.IndexInParent;
+				int indexInParent2 = this.FocusedCell.Parent.IndexInParent;
+				TableCell parent = this.FocusedCell.Parent.Parent;
+				// The progress maximum is the last row index the loop may reach, not the number of
+				// rows pasted, so the bar can end short of full.
+				this._formMain.progressPanelBar.Maximum = Math.Min(parent.Controls.Count, indexInParent2 + cb.Rows);
+				this._formMain.progressPanelBar.Value = 0;
+				this._formMain.progressPanelBar.Visible = true;
+				// Rows are walked from the focused row and columns from the focused cell, clipped
+				// to both the clipboard size and the table size. Example: focus at row 3, column
+				// 2, with a 4x3 clipboard, fills rows 3..6 and columns 2..4 where they exist.
+				for (int i = indexInParent2; i < parent.Controls.Count && i < indexInParent2 + cb.Rows; i++)
+				{
+					this._formMain.progressPanelBar.PerformStep();
+					TableRow tableRow = (TableRow)parent.Controls[i];
+					for (int j = indexInParent; j < tableRow.Controls.Count && j < indexInParent + cb.Columns; j++)
+					{
+						TableCell tableCell = (TableCell)tableRow.Controls[j];
+						SmclSimpleNodeType nodeType = tableCell.SimpleNode.NodeType;
+						// Read-only cells are skipped but still consume a clipboard column, so the
+						// clipboard stays aligned with the table grid.
+						if (!nodeType.IsReadOnly)
+						{
+							if (nodeType.Lookup == null)
+							{
+								tableCell.SetValue(cb.GetCell(i - indexInParent2, j - indexInParent));
+							}
+							else
+							{
+								tableCell.SetVocValue(cb.GetCell(i - indexInParent2, j - indexInParent));
+							}
+						}
+					}
+				}
+				this._formMain.progressPanelBar.Visible = false;
+				this._formMain.progressPanelBar.Value = 0;
+			}
+			catch (Exception)
+			{
+			}
+		}
+		public void InsertExcelRows(ExcelClipBoard ecb)
+		{
+			if (this.selectedArrayRow == null)
+			{
+				return;
+			}
+			// The focused value is saved first, and a row operation is refused while it holds a
+			// validation error. A null Message means the save succeeded, and the args then carry
+			// the focused control ID.
+			ErrDataEventArgs errDataEventArgs = this.CheckAndSaveFocusedControl();
+			if (errDataEventArgs != null && errDataEventArgs.Message != null)
+			{
+				string text = "Элемент \"";
+				text = text + errDataEventArgs.Name + "\"" + errDataEventArgs.Message + ".\nНеобходимо заполнить элемент корректно\n";
+				MessageBox.Show(text, "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button2);
+				this._formMain.SynchronizeTree(this.currentSubForm.GetAnchor());
+				this.ClearWarning();
+				errDataEventArgs.tCell.HideError();
+				errDataEventArgs.tCell.ActivateSimpleControl();
+				return;
+			}
+			// The selector ID is remembered before Duplicate or Delete, which can rebuild the
+			// panel and replace every selector.
+			this.CurrentSelectorID = this.selectedArrayRow.ID;
+			try
+			{
+				SmclTableRow smclTableRow = (SmclTableRow)this.selectedArrayRow.SmclRowTag;
+				if (smclTableRow.CanDuplicate)
+				{
+					this._formMain.docLayout.ChangedTableIndex = -1L;
+					if (this.selectedArrayRow == null)
+					{
+						return;
+					}
+					TableCell tableCell = (TableCell)this.selectedArrayRow.Tag;
+					Table table = (Table)tableCell.Parent.Parent;
+					if (table.TableTag != null)
+					{
+						this._formMain.docLayout.ChangedTableIndex = Convert.ToInt32(table.TableTag);
+					}
+					int num = -1;
+					int num2 = -1;
+					// The paste origin is the focused cell only when it lies in the selected row;
+					// otherwise it is the first editable cell of that row.
+					if (this.FocusedCell == null || !this.FocusedCell.Parent.Equals(tableCell.Parent))
+					{
+						TableRow tableRow = (TableRow)tableCell.Parent;
+						foreach (TableCell current in tableRow.Controls)
+						{
+							if (current.isSimpleControl)
+							{
+								num = current.Parent.IndexInParent;
+								num2 = current.IndexInParent;
+								break;
+							}
+						}
+					}
+					else
+					{
+						num = this.FocusedCell.Parent.IndexInParent;
+						num2 = this.FocusedCell.IndexInParent;
+					}
+					int tableIndex = Convert.ToInt32(table.TableTag);
+					this._docLayout.SetExcelCBParams(ecb, tableIndex, num, num2);
+					// A multi-row clipboard first duplicates the selected row Rows-1 times; the
+					// parameters stored with SetExcelCBParams tell the layout where to paste after
+					// the rebuild. A single row pastes straight into the existing cells.
+					if (ecb.Rows > 1)
+					{
+						this._formMain.SetPanelText("Вставка новых строк из Excel...");
+						this._formMain.Cursor = Cursors.WaitCursor;
+						smclTableRow.Duplicate(ecb.Rows - 1);
+						this._formMain.SetPanelText("");
+						this._formMain.Cursor = Cursors.Default;
+					}
+					else
+					{
+						this.PasteDataFromExcel(ecb);
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(this, ex.Message);
+			}
+		}
+		public void InsertRow()
+		{
+			if (this.selectedArrayRow == null)
+			{
+				return;
+			}
+			ErrDataEventArgs errDataEventArgs = this.CheckAndSaveFocusedControl();
+			if (errDataEventArgs != null && errDataEventArgs.Message != null)
+			{
+				string text = "Элемент \"";
+				text = text + errDataEventArgs.Name + "\"" + errDataEventArgs.Message + ".\nНеобходимо заполнить элемент корректно\n";
+				MessageBox.Show(text, "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button2);
+				this._formMain.SynchronizeTree(this.currentSubForm.GetAnchor());
+				this.ClearWarning();
+				errDataEventArgs.tCell.HideError();
+				errDataEventArgs.tCell.ActivateSimpleControl();
+				return;
+			}
+			this.CurrentSelectorID = this.selectedArrayRow.ID;
+			try
+			{
+				SmclTableRow smclTableRow = (SmclTableRow)this.selectedArrayRow.SmclRowTag;
+				if (smclTableRow.CanDuplicate)
+				{
+					// On success the args carry the focused control ID, so focus can be restored
+					// after the layout rebuilds.
+					if (errDataEventArgs != null)
+					{
+						this._formMain.docLayout.SetFocusedControlID(errDataEventArgs.ControlID);
+					}
+					this._formMain.docLayout.ChangedTableIndex = -1L;
+					if (this.selectedArrayRow != null)
+					{
+						TableCell tableCell = (TableCell)this.selectedArrayRow.Tag;
+						Table table = (Table)tableCell.Parent.Parent;
+						// The table tag is set to a sequence number for Explicit tables and array
+						// summaries, so the changed table can be found again by that number after
+						// the rebuild.
+						this._formMain.docLayout.ChangedTableIndex = Convert.ToInt32(table.TableTag);
+					}
+					smclTableRow.Duplicate();
+				}
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(this, ex.Message);
+			}
+		}
+		public void DeleteRow()
+		{
+			if (this.selectedArrayRow == null)
+			{
+				return;
+			}
+			ErrDataEventArgs errDataEventArgs = this.CheckAndSaveFocusedControl();
+			if (errDataEventArgs != null && errDataEventArgs.Message != null)
+			{
+				string text = "Элемент \"";
+				text = text + errDataEventArgs.Name + "\"" + errDataEventArgs.Message + ".\nНеобходимо заполнить элемент корректно\n";
+				MessageBox.Show(text, "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button2);
+				this._formMain.SynchronizeTree(this.currentSubForm.GetAnchor());
+				this.ClearWarning();
+				errDataEventArgs.tCell.HideError();
+				errDataEventArgs.tCell.ActivateSimpleControl();
+				return;
+			}
+			try
+			{
+				SmclTableRow smclTableRow = (SmclTableRow)this.selectedArrayRow.SmclRowTag;
+				if (smclTableRow.CanDelete)
+				{
+					if (errDataEventArgs != null)
+					{
+						this._formMain.docLayout.SetFocusedControlID(errDataEventArgs.ControlID);
+					}
+					this._formMain.docLayout.ChangedTableIndex = -1L;
+					if (this.selectedArrayRow != null)
+					{
+						TableCell tableCell = (TableCell)this.selectedArrayRow.Tag;
+						Table table = (Table)tableCell.Parent.Parent;
+						this._formMain.docLayout.ChangedTableIndex = Convert.ToInt32(table.TableTag);
+					}
+					smclTableRow.Delete();
+				}
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(this, ex.Message);
+			}
+		}
+		public TableCell NavigateToCell(int ItemToFind)
+		{
+			int num = 0;
+			return this.NavigateToCell(this, ref num, ItemToFind);
+		}
+		/// <summary>
+		/// Cells are counted depth first in control order; a cell is counted before its children.
+		/// </summary>
+		public TableCell NavigateToCell(object ctrl, ref int currentItem, int ItemToFind)
+		{
+			TableCell tableCell = null;
+			if (ctrl is DocPanel)
+			{
+				DocPanel docPanel = (DocPanel)ctrl;
+				foreach (Table ctrl2 in docPanel.Controls)
+				{
+					tableCell = this.NavigateToCell(ctrl2, ref currentItem, ItemToFind);
+					if (tableCell != null)
+					{
+						TableCell result = tableCell;
+						return result;
+					}
+				}
+				return null;
+			}
+			if (ctrl is Table)
+			{
+				Table table = (Table)ctrl;
+				foreach (object current in table.Controls)
+				{
+					if (current is TableCell)
+					{
+						TableCell tableCell2 = (TableCell)current;
+						if (currentItem == ItemToFind)
+						{
+							TableCell result2 = tableCell2;
+							return result2;
+						}
+						currentItem++;
+						tableCell = this.NavigateToCell(current, ref currentItem, ItemToFind);
+						if (tableCell != null)
+						{
+							TableCell result = tableCell;
+							return result;
+						}
+					}
+				}
+				return null;
+			}
+			if (!(ctrl is TableCell))
+			{
+				return null;
+			}
+			TableCell tableCell3 = (TableCell)ctrl;
+			foreach (object current2 in tableCell3.Controls)
+			{
+				if (current2 is TableCell)
+				{
+					TableCell tableCell4 = (TableCell)current2;
+					if (currentItem == ItemToFind)
+					{
+						TableCell result3 = tableCell4;
+						return result3;
+					}
+					currentItem++;
+					tableCell = this.NavigateToCell(current2, ref currentItem, ItemToFind);
+					if (tableCell != null)
+					{
+						TableCell result = tableCell;
+						return result;
+					}
+				}
+			}
+			return null;
+		}
+		public void PlaceInnerCellVLayout(int yPos, object innerCell)
+		{
+			if (innerCell is Table)
+			{
+				Table table = (Table)innerCell;
+				table.Top = yPos;
+				table.Left = 2;
+				this.Tables.Add(table);
+				table.PlaceSimpleControls(table);
+			}
+			// A Table is both registered in Tables and added as a child control, because the
+			// second test also matches it.
+			if (innerCell is Control)
+			{
+				Control control = (Control)innerCell;
+				control.Top = yPos;
+				base.Controls.Add(control);
+				control.Left = 2;
+			}
+		}
+		public void PaintTables(Graphics grfx, Rectangle cr)
+		{
+			if (this.Tables.Count == 0)
+			{
+				return;
+			}
+			try
+			{
+				foreach (Table table in this.Tables)
+				{
+					// A table is painted when its top or bottom edge falls inside the clip
+					// rectangle or the table spans the whole rectangle. A zero-height clip paints
+					// every table.
+					if (cr.Height == 0 || (table.Top >= cr.Top && table.Top <= cr.Bottom) || (table.Top + table.Height >= cr.Top && table.Top + table.Height <= cr.Bottom) || (table.Top <= cr.Top && table.Top + table.Height >= cr.Bottom))
+					{
+						table.Paint(grfx, Pens.Black, Brushes.Black, cr);
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(this, ex.Message);
+			}
+		}
+		protected override void OnPaint(PaintEventArgs pe)
+		{
+			Point autoScrollPosition = this._formMain.AutoScrollPosition;
+			Rectangle clipRectangle = pe.ClipRectangle;
+			base.OnPaint(pe);
+			this.PaintTables(pe.Graphics, clipRectangle);
+		}
+		public void PrepareNextAndPrevControls(int Index)
+		{
+			if (Index > 0)
+			{
+				TableCell tableCell = (TableCell)this.SimpleControlTableCells[Index - 1];
+				tableCell.PrepareSimpleControl();
+			}
+			if (Index < this.SimpleControlTableCells.Count - 1)
+			{
+				TableCell tableCell2 = (TableCell)this.SimpleControlTableCells[Index + 1];
+				tableCell2.PrepareSimpleControl();
+			}
+		}
+		private void PrepareControl(TableCell tc)
+		{
+			int prevIndex = -1;
+			if (this.FocusedCell != null)
+			{
+				prevIndex = this.FocusedCell.SimpleControlIndexOnPanel;
+			}
+			this.FocusedCell = tc;
+			tc.PrepareSimpleControl();
+			this.FocusedCellIndex = tc.SimpleControlIndexOnPanel;
+			// The previous index is captured before FocusedCell is replaced, so the cell being
+			// left keeps its live control while the freeze pass runs.
+			this.FreezeLongDistanceControls(prevIndex);
+			this.PrepareNextAndPrevControls(tc.SimpleControlIndexOnPanel);
+		}
+		protected override void OnMouseDown(MouseEventArgs mea)
+		{
+			// Editable cells are tested first, then hyperlinks, then row selectors. A click inside
+			// an editable cell or a link returns at once, while selector clicks still reach the
+			// base handler.
+			for (int i = 0; i < this.SimpleControlTableCells.Count; i++)
+			{
+				TableCell tableCell = (TableCell)this.SimpleControlTableCells[i];
+				if (tableCell.MouseInside(mea.X, mea.Y))
+				{
+					this.PrepareControl(tableCell);
+					// Preparing neighbours on enter is switched off while SetFocus runs, because
+					// PrepareControl has already done it, and is switched back on afterwards.
+					tableCell._bPerpareNextAndPrevOnEnter = false;
+					tableCell.SetFocus();
+					tableCell.ExpandVocControl();
+					tableCell._bPerpareNextAndPrevOnEnter = true;
+					return;
+				}
+			}
+			for (int j = 0; j < this.HyperLinkCells.Count; j++)
+			{
+				TableCell tableCell2 = (TableCell)this.HyperLinkCells[j];
+				if (tableCell2.MouseInside(mea.X, mea.Y) && tableCell2.LinkAnchor != null)
+				{
+					tableCell2.LinkAnchor.Navigate();
+					return;
+				}
+			}
+			for (int k = 0; k < this.RowSelectors.Count; k++)
+			{
+				TableCell tableCell3 = (TableCell)this.RowSelectors[k];
+				if (tableCell3.MouseInside(mea.X, mea.Y))
+				{
+					tableCell3.SelectorClick();
+					Rectangle cr = tableCell3.InvalidateCellArea();
+					tableCell3.Paint(this.grfx, Pens.Black, Brushes.Black, cr);
+				}
+			}
+			base.OnMouseDown(mea);
+		}
+		public void FreezeLongDistanceControls(int prevIndex)
+		{
+			if (this.FocusedCell == null)
+			{
+				return;
+			}
+			if (this.FocusedCellIndex == -1)
+			{
+				return;
+			}
+			// Below four editable cells nothing is frozen; the first and last cells are never
+			// frozen either, because both loops stop one short of each end.
+			if (this.SimpleControlTableCells.Count < 4)
+			{
+				return;
+			}
+			// Every editable cell outside the window focused-1 .. focused+1 is deactivated, except
+			// the previously focused one. Example: 10 cells, focus at 5, previous 2: cells 1, 3
+			// and 7..8 are deactivated.
+			int num = 1;
+			int num2 = this.FocusedCellIndex - 1;
+			for (int i = num; i < num2; i++)
+			{
+				TableCell tableCell = (TableCell)this.SimpleControlTableCells[i];
+				if (tableCell.SimpleControlIndexOnPanel != prevIndex)
+				{
+					tableCell.DeactivateSimpleControl();
+				}
+			}
+			num = this.FocusedCellIndex + 2;
+			num2 = this.SimpleControlTableCells.Count - 1;
+			for (int j = num; j < num2; j++)
+			{
+				TableCell tableCell2 = (TableCell)this.SimpleControlTableCells[j];
+				if (tableCell2.SimpleControlIndexOnPanel != prevIndex)
+				{
+					tableCell2.DeactivateSimpleControl();
+				}
+			}
+		}
+	}
+}
