@@ -327,7 +327,7 @@ namespace Evnorio.Smcl.DOM
 						case "urn:schemas-evnorio-ru:smcl-document":
 							if (reader.NamespaceURI.Length == 0 && xsltHelper.Log != null)
 								xsltHelper.Log.Write(SmclLogSourceType.SmclDocument, null,
-									SmclLogSeverityType.ProcErr,
+									SmclLogSeverityType.Warning,
 									string.Format("({0}, {1})", reader.LineNumber, reader.LinePosition),
 									SmclException.FormatMessage("bad document namespace", "<empty>"));
 							args.Form = SmclForm.Load(env, "res://form/" +

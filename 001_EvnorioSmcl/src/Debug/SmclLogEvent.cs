@@ -1,5 +1,4 @@
 using Evnorio.Smcl.DOM;
-using Evnorio.Smcl.Schema;
 
 namespace Evnorio.Smcl.Debug {
 	/// <summary>

@@ -4,6 +4,7 @@ using System.IO;
 using System.Xml;
 using System.Xml.Xsl;
 using System.Xml.XPath;
+using Evnorio.Smcl.DOM;
 
 namespace Evnorio.Smcl.Operations {
 	[Serializable]

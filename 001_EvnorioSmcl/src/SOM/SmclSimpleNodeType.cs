@@ -33,7 +33,7 @@ namespace Evnorio.Smcl.SOM
 			switch (this["FILLABILITY"])
 			{
 				case "OPTIONAL":
-					_Use = editable ? SimpleNodeUse.Allowed : SimpleNodeUse.Optional;
+					_Use = editable ? SimpleNodeUse.Optional : SimpleNodeUse.Optional;
 					break;
 				case "":
 				case "REQUIRED":

@@ -1,0 +1,55 @@
+using System;
+using System.Xml.Schema;
+using Evnorio.Smcl;
+using Xunit;
+
+namespace SMCLForms.Tests
+{
+	public class CoreRulesTests
+	{
+		[Fact]
+		public void IdMapperAcceptsOnlyItsBaseType()
+		{
+			IdMapper map = new IdMapper(typeof(XmlSchemaType));
+			map["t"] = new XmlSchemaComplexType();
+			Assert.IsType<XmlSchemaComplexType>(map["t"]);
+			Assert.Null(map["unknown"]);
+			Assert.Throws<ArgumentException>(() => map["e"] = new XmlSchemaElement());
+		}
+
+		[Fact]
+		public void ObjectCacheTuningDecidesWhatIsKept()
+		{
+			object item = new object();
+			ObjectCache strong = new ObjectCache(typeof(object));
+			strong.Tuning = ObjectCacheTuning.MaxPerformance;
+			strong["k"] = item;
+			Assert.Same(item, strong["k"]);
+
+			ObjectCache weak = new ObjectCache();
+			weak["k"] = item;
+			Assert.Same(item, weak["k"]);
+
+			ObjectCache none = new ObjectCache();
+			none.Tuning = ObjectCacheTuning.FavorNone;
+			none["k"] = item;
+			Assert.Null(none["k"]);
+
+			ObjectCache typed = new ObjectCache(typeof(string));
+			Assert.Throws<ArgumentException>(() => typed["k"] = item);
+		}
+
+		[Fact]
+		public void SmclExceptionFormatsItsMessageFromTheResource()
+		{
+			SmclException e = new SmclException("value not in voc", "SEX", "SEXVOC", 7);
+			Assert.Equal("value not in voc", e.ResName);
+			Assert.Contains("SEX", e.Message);
+			Assert.Contains("7", e.Message);
+			// without arguments the text is used raw
+			Assert.Equal(SmclException.Resources.GetString("invalid signature"), SmclException.FormatMessage("invalid signature"));
+			// a placeholder count that does not match the arguments breaks the constructor
+			Assert.Throws<FormatException>(() => new SmclException("unknown res local name", "form"));
+		}
+	}
+}
