@@ -22,7 +22,7 @@ namespace Evnorio.Smcl.UI {
 
     public SmclHtmlConverterParameters () {
         Font                    = DefaultFont;
-        HyphenationMode         = UI.HyphenationMode.Enabled;
+        HyphenationMode         = HyphenationMode.BreakAfterEachCharacter;
         this ["table-layout"]   = "fixed";
     }
 

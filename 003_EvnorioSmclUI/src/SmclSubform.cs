@@ -70,7 +70,7 @@ namespace Evnorio.Smcl.UI
 			SmclLayout _OwnerLayout;
 
 			public DummyRootCell(SmclLayout layout)
-				: base(null, null)
+				: base(null, (SmclNode)null)
 			{
 				_OwnerLayout = layout;
 			}

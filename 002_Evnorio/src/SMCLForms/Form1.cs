@@ -8,7 +8,6 @@ namespace SMCLForms
   using Evnorio.Smcl;
   using Evnorio.Smcl.DOM;
   using Evnorio.Smcl.GUI.Layout;
-  using Evnorio.Smcl.GUI.Form;
   using Evnorio.Smcl.UI;
   using SMCLForms.Errors;
   using SMCLForms.Layout;
@@ -1817,7 +1816,7 @@ namespace SMCLForms
           menuNextError.Enabled = false;
         }
 
-        SimpleControl sc = tCell.ActivateSimpleControl();
+        Control sc = tCell.ActivateSimpleControl();
         ScrollControlIntoView(sc);
 
         tCell.ShowError();
@@ -1881,7 +1880,7 @@ namespace SMCLForms
           menuPrevError.Enabled = true;
         }
 
-        SimpleControl sc = tCell.ActivateSimpleControl();
+        Control sc = tCell.ActivateSimpleControl();
         ScrollControlIntoView(sc);
         tCell.ShowError();
       }
@@ -1915,7 +1914,7 @@ namespace SMCLForms
           menuPrevError.Enabled = false;
         }
 
-        SimpleControl sc = tCell.ActivateSimpleControl();
+        Control sc = tCell.ActivateSimpleControl();
         ScrollControlIntoView(sc);
 
         tCell.ShowError();
@@ -3505,19 +3504,19 @@ namespace SMCLForms
     {
       //- скрывать разделы, которые не содержат обязательных элементов
       if (menuHideEmptyElements.Checked)
-        return OmittedNodesExclusionBoundary.MandotoryElements;
+        return OmittedNodesExclusionBoundary.AnyNode;
 
       //- скрывать разделы
       if (menuHideEmptyNodes.Checked)
-        return OmittedNodesExclusionBoundary.ExplicitNodes;
+        return OmittedNodesExclusionBoundary.SequenceNode;
 
       //- печатать все без исключения
       if (menuPrintAllInfo.Checked)
-        return OmittedNodesExclusionBoundary.NoExclusion;
+        return OmittedNodesExclusionBoundary.ExcludeNone;
 
       // If no mode is checked, for example because an unknown PrintMode string was stored, empty
       // optional elements are hidden.
-      return OmittedNodesExclusionBoundary.MandotoryElements;
+      return OmittedNodesExclusionBoundary.AnyNode;
     }
 
     /// <summary>

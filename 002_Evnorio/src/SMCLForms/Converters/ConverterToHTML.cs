@@ -22,7 +22,7 @@ namespace SMCLForms.Converters
         {
             smclPaperLayout = new SmclLayout();
 
-            smclPaperLayout.LayoutTarget = LayoutTarget.HTML;
+            smclPaperLayout.LayoutTarget = LayoutTarget.Paper;
             smclPaperLayout.DataSource = smclSequenceNode;
             smclPaperLayout.OmittedNodesExclusionBoundary = exclMode;
 
@@ -40,9 +40,9 @@ namespace SMCLForms.Converters
             converterParams.Editable = EditableHTML;
 
             if (Hyphenation)
-                converterParams.HyphenationMode = HyphenationMode.UseDictionary;
+                converterParams.HyphenationMode = HyphenationMode.BreakAfterEachCharacter;
             else
-                converterParams.HyphenationMode = HyphenationMode.NoHyphenation;
+                converterParams.HyphenationMode = HyphenationMode.None;
 
             // The converter takes this option as a named CSS table-layout value: "fixed" or
             // "auto".
@@ -69,9 +69,9 @@ namespace SMCLForms.Converters
             converterParams.Font = font;
             converterParams.Editable = EditableHTML;
             if (Hyphenation)
-                converterParams.HyphenationMode = HyphenationMode.UseDictionary;
+                converterParams.HyphenationMode = HyphenationMode.BreakAfterEachCharacter;
             else
-                converterParams.HyphenationMode = HyphenationMode.NoHyphenation;
+                converterParams.HyphenationMode = HyphenationMode.None;
             if (FixedHTMLLayout)
                 converterParams["table-layout"] = "fixed";
             else

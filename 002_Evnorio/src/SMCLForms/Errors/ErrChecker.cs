@@ -78,11 +78,11 @@ namespace SMCLForms.Errors
                     if(cell.SimpleContent != null)
                     {
                         SmclSimpleNode sNode = cell.SimpleContent;
-                        SmclNodeType sNodeType = (SmclNodeType)sNode.NodeType;
+                        SmclSimpleNodeType sNodeType = sNode.NodeType;
 
                         // Only a null value counts as missing; an empty string is treated as
                         // filled.
-                        if ((sNodeType.Use == SimpleNodeUse.SMCL_USE_REQUIRED) &&
+                        if ((sNodeType.Use == SimpleNodeUse.Required) &&
                            (sNode.Value == null))
                         {
                             errCounter++;

@@ -1,15 +1,10 @@
 using Evnorio.Smcl.DOM;
 using Evnorio.Smcl.GUI;
 using Evnorio.Smcl.GUI.Controls;
-using Evnorio.Smcl.GUI.CopyPaste;
 using Evnorio.Smcl.GUI.Layout;
-using Evnorio.Smcl.GUI.ValueTypes;
 using Evnorio.Smcl.SOM;
 using Evnorio.Smcl.UI;
-using Evnorio.Smcl.VOC;
-using Evnorio.Xmcl.OID;
 using SMCLForms;
-using SMCLForms.Controls;
 using SMCLForms.Layout;
 using System;
 using System.Collections;
@@ -242,7 +237,7 @@ namespace Evnorio.Smcl.GUI.Layout
 					}
 					try
 					{
-						Evnorio.Smcl.GUI.Controls.DateControl dateControl = (Evnorio.Smcl.GUI.Controls.DateControl)control;
+						Evnorio.Smcl.GUI.Controls.DateBox dateControl = (Evnorio.Smcl.GUI.Controls.DateBox)control;
 						dateControl.Copy();
 						break;
 					}
@@ -272,7 +267,7 @@ namespace Evnorio.Smcl.GUI.Layout
 					}
 					try
 					{
-						Evnorio.Smcl.GUI.Controls.DateControl dateControl = (Evnorio.Smcl.GUI.Controls.DateControl)control;
+						Evnorio.Smcl.GUI.Controls.DateBox dateControl = (Evnorio.Smcl.GUI.Controls.DateBox)control;
 						dateControl.Paste();
 						break;
 					}
@@ -302,7 +297,7 @@ namespace Evnorio.Smcl.GUI.Layout
 					}
 					try
 					{
-						Evnorio.Smcl.GUI.Controls.DateControl dateControl = (Evnorio.Smcl.GUI.Controls.DateControl)control;
+						Evnorio.Smcl.GUI.Controls.DateBox dateControl = (Evnorio.Smcl.GUI.Controls.DateBox)control;
 						dateControl.StrVal = "..";
 						break;
 					}
@@ -352,7 +347,7 @@ namespace Evnorio.Smcl.GUI.Layout
 					}
 					try
 					{
-						Evnorio.Smcl.GUI.Controls.DateControl dateControl = (Evnorio.Smcl.GUI.Controls.DateControl)control;
+						Evnorio.Smcl.GUI.Controls.DateBox dateControl = (Evnorio.Smcl.GUI.Controls.DateBox)control;
 						dateControl.Cut();
 						break;
 					}
@@ -1049,11 +1044,11 @@ namespace Evnorio.Smcl.GUI.Layout
 					num3 = (double)smclTableCell.Width;
 					tableCell.Border = 4;
 					// The border code starts at 4; TOP adds 1 and BOTTOM adds 2.
-					if ((horizontalBorder & HorizontalBorder.TOP) != 0)
+					if ((horizontalBorder & HorizontalBorder.Top) != 0)
 					{
 						tableCell.Border++;
 					}
-					if ((horizontalBorder & HorizontalBorder.BOTTOM) != 0)
+					if ((horizontalBorder & HorizontalBorder.Bottom) != 0)
 					{
 						tableCell.Border += 2;
 					}
@@ -1087,7 +1082,7 @@ namespace Evnorio.Smcl.GUI.Layout
 						SmclNodeType nodeType = simpleContent.NodeType;
 						string title = nodeType.Title;
 						string typeName = nodeType.TypeName;
-						string posTitle = nodeType.PosTitle;
+						string posTitle = nodeType.PosTitle.ToString();
 						tableCell.AddSimpleControl("Explicit", simpleContent, tableCell.Width);
 						tableCell.CopyPasteChanged += new CopyPasteEventHandler(this.onChangeCopyPasteMode);
 						tableCell.ErrDataFilled += new ErrDataEventHandler(this.onErrDataMessage);
@@ -1140,7 +1135,7 @@ namespace Evnorio.Smcl.GUI.Layout
 						SmclNodeType nodeType = simpleContent.NodeType;
 						string title = nodeType.Title;
 						string typeName = nodeType.TypeName;
-						string posTitle = nodeType.PosTitle;
+						string posTitle = nodeType.PosTitle.ToString();
 						tableCell.Left = tableRow.RightPos;
 						tableCell.AddSimpleControl("Layout", simpleContent, tableCell.Width);
 						tableCell.CopyPasteChanged += new CopyPasteEventHandler(this.onChangeCopyPasteMode);

@@ -860,7 +860,7 @@ Height = nHeight;
 		/// the key is absent from the lookup.
 		/// </summary>
 		private string GetVocStringByNodeValue(SmclSimpleNode dNode)
-		{System.Collections.IDictionary Dict;
+		{System.Collections.ICollection Dict;
 			object oV = dNode.Value;
 			if (oV == null) { oV = dNode.NodeType.DefaultValue; }
 			if (oV == null) { return "";}
@@ -874,7 +874,7 @@ Height = nHeight;
 		}
 
 		private int GetVocTextWidth(SmclSimpleNode dNode)
-		{System.Collections.IDictionary Dict;
+		{System.Collections.ICollection Dict;
 			int nWidth = 0;
 			System.Drawing.Graphics grfx1 = _ownerPanel.grfx;
 			System.Drawing.SizeF size;
@@ -1300,7 +1300,7 @@ if (iLength==0) {iLength=20;}
 						objControl.Enter += OnEnterHandler;
 					}
 				} else {
-					System.Collections.IDictionary Dict;
+					System.Collections.ICollection Dict;
 					string strKey = "";
 					string strValue;
 					if (dNode.Value != null) {strKey = dNode.Value.ToString();}
@@ -1548,12 +1548,12 @@ if (iLength==0) {iLength=20;}
 		{strItemName = strItemName.Replace(" ", "");
 			strItemName = strItemName.ToUpper(new System.Globalization.CultureInfo("ru-RU"));
 			SmclSimpleNode dNode = this.SimpleNode;
-			System.Collections.IDictionary Dict = dNode.NodeType.Lookup.GetUsableValues(dNode.Text);
+			System.Collections.ICollection Dict = dNode.NodeType.Lookup.GetUsableValues(dNode.Text);
 			foreach (System.Collections.DictionaryEntry entry in Dict) {
 				string str = entry.Value.ToString().ToUpper(new System.Globalization.CultureInfo("ru-RU"));
 				str = str.Replace(" ", "");
 				if (str == strItemName) {
-					dNode.Value = entry.Key;
+					dNode.Value = (IComparable)entry.Key;
 					objInactive.Text = entry.Value.ToString();
 					return true;
 				}
