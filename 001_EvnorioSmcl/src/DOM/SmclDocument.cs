@@ -48,6 +48,21 @@ namespace Evnorio.Smcl.DOM
 			if (args.BundleDocReadCallback != null)
 				args.BundleDocReadCallback(args.BundleReader, this);
 		}
+
+		/// <summary>A new document (no reader), or one loaded from the reader on its element, keeping its GUID and title and the verified signers.</summary>
+		SmclDocument(SmclForm form, System.Xml.XmlReader reader, X509CertificateCollection certificates) :
+			base(null, form)
+		{
+			_Form = form;
+			_SignerCerts = certificates;
+			string guid = reader == null ? null : reader["GUID"];
+			_Guid = guid == null ? Guid.NewGuid() : new Guid(guid);
+			if (reader != null)
+			{
+				_Title = reader["TITLE"];
+				Load(reader);
+			}
+		}
 	
 		/// <summary>The <see cref="SmclBundle"/> this document is a part of, if any. If null this document is independent.</summary>
 		public SmclBundle Bundle
