@@ -10,9 +10,6 @@ namespace Evnorio.Crypt
 	{
 		public Certificate(X509Certificate2 cert) : base(cert) { }
 
-		public Certificate(byte[] rawData, string password) :
-			base(rawData, password, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet) { }
-
 		/// <summary>Writes a <c>signed</c> element holding an XML signature of <paramref name="signedXml"/> made with this certificate's private key.</summary>
 		public void WriteXmlSignature(XmlWriter w, string signedXml, string ns)
 		{
