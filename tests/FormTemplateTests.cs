@@ -109,7 +109,7 @@ namespace SMCLForms.Tests
 			SmclForm cached = SmclForm.Load(env, Uri);
 			Assert.Equal(normFile, cache[norm].FileName);
 			Assert.Equal(xsdFile, cache[xsd].FileName);
-			Assert.Equal(3, ((SmclChoiceNodeType)Node(cached, "ANKETA.IDDOC")).Cases.Count - 1);
+			Assert.Equal(4, ((SmclChoiceNodeType)Node(cached, "ANKETA.IDDOC")).Cases.Count);
 
 			cache.Clear();
 			Assert.False(cache[norm].IsValid || File.Exists(normFile));
