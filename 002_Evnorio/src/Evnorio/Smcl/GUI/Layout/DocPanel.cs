@@ -298,7 +298,7 @@ namespace Evnorio.Smcl.GUI.Layout
 					try
 					{
 						Evnorio.Smcl.GUI.Controls.DateBox dateControl = (Evnorio.Smcl.GUI.Controls.DateBox)control;
-						dateControl.StrVal = "..";
+						dateControl.Text = "..";
 						break;
 					}
 					catch (Exception)
