@@ -1,6 +1,7 @@
 ﻿<?xml version="1.0" encoding="utf-8"?>
 <!-- SMCL layout XML to one HTML page (resource res://xml/smcl-ui to html.xslt). The output goes to an
-     XmlTextWriter, so xsl:output is ignored and no element that HTML cannot close itself is left empty. -->
+     XmlTextWriter, so xsl:output is ignored and no element that HTML cannot close itself is left empty.
+     The enums TableType (0 Layout, 1 Explicit, 2 Summary) and HorizontalBorder (1 Top, 2 Bottom) come as numbers. -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform" xmlns:ui="urn:schemas-evnorio-ru:smcl-ui-layout" xmlns:smcl="urn:schemas-evnorio-ru:smcl-normalized" exclude-result-prefixes="ui smcl">
 	<xsl:param name="table-layout" select="'fixed'"/>
 	<xsl:param name="css-style"/>
@@ -41,26 +42,26 @@ table.Explicit input[type=text] { width: 95%; }
 	</xsl:template>
 
 	<xsl:template match="ui:table">
-		<table class="smcl {@TableType}">
+		<table class="smcl {normalize-space(substring('Layout  ExplicitSummary ', @TableType * 8 + 1, 8))}">
 			<xsl:attribute name="style">
 				<xsl:text>width:</xsl:text>
 				<xsl:choose><xsl:when test="@Width &gt; 0"><xsl:value-of select="@Width"/></xsl:when><xsl:otherwise>100</xsl:otherwise></xsl:choose>
 				<xsl:text>%</xsl:text>
 				<xsl:if test="@PageBreak = 'true'">; page-break-after: always</xsl:if>
 			</xsl:attribute>
-			<xsl:variable name="caption" select="ui:row[1][../@TableType = 'Explicit']/@Title | ui:row[@Title and ui:cell][../@TableType = 'Summary'][1]/@Title"/>
+			<xsl:variable name="caption" select="ui:row[1][../@TableType = 1]/@Title | ui:row[@Title and ui:cell][../@TableType = 2][1]/@Title"/>
 			<xsl:if test="$caption"><caption><xsl:value-of select="$caption"/></caption></xsl:if>
 			<xsl:apply-templates select="ui:row"/>
 		</table>
 	</xsl:template>
 
 	<xsl:template match="ui:row">
-		<xsl:if test="../@TableType = 'Explicit' and @Title and preceding-sibling::ui:row and not(@Title = preceding-sibling::ui:row[1]/@Title)">
+		<xsl:if test="../@TableType = 1 and @Title and preceding-sibling::ui:row and not(@Title = preceding-sibling::ui:row[1]/@Title)">
 			<tr><td class="caption" colspan="{count(ui:cell[not(@ColSpan &gt; 1)]) + sum(ui:cell[@ColSpan &gt; 1]/@ColSpan)}"><xsl:value-of select="@Title"/></td></tr>
 		</xsl:if>
 		<tr>
 			<xsl:choose>
-				<xsl:when test="../@TableType = 'Summary' and not(preceding-sibling::ui:row) and ui:cell">
+				<xsl:when test="../@TableType = 2 and not(preceding-sibling::ui:row) and ui:cell">
 					<xsl:for-each select="ui:cell"><th><xsl:value-of select="@Title"/><xsl:if test="not(string(@Title))">&#160;</xsl:if></th></xsl:for-each>
 				</xsl:when>
 				<xsl:when test="ui:cell"><xsl:apply-templates select="ui:cell"/></xsl:when>
@@ -78,10 +79,10 @@ table.Explicit input[type=text] { width: 95%; }
 			<xsl:if test="@Width &gt; 0 and ../../@Width &gt; 0">
 				<xsl:attribute name="style">width:<xsl:value-of select="floor(@Width * 100 div ../../@Width)"/>%</xsl:attribute>
 			</xsl:if>
-			<xsl:if test="contains(@HorizontalBorder, 'Top') or contains(@HorizontalBorder, 'Bottom')">
+			<xsl:if test="@HorizontalBorder &gt; 0">
 				<xsl:attribute name="class">
-					<xsl:if test="contains(@HorizontalBorder, 'Top')">bt </xsl:if>
-					<xsl:if test="contains(@HorizontalBorder, 'Bottom')">bb</xsl:if>
+					<xsl:if test="@HorizontalBorder mod 2 = 1">bt </xsl:if>
+					<xsl:if test="@HorizontalBorder &gt;= 2">bb</xsl:if>
 				</xsl:attribute>
 			</xsl:if>
 			<xsl:choose>
@@ -90,7 +91,7 @@ table.Explicit input[type=text] { width: 95%; }
 					<xsl:if test="@Title">
 						<span class="title">
 							<xsl:choose>
-								<xsl:when test="../../@TableType = 'Explicit' and $hyphenation-mode != 'None'"><xsl:value-of select="smcl:Hyphenate(string(@Title))"/></xsl:when>
+								<xsl:when test="../../@TableType = 1 and $hyphenation-mode != 'None'"><xsl:value-of select="smcl:Hyphenate(string(@Title))"/></xsl:when>
 								<xsl:otherwise><xsl:value-of select="@Title"/></xsl:otherwise>
 							</xsl:choose>
 						</span>
