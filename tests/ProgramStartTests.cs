@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -33,6 +34,26 @@ namespace SMCLForms.Tests
 				Assert.True(form.docLayout.visiblePanel.Visible);
 			}
 			File.Delete(file);
+		}
+
+		[Fact]
+		public void NewDocumentDialogPicksATemplateForTheMainWindow()
+		{
+			using (Form1 form = new Form1())
+			using (frmNewDocument dialog = new frmNewDocument())
+			{
+				form.Show();
+				dialog.Show(form);
+				ListBox list = (ListBox)dialog.Controls[0];
+				Assert.True(list.Items.Contains("ANKETA_1"), Application.StartupPath + " " + Environment.CurrentDirectory + " " + list.Items.Count);
+				list.SelectedItem = "ANKETA_1";
+				((Button)dialog.AcceptButton).PerformClick();
+				Assert.Equal(DialogResult.OK, dialog.DialogResult);
+
+				form.BuildLayout(form.strNewDocTemplateName);
+				Assert.Equal("Электронная Анкета Пример: Анкета", form.Text);
+				Assert.True(form.docLayout.visiblePanel.Controls.Count > 0);
+			}
 		}
 	}
 }
