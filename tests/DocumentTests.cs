@@ -90,5 +90,102 @@ namespace SMCLForms.Tests
 			foreach (SmclNode n in new SmclNode[] { Field(doc, "LASTNAME"), doc })
 				Assert.False(n.CardinalityEnforcer.CanDuplicate || n.CardinalityEnforcer.CanDelete);
 		}
+			[Fact]
+		public void NewDocumentTakesValuesAndReportsAnEmptyRequiredField()
+		{
+			SmclDocument doc = new SmclDocument(Anketa());
+			Assert.NotEqual(Guid.Empty, doc.Guid);
+			Assert.Equal(1L, Field(doc, "SEX").Value);
+			Field(doc, "SEX").Value = 2;
+			Assert.Equal("женский", Field(doc, "SEX").Text);
+			Assert.Equal("value not in voc", Assert.Throws<SmclException>(() => Field(doc, "SEX").Value = 5).ResName);
+			SmclException e = Assert.Throws<SmclException>(() => doc.AssertValid());
+			Assert.Equal("required simple element empty", e.ResName);
+			Assert.Contains("LASTNAME", e.Message);
+		}
+
+		static void Fill(SmclNode node, params object[] pathValues)
+		{
+			for (int i = 0; i < pathValues.Length; i += 2)
+				Field(node, (string)pathValues[i]).Value = (IComparable)pathValues[i + 1];
+		}
+
+		[Fact]
+		public void SavedDocumentLoadsBack()
+		{
+			SmclDocument doc = new SmclDocument(Anketa());
+			doc.Title = "Анкета Иванова";
+			Fill(doc, "LASTNAME", "Иванов", "FIRSTNAME", "Иван", "BIRTHDATE", new DateTime(1980, 5, 17), "SEX", 1L,
+				"IDDOC.KIND", 2L, "ADDRESS.POSTCODE", "123456", "ADDRESS.CITY", "Москва", "ADDRESS.STREET", "Тверская, 1",
+				"ADDRESS.SAMEREG", false, "WORK.ORG", "НИИ", "WORK.YEARFROM", 2001L, "WORKTOTAL.TOTAL", 12.5m,
+				"SALARY", 50000.25m, "FILLDATE", new DateTime(2024, 2, 1));
+			Field(doc, "IDDOC.FOREIGN").Value = "1234567890";
+			SmclArray children = (SmclArray)new SmclPath("CHILD").Evaluate(doc);
+			children.Children[0].CardinalityEnforcer.Duplicate(2);
+			for (int i = 0; i < 3; i++)
+				Fill(children.Children[i], "LASTNAME", "Child" + i, "FIRSTNAME", "N", "BIRTHDATE", new DateTime(2010 + i, 1, 1), "SEX", 2L);
+			children.Children[1].CardinalityEnforcer.Delete();
+
+			string dir = TempDir(), file = Path.Combine(dir, "a.smc");
+			doc.Save(file);
+			SmclDocument loaded = SmclDocument.Load(Env("Samples"), file);
+			Assert.Equal(doc.Guid, loaded.Guid);
+			Assert.Equal("Анкета Иванова", loaded.Title);
+			Assert.Equal(doc.OuterXml, loaded.OuterXml);
+			Assert.Equal(new DateTime(1980, 5, 17), Field(loaded, "BIRTHDATE").Value);
+			Assert.Equal(12.5m, Field(loaded, "WORKTOTAL.TOTAL").Value);
+			Assert.Equal(false, Field(loaded, "ADDRESS.SAMEREG").Value);
+			Assert.Equal("1234567890", Field(loaded, "IDDOC.FOREIGN").Value);
+			Assert.Equal("Иванов", Field(loaded, "SIGNER").Value);
+			SmclArray loadedChildren = (SmclArray)new SmclPath("CHILD").Evaluate(loaded);
+			Assert.Equal(2, loadedChildren.Children.Count);
+			Assert.Equal("Child2", Field(loadedChildren.Children[1], "LASTNAME").Value);
+
+			// a document element the form does not know, and a field given twice
+			string text = File.ReadAllText(file);
+			foreach (string[] c in new[] { new[] { "<SALARY>", "<BOGUS>1</BOGUS><SALARY>", "unknown element in doc" },
+				new[] { "<SALARY>", "<SALARY>1.0</SALARY><SALARY>", "non-repeatable element repeated" } })
+			{
+				File.WriteAllText(file, text.Replace(c[0], c[1]));
+				Assert.Equal(c[2], Assert.Throws<SmclException>(() => SmclDocument.Load(Env("Samples"), file)).ResName);
+			}
+			Directory.Delete(dir, true);
+		}
+
+		[Fact]
+		public void BundleReadsFindsSavesAndTransforms()
+		{
+			SmclEnv env = Env("Samples");
+			SmclBundle bundle = new SmclBundle();
+			bundle.Env = env;
+			SmclDocument[] docs = { new SmclDocument(Anketa()), new SmclDocument(Anketa()) };
+			Field(docs[0], "LASTNAME").Value = "Ivanov";
+			Field(docs[1], "LASTNAME").Value = "Petrov";
+			foreach (SmclDocument d in docs)
+				bundle.Add(d);
+			MemoryStream saved = new MemoryStream(bundle.Save(false));
+
+			SmclBundle read = new SmclBundle(env, new XmlTextReader(new StreamReader(saved, env.Encoding)));
+			Assert.Equal(2, read.Documents.Count);
+			Assert.Equal("Petrov", Field(read[docs[1].Guid], "LASTNAME").Value);
+			Assert.Same(read, read[docs[0].Guid].Bundle);
+			string again = Encoding.UTF8.GetString(read.Save(false));
+			Assert.Contains(docs[0].Guid.ToString(), again);
+			Assert.Contains(docs[1].Guid.ToString(), again);
+
+			// the caller's stylesheet titles every document with its parameter
+			string dir = TempDir(), xslt = Path.Combine(dir, "title.xslt");
+			File.WriteAllText(xslt, "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>" +
+				"<xsl:param name='title'/><xsl:template match='@TITLE'><xsl:attribute name='TITLE'><xsl:value-of select='$title'/></xsl:attribute></xsl:template>" +
+				"<xsl:template match='@*|node()'><xsl:copy><xsl:apply-templates select='@*|node()'/></xsl:copy></xsl:template></xsl:stylesheet>");
+			SmclBundleXsltTransform transform = new SmclBundleXsltTransform(new Uri(xslt));
+			transform["title"] = "Copy";
+			SmclBundleTransform.Result result = read.Transform(transform);
+			Assert.Equal("Copy", result.Bundle[docs[1].Guid].Title);
+			Assert.Equal("Ivanov", Field(result.Bundle[docs[0].Guid], "LASTNAME").Value);
+			Assert.Contains("TITLE=\"Copy\"", new StreamReader(result.GetStream()).ReadToEnd());
+			Assert.Contains("Petrov", result.GetTextReader().ReadToEnd());
+			Directory.Delete(dir, true);
+		}
 	}
 }

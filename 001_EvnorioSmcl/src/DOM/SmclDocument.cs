@@ -316,7 +316,7 @@ namespace Evnorio.Smcl.DOM
 							reader.ReadStartElement("document", "urn:schemas-evnorio-ru:smcl-envelope");
 							reader.ReadStartElement("content", "urn:schemas-evnorio-ru:smcl-envelope");
 							string outerXml = reader.ReadOuterXml();
-							reader.Skip();
+							reader.ReadEndElement();
 							while (reader.IsStartElement() && reader.LocalName == "signed")
 							{
 								try
@@ -334,6 +334,7 @@ namespace Evnorio.Smcl.DOM
 										throw;
 								}
 							}
+							reader.ReadEndElement();
 							// unwrap and continue processing envelope contents
 							reader = new System.Xml.XmlTextReader(new System.IO.StringReader(outerXml));
 							break;
