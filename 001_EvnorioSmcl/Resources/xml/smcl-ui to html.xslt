@@ -1,6 +1,8 @@
 ﻿<?xml version="1.0" encoding="utf-8"?>
 <!-- SMCL layout XML to one HTML page (resource res://xml/smcl-ui to html.xslt). The output goes to an
-     XmlTextWriter, so xsl:output is ignored and no element that HTML cannot close itself is left empty. -->
+     XmlTextWriter, so xsl:output is ignored and no element that HTML cannot close itself is left empty.
+     Enum attributes come as numbers (TableType 0 Layout, 1 Explicit, 2 Summary; HorizontalBorder flags
+     1 Top, 2 Bottom) or as names. -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform" xmlns:ui="urn:schemas-evnorio-ru:smcl-ui-layout" xmlns:smcl="urn:schemas-evnorio-ru:smcl-normalized" exclude-result-prefixes="ui smcl">
 	<xsl:param name="table-layout" select="'fixed'"/>
 	<xsl:param name="css-style"/>
@@ -26,45 +28,60 @@ div.caption, caption, td.caption { font-weight: bold; margin: 0.4em 0; text-alig
 span.title { margin-right: 0.5em; }
 span.value { text-decoration: underline; }
 table.Explicit input[type=text] { width: 95%; }
-				</style>
+</style>
 			</head>
 			<body><xsl:apply-templates select="ui:layout"/></body>
 		</html>
 	</xsl:template>
 
+	<xsl:template match="ui:table" mode="type">
+		<xsl:choose>
+			<xsl:when test="@TableType = 1 or @TableType = 'Explicit'">Explicit</xsl:when>
+			<xsl:when test="@TableType = 2 or @TableType = 'Summary'">Summary</xsl:when>
+			<xsl:otherwise>Layout</xsl:otherwise>
+		</xsl:choose>
+	</xsl:template>
+
 	<xsl:template match="ui:layout">
 		<div class="layout">
-			<xsl:if test="@Title"><div class="caption"><xsl:value-of select="@Title"/></div></xsl:if>
+			<xsl:if test="@Title != ''"><div class="caption"><xsl:value-of select="@Title"/></div></xsl:if>
 			<xsl:apply-templates select="ui:table"/>
-			<xsl:if test="not(@Title or ui:table)">&#160;</xsl:if>
+			<xsl:if test="not(@Title != '' or ui:table)">&#160;</xsl:if>
 		</div>
 	</xsl:template>
 
 	<xsl:template match="ui:table">
-		<table class="smcl {@TableType}">
+		<xsl:variable name="type"><xsl:apply-templates select="." mode="type"/></xsl:variable>
+		<table class="smcl {$type}">
 			<xsl:attribute name="style">
 				<xsl:text>width:</xsl:text>
 				<xsl:choose><xsl:when test="@Width &gt; 0"><xsl:value-of select="@Width"/></xsl:when><xsl:otherwise>100</xsl:otherwise></xsl:choose>
 				<xsl:text>%</xsl:text>
 				<xsl:if test="@PageBreak = 'true'">; page-break-after: always</xsl:if>
 			</xsl:attribute>
-			<xsl:variable name="caption" select="ui:row[1][../@TableType = 'Explicit']/@Title | ui:row[@Title and ui:cell][../@TableType = 'Summary'][1]/@Title"/>
-			<xsl:if test="$caption"><caption><xsl:value-of select="$caption"/></caption></xsl:if>
-			<xsl:apply-templates select="ui:row"/>
+			<xsl:if test="$type = 'Explicit' and ui:row[1]/@Title != ''"><caption><xsl:value-of select="ui:row[1]/@Title"/></caption></xsl:if>
+			<xsl:apply-templates select="ui:row">
+				<xsl:with-param name="type" select="string($type)"/>
+			</xsl:apply-templates>
 		</table>
 	</xsl:template>
 
 	<xsl:template match="ui:row">
-		<xsl:if test="../@TableType = 'Explicit' and @Title and preceding-sibling::ui:row and not(@Title = preceding-sibling::ui:row[1]/@Title)">
+		<xsl:param name="type"/>
+		<xsl:if test="$type = 'Explicit' and @Title != '' and preceding-sibling::ui:row and not(@Title = preceding-sibling::ui:row[1]/@Title)">
 			<tr><td class="caption" colspan="{count(ui:cell[not(@ColSpan &gt; 1)]) + sum(ui:cell[@ColSpan &gt; 1]/@ColSpan)}"><xsl:value-of select="@Title"/></td></tr>
 		</xsl:if>
 		<tr>
 			<xsl:choose>
-				<xsl:when test="../@TableType = 'Summary' and not(preceding-sibling::ui:row) and ui:cell">
-					<xsl:for-each select="ui:cell"><th><xsl:value-of select="@Title"/><xsl:if test="not(string(@Title))">&#160;</xsl:if></th></xsl:for-each>
+				<xsl:when test="$type = 'Summary' and not(preceding-sibling::ui:row) and ui:cell">
+					<xsl:for-each select="ui:cell"><th><xsl:value-of select="@Title"/><xsl:if test="not(@Title != '')">&#160;</xsl:if></th></xsl:for-each>
 				</xsl:when>
-				<xsl:when test="ui:cell"><xsl:apply-templates select="ui:cell"/></xsl:when>
-				<xsl:otherwise><td><xsl:value-of select="@Title"/><xsl:if test="not(string(@Title))">&#160;</xsl:if></td></xsl:otherwise>
+				<xsl:when test="ui:cell">
+					<xsl:apply-templates select="ui:cell">
+						<xsl:with-param name="type" select="$type"/>
+					</xsl:apply-templates>
+				</xsl:when>
+				<xsl:otherwise><td><xsl:value-of select="@Title"/><xsl:if test="not(@Title != '')">&#160;</xsl:if></td></xsl:otherwise>
 			</xsl:choose>
 		</tr>
 		<xsl:if test="@PaddingBottom &gt; 0">
@@ -73,30 +90,33 @@ table.Explicit input[type=text] { width: 95%; }
 	</xsl:template>
 
 	<xsl:template match="ui:cell">
+		<xsl:param name="type"/>
+		<xsl:variable name="top" select="@HorizontalBorder = 1 or @HorizontalBorder = 3 or contains(@HorizontalBorder, 'Top')"/>
+		<xsl:variable name="bottom" select="@HorizontalBorder = 2 or @HorizontalBorder = 3 or contains(@HorizontalBorder, 'Bottom')"/>
 		<td>
 			<xsl:if test="@ColSpan &gt; 1"><xsl:attribute name="colspan"><xsl:value-of select="@ColSpan"/></xsl:attribute></xsl:if>
 			<xsl:if test="@Width &gt; 0 and ../../@Width &gt; 0">
 				<xsl:attribute name="style">width:<xsl:value-of select="floor(@Width * 100 div ../../@Width)"/>%</xsl:attribute>
 			</xsl:if>
-			<xsl:if test="contains(@HorizontalBorder, 'Top') or contains(@HorizontalBorder, 'Bottom')">
+			<xsl:if test="$top or $bottom">
 				<xsl:attribute name="class">
-					<xsl:if test="contains(@HorizontalBorder, 'Top')">bt </xsl:if>
-					<xsl:if test="contains(@HorizontalBorder, 'Bottom')">bb</xsl:if>
+					<xsl:if test="$top">bt </xsl:if>
+					<xsl:if test="$bottom">bb</xsl:if>
 				</xsl:attribute>
 			</xsl:if>
 			<xsl:choose>
 				<xsl:when test="ui:layout"><xsl:apply-templates select="ui:layout"/></xsl:when>
 				<xsl:otherwise>
-					<xsl:if test="@Title">
+					<xsl:if test="@Title != ''">
 						<span class="title">
 							<xsl:choose>
-								<xsl:when test="../../@TableType = 'Explicit' and $hyphenation-mode != 'None'"><xsl:value-of select="smcl:Hyphenate(string(@Title))"/></xsl:when>
+								<xsl:when test="$type = 'Explicit' and $hyphenation-mode != 'None'"><xsl:value-of select="smcl:Hyphenate(string(@Title))"/></xsl:when>
 								<xsl:otherwise><xsl:value-of select="@Title"/></xsl:otherwise>
 							</xsl:choose>
 						</span>
 					</xsl:if>
 					<xsl:if test="@ValueClsType"><xsl:call-template name="value"/></xsl:if>
-					<xsl:if test="not(@Title or @ValueClsType)">&#160;</xsl:if>
+					<xsl:if test="not(@Title != '' or @ValueClsType)">&#160;</xsl:if>
 				</xsl:otherwise>
 			</xsl:choose>
 		</td>
