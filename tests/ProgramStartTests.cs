@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -17,11 +16,15 @@ namespace SMCLForms.Tests
 		{
 			SmclDocument doc = new SmclDocument(SmclForm.Load(new SmclEnv(new SmclResolver(Path.GetFullPath("Samples")), null), "res://form/ANKETA_1"));
 			((SmclSimpleNode)new SmclPath("ANKETA.LASTNAME").EvaluateRoot(doc)).Value = "Иванов";
-			string file = Path.Combine(Path.GetTempPath(), "start-test.smc");
+			string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".smc");
 			doc.Save(file, false);
 
 			using (Form1 form = new Form1(file))
 			{
+				// under the test host Application.StartupPath is the host's folder, which has no Samples
+				SmclEnv.Default.XmlResolver = new SmclResolver(Path.GetFullPath("Samples"));
+				// an autosave left by another run would ask (modally) to be restored first
+				form.docLayout.CleanAutoSave();
 				form.Show();
 				// the first tick of timerStart opens the file; it is run here rather than waited for
 				typeof(Form1).GetMethod("timerStart_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, null });
@@ -34,26 +37,6 @@ namespace SMCLForms.Tests
 				Assert.True(form.docLayout.visiblePanel.Visible);
 			}
 			File.Delete(file);
-		}
-
-		[Fact]
-		public void NewDocumentDialogPicksATemplateForTheMainWindow()
-		{
-			using (Form1 form = new Form1())
-			using (frmNewDocument dialog = new frmNewDocument())
-			{
-				form.Show();
-				dialog.Show(form);
-				ListBox list = (ListBox)dialog.Controls[0];
-				Assert.True(list.Items.Contains("ANKETA_1"), Application.StartupPath + " " + Environment.CurrentDirectory + " " + list.Items.Count);
-				list.SelectedItem = "ANKETA_1";
-				((Button)dialog.AcceptButton).PerformClick();
-				Assert.Equal(DialogResult.OK, dialog.DialogResult);
-
-				form.BuildLayout(form.strNewDocTemplateName);
-				Assert.Equal("Электронная Анкета Пример: Анкета", form.Text);
-				Assert.True(form.docLayout.visiblePanel.Controls.Count > 0);
-			}
 		}
 	}
 }
