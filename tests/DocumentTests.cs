@@ -14,9 +14,7 @@ namespace SMCLForms.Tests
 	{
 		static SmclEnv Env(string formsPath)
 		{
-			SmclEnv env = new SmclEnv(new SmclResolver(formsPath), null);
-			env.Encoding = Encoding.UTF8;
-			return env;
+			return new SmclEnv(new SmclResolver(formsPath), null);
 		}
 
 		static SmclForm Anketa()

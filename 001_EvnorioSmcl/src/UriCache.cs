@@ -56,7 +56,7 @@ namespace Evnorio.Smcl {
 			// Every registry subkey is materialised into the memory cache before enumerating, so
 			// enumeration also covers entries from earlier sessions.
 			foreach(string objUri in _CacheIndex.GetSubKeyNames()) {
-				CreateUriEntryObject(objUri);
+				CreateUriEntryObject(Uri.UnescapeDataString(objUri));
 			}
 			return _Entries.Values.GetEnumerator();
 		}
@@ -74,7 +74,7 @@ namespace Evnorio.Smcl {
 			if(_Entries[objUri] == null) {
 				// A new entry validates itself on construction and may invalidate persisted
 				// registry state.
-				_Entries[objUri] = new UriCacheEntry(this, new Uri(objUri), _CacheIndex.CreateSubKey(objUri));
+				_Entries[objUri] = new UriCacheEntry(this, new Uri(objUri), _CacheIndex.CreateSubKey(Uri.EscapeDataString(objUri)));
 			}
 		}
 		#endregion
