@@ -9,11 +9,11 @@ namespace SMCLForms.Tests
 	/// Answers the modal dialogs a job shows, so that no test waits on one. While it lives, a Windows Forms
 	/// timer (it also ticks inside a modal loop) finds the topmost open modal form and answers it with the next
 	/// answer: a button's text ("Yes", "No", "Cancel", "OK"; under Mono a MessageBox is a form with such
-	/// buttons) presses that button; any other text is a file name, typed into the file dialog's name box
-	/// and accepted, as a user does. Each dialog answered is recorded in Seen as "title|text", the text being a
-	/// MessageBox's message or the items of a list box. Once the answers run out, a dialog is cancelled
-	/// (Cancel, else No, else OK, else closed) and recorded all the same, so an unexpected dialog shows in
-	/// Seen instead of blocking the test.
+	/// buttons) presses that button; an item of a list box in the dialog (a font size) is picked and accepted;
+	/// any other text is a file name, typed into the file dialog's name box and accepted, as a user does.
+	/// Each dialog answered is recorded in Seen as "title|text", the text being a MessageBox's message or the
+	/// items of a list box. Once the answers run out, a dialog is cancelled (Cancel, else No, else OK, else
+	/// closed) and recorded all the same, so an unexpected dialog shows in Seen instead of blocking the test.
 	/// Use: using (DialogDriver d = new DialogDriver("OK", "/tmp/a.smc")) { menu.PerformClick(); } then check d.Seen.
 	/// </summary>
 	public sealed class DialogDriver : IDisposable
@@ -60,6 +60,13 @@ namespace SMCLForms.Tests
 					if (c is ComboBox && ((ComboBox)c).DropDownStyle == ComboBoxStyle.DropDown)
 					{
 						c.Text = answer;
+						dialog.AcceptButton.PerformClick();
+						return;
+					}
+					else if (c is ListBox && ((ListBox)c).Items.Contains(answer))
+					{
+						// an item of a list (the font dialog's sizes) is picked, then accepted
+						((ListBox)c).SelectedItem = answer;
 						dialog.AcceptButton.PerformClick();
 						return;
 					}

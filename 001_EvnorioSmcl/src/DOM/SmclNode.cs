@@ -144,14 +144,12 @@ namespace Evnorio.Smcl.DOM
 				get { return Parent != null && Count > Math.Max(1, _Node.NodeType.XsdDef.MinOccurs); }
 			}
 
-			/// <summary>Inserts fresh nodes right after this one.</summary>
+			/// <summary>Inserts fresh nodes right after this one, raising one ChildrenChange for all of them.</summary>
 			public void Duplicate(int delta)
 			{
 				if (!CanDuplicate || Count + delta > Max)
 					throw new SmclException("cardinality violated", _Node, delta);
-				SmclNode after = _Node;
-				for (int i = 0; i < delta; i++)
-					after = Parent.AddChildNode(after, _Node.NodeType);
+				Parent.AddChildNode(_Node, _Node.NodeType, delta);
 			}
 
 			public void Delete()

@@ -35,12 +35,14 @@ namespace Evnorio.Smcl.DOM
 			SetChildren(c);
 		}
 
-		/// <summary>Creates a node of <paramref name="nodeType"/> and inserts it after <paramref name="after"/> (null: at the end).</summary>
-		protected internal SmclNode AddChildNode(SmclNode after, SmclNodeType nodeType)
+		/// <summary>Creates <paramref name="count"/> nodes of <paramref name="nodeType"/> and inserts them after <paramref name="after"/> (null: at the end) in one change. Returns the last.</summary>
+		protected internal SmclNode AddChildNode(SmclNode after, SmclNodeType nodeType, int count = 1)
 		{
-			SmclNode n = CreateNodeObject(nodeType);
+			SmclNode[] n = new SmclNode[count];
+			for (int i = 0; i < count; i++)
+				n[i] = CreateNodeObject(nodeType);
 			Children.InsertAfter(after, n);
-			return n;
+			return n[count - 1];
 		}
 	}
 }

@@ -769,6 +769,7 @@ namespace SMCLForms
       this.menuPrevError.Enabled = false;
       this.menuPrevError.Index = 2;
       this.menuPrevError.Text = "Пркдыдущая ошибка";
+      this.menuPrevError.Click += new System.EventHandler(this.menuPrevError_Click);
       // 
       // menuView
       // 
@@ -1548,8 +1549,9 @@ namespace SMCLForms
     public void ShowErrorList()
     {
       UpdateErrorList();
-      // The error pane opens to 64 px only when it is collapsed and has items.
-      if (listViewErrors.Items.Count > 0 && listViewErrors.Height == 0)
+      // The error pane opens to 64 px only when it is collapsed and has items. A docked list
+      // set to height 0 reads back 1 under Mono, so both count as collapsed.
+      if (listViewErrors.Items.Count > 0 && listViewErrors.Height <= 1)
         listViewErrors.Height = 64;
     }
 
@@ -1990,7 +1992,7 @@ namespace SMCLForms
       {
         bResult = false;
         listViewErrors.TabStop = true;
-        if (listViewErrors.Height == 0)
+        if (listViewErrors.Height <= 1)
           listViewErrors.Height = listViewErrors.Font.Height * 4;
         FillErrorListView(errChecker);
 
@@ -2557,6 +2559,11 @@ namespace SMCLForms
     private void menuNextError_Click(object sender, System.EventArgs e)
     {
       GoToNextError();
+    }
+
+    private void menuPrevError_Click(object sender, System.EventArgs e)
+    {
+      GoToPrevError();
     }
 
     private void menuDelete_Click(object sender, System.EventArgs e)

@@ -131,7 +131,8 @@ namespace SMCLForms.Errors
             foreach (SmclTable frmTable in subform.Tables)
                 if (frmTable.TableType.ToString() != "Summary")
                     errCounter += CheckTable(frmTable, navNode.Anchor);
-                else if (((SmclNodeType)frmTable.Rows[0].DataSource.NodeType).TypeName == "ARRAY")
+                // the last row is a data row; the first is the heading row of a summary with columns
+                else if (((SmclNodeType)frmTable.Rows[frmTable.Rows.Length - 1].DataSource.NodeType).TypeName == "ARRAY")
                     flag = true; //Если это хидер кратной формы, то детий не проверяем
 
             // Children are checked only when no Summary table is backed by an ARRAY row; otherwise

@@ -467,7 +467,8 @@ bool bValidateOnNavigate = _ownerPanel._formMain.docLayout.bValidateOnNavigate;
 				} else if (objControl is Evnorio.Smcl.GUI.Controls.StringControl) {
 					StringControl ctrl = (StringControl)(objControl);
 					try {
-						smclSimpleNode.Value =ctrl.Text;
+						// The control pads every box with spaces; a blank field is empty, not spaces.
+						smclSimpleNode.Value =(ctrl.Text.Trim() == "") ? null : ctrl.Text;
 						ctrl.MarkAsValid();
 						return CheckFillability(bRaiseErrors);
 					} catch(Exception) { 
@@ -1055,12 +1056,12 @@ if (iLength==0) {iLength=20;}
 			ustr.MaxVal = double.MaxValue;
 			ustr.MinVal = double.MinValue;
 			string strTT = "";
-			// MAXVAL and MINVAL that do not parse throw a format error here, during cell
-			// construction.
-			if (max != null && max != "") {ustr.MaxVal = System.Convert.ToDouble(max);
+			// MAXVAL and MINVAL are template (XSD) numbers with a point, read whatever the culture;
+			// ones that do not parse throw a format error here, during cell construction.
+			if (max != null && max != "") {ustr.MaxVal = System.Convert.ToDouble(max, System.Globalization.CultureInfo.InvariantCulture);
 				strTT = "max=" + max; 
 			}
-			if (min != null && min != "") {ustr.MinVal = System.Convert.ToDouble(min); 
+			if (min != null && min != "") {ustr.MinVal = System.Convert.ToDouble(min, System.Globalization.CultureInfo.InvariantCulture); 
 				if (strTT == "") { strTT = "min=" + min; } else { strTT += ", min=" + min;}
 			}
 			if (strTT != "") { _ownerPanel._formMain.SetToolTip(ustr, strTT); }
