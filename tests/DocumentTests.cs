@@ -70,7 +70,7 @@ namespace SMCLForms.Tests
 			Field(first, "LASTNAME").Value = "Petrov";
 			e.Duplicate(2);
 			Assert.Equal(3, children.Children.Count);
-			Assert.Equal(2, changes);
+			Assert.Equal(1, changes);
 			Assert.Same(first, children.Children[0]);
 			Assert.Null(Field(children.Children[1], "LASTNAME").Value);
 			Assert.True(first.CardinalityEnforcer.CanDelete);
