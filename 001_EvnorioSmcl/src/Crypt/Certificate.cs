@@ -34,7 +34,6 @@ namespace Evnorio.Crypt
 		public static Certificate[] VerifyXmlSignature(XmlTextReader r, string signedXml)
 		{
 			var signed = new XmlDocument();
-			signed.PreserveWhitespace = true;
 			signed.LoadXml(r.ReadOuterXml());
 			var sig = signed.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl);
 			var sx = new SignedXml(LoadContent(signedXml));
