@@ -11,7 +11,7 @@ namespace SMCLForms.Tests
 	/// answer: a button's text ("Yes", "No", "Cancel", "OK"; under Mono a MessageBox is a form with such
 	/// buttons) presses that button; any other text is a file name, typed into the file dialog's name box
 	/// and accepted, as a user does. Each dialog answered is recorded in Seen as "title|text", the text being a
-	/// MessageBox's message or the items of a list box. Once the answers run out, a dialog is cancelled
+	/// MessageBox's message, the labels of the program's own dialogs or the items of a list box. Once the answers run out, a dialog is cancelled
 	/// (Cancel, else No, else OK, else closed) and recorded all the same, so an unexpected dialog shows in
 	/// Seen instead of blocking the test.
 	/// Use: using (DialogDriver d = new DialogDriver("OK", "/tmp/a.smc")) { menu.PerformClick(); } then check d.Seen.
@@ -20,6 +20,7 @@ namespace SMCLForms.Tests
 	{
 		public readonly List<string> Seen = new List<string>();
 		readonly Queue<string> answers;
+		readonly List<Form> answered = new List<Form>();
 		readonly Timer timer = new Timer();
 
 		public DialogDriver(params string[] answers)
@@ -33,16 +34,21 @@ namespace SMCLForms.Tests
 		void Answer()
 		{
 			Form dialog = null;
-			// a dialog already answered keeps its DialogResult until it is shown again
+			// a dialog answered stays visible until its loop ends; under Mono a file dialog shown again
+			// keeps its last DialogResult, so answered dialogs are remembered while they are visible
+			answered.RemoveAll(f => !f.Visible);
 			foreach (Form f in Application.OpenForms)
-				if (f.Modal && f.Visible && f.DialogResult == DialogResult.None)
+				if (f.Modal && f.Visible && !answered.Contains(f))
 					dialog = f;
 			if (dialog == null)
 				return;
+			answered.Add(dialog);
 			FieldInfo message = dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
 			string text = message != null ? (string)message.GetValue(dialog) : "";
 			foreach (Control c in dialog.Controls)
-				if (c is ListBox)
+				if (c is Label && dialog.GetType().Assembly != typeof(Form).Assembly)
+					text += (text == "" ? "" : ",") + c.Text;
+				else if (c is ListBox)
 					foreach (object item in ((ListBox)c).Items)
 						text += (text == "" ? "" : ",") + item;
 			Seen.Add(dialog.Text + "|" + text);

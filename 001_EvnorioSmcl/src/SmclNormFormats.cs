@@ -71,6 +71,9 @@ namespace Evnorio.Smcl
 			// exponent and always shows at least one fractional digit, so 5 becomes "5.0".
 			if(v is decimal) return ((decimal)v).ToString(NonExponentialDecimal, NumberFormatInfo.InvariantInfo);
 
+			// Enums are written by name: Mono's binder would match an enum to the integer overload.
+			if (v is Enum) return v.ToString();
+
 			// XmlConvert.ToString overloads are matched on the exact runtime type. A null v throws
 			// here.
 			MethodInfo convertToString = typeof(XmlConvert).GetMethod("ToString", new Type[]{v.GetType()});

@@ -56,7 +56,7 @@ namespace Evnorio.Smcl {
 			// Every registry subkey is materialised into the memory cache before enumerating, so
 			// enumeration also covers entries from earlier sessions.
 			foreach(string objUri in _CacheIndex.GetSubKeyNames()) {
-				CreateUriEntryObject(objUri);
+				CreateUriEntryObject(Uri.UnescapeDataString(objUri));
 			}
 			return _Entries.Values.GetEnumerator();
 		}
@@ -73,8 +73,8 @@ namespace Evnorio.Smcl {
 		private void CreateUriEntryObject(string objUri) {
 			if(_Entries[objUri] == null) {
 				// A new entry validates itself on construction and may invalidate persisted
-				// registry state.
-				_Entries[objUri] = new UriCacheEntry(this, new Uri(objUri), _CacheIndex.CreateSubKey(objUri));
+				// registry state. The key name is the escaped URI: Mono's registry splits names at '/'.
+				_Entries[objUri] = new UriCacheEntry(this, new Uri(objUri), _CacheIndex.CreateSubKey(Uri.EscapeDataString(objUri)));
 			}
 		}
 		#endregion

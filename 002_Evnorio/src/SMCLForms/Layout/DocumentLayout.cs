@@ -551,11 +551,14 @@ namespace SMCLForms.Layout
 
       
         /// <summary>
-        /// Enables debug dumps into a DebugOutput folder next to the executable; if the folder
-        /// cannot be created, debug output keeps its previous state.
+        /// With the debug output setting on, enables debug dumps into a DebugOutput folder next to
+        /// the executable; with it off, or if the folder cannot be created, debug output is off.
         /// </summary>
         private void SetDebugMode()
         {
+            DebugOutput.Enabled = false;
+            if (!_formMain.isDebugOutputOn())
+                return;
             String workingDir = System.IO.Path.Combine(Application.StartupPath, "DebugOutput");
 
 
@@ -780,6 +783,7 @@ namespace SMCLForms.Layout
         public void ClearFormCache()
         {
             Evnorio.Smcl.SmclEnv.Default.XmlResolver.UriCache.Clear();
+            SmclForm.ObjectCache.Clear();
         }
 
         /// <summary>
