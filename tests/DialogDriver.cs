@@ -11,9 +11,9 @@ namespace SMCLForms.Tests
 	/// answer: a button's text ("Yes", "No", "Cancel", "OK"; under Mono a MessageBox is a form with such
 	/// buttons) presses that button; any other text is a file name, typed into the file dialog's name box
 	/// and accepted, as a user does. Each dialog answered is recorded in Seen as "title|text", the text being a
-	/// MessageBox's message, the labels of the program's own dialogs or the items of a list box. Once the answers run out, a dialog is cancelled
-	/// (Cancel, else No, else OK, else closed) and recorded all the same, so an unexpected dialog shows in
-	/// Seen instead of blocking the test.
+	/// MessageBox's message, the labels of the program's own dialogs or the items of a list box. Once the
+	/// answers run out, a dialog is cancelled (Cancel, else No, else OK, else closed) and recorded all the
+	/// same, so an unexpected dialog shows in Seen instead of blocking the test.
 	/// Use: using (DialogDriver d = new DialogDriver("OK", "/tmp/a.smc")) { menu.PerformClick(); } then check d.Seen.
 	/// </summary>
 	public sealed class DialogDriver : IDisposable

@@ -217,7 +217,7 @@ namespace SMCLForms.Tests
 				}
 			};
 			openAndNew();
-			Assert.False(Directory.Exists(dir) && Directory.GetFiles(dir).Length > 0);
+			Assert.False(Directory.Exists(dir));
 
 			Click("menuDebugOut");
 			try
@@ -230,7 +230,9 @@ namespace SMCLForms.Tests
 			finally
 			{
 				Click("menuDebugOut");
-				Directory.Delete(dir, true);
+				Evnorio.Smcl.Debug.DebugOutput.Enabled = false;  // as the next New or Open would set it
+				if (Directory.Exists(dir))
+					Directory.Delete(dir, true);
 			}
 		}
 
@@ -252,9 +254,9 @@ namespace SMCLForms.Tests
 			// the README's viewer script, with a stand-in for xchm that notes the file it is given
 			string bin = Path.Combine(Path.GetTempPath(), "help-" + mark), seen = Path.Combine(bin, "seen");
 			Directory.CreateDirectory(bin);
-			File.WriteAllText(Path.Combine(bin, "xchm"), "#!/bin/sh\necho \"$1\" > " + seen + "\n");
+			File.WriteAllText(Path.Combine(bin, "xchm"), "#!/bin/sh\necho \"$1\" > " + seen + ".t && mv " + seen + ".t " + seen + "\n");
 			Process.Start("chmod", "+x " + Path.Combine(bin, "xchm")).WaitForExit();
-			string path = Environment.GetEnvironmentVariable("PATH");
+			string path = Environment.GetEnvironmentVariable("PATH"), viewer = Environment.GetEnvironmentVariable("MONO_HELP_VIEWER");
 			Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
 			Environment.SetEnvironmentVariable("MONO_HELP_VIEWER", Path.GetFullPath("../../../../stubs/chm-viewer"));
 			try
@@ -267,7 +269,7 @@ namespace SMCLForms.Tests
 			finally
 			{
 				Environment.SetEnvironmentVariable("PATH", path);
-				Environment.SetEnvironmentVariable("MONO_HELP_VIEWER", null);
+				Environment.SetEnvironmentVariable("MONO_HELP_VIEWER", viewer);
 				Directory.Delete(bin, true);
 			}
 			// the help file the build puts beside the program (here the test output) is a CHM
