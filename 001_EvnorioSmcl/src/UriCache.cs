@@ -73,7 +73,7 @@ namespace Evnorio.Smcl {
 		private void CreateUriEntryObject(string objUri) {
 			if(_Entries[objUri] == null) {
 				// A new entry validates itself on construction and may invalidate persisted
-				// registry state.
+				// registry state. The key name is the escaped URI: Mono's registry splits names at '/'.
 				_Entries[objUri] = new UriCacheEntry(this, new Uri(objUri), _CacheIndex.CreateSubKey(Uri.EscapeDataString(objUri)));
 			}
 		}
