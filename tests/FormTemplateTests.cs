@@ -99,6 +99,7 @@ namespace SMCLForms.Tests
 		public void TemplateComesBackFromTheFormCacheAndIsRebuiltAfterClear()
 		{
 			SmclEnv env = Env("Samples", null);
+			SmclForm.ObjectCache.Clear();   // other tests may have loaded the form already
 			SmclForm.Load(env, Uri);
 			UriCache cache = env.XmlResolver.UriCache;
 			Uri norm = new Uri(Uri + "#norm"), xsd = new Uri(Uri + "#xsd");

@@ -1520,10 +1520,13 @@ namespace SMCLForms
 
       if (saveCurrentData(ref dialogResult))
       {
-        // Exit goes ahead only if saveCurrentData succeeded and was not cancelled.
-        // Application.Exit still raises Closing, which runs SaveDataBeforeExit.
+        // Exit goes ahead only if saveCurrentData succeeded and was not cancelled. The answer
+        // stands, so Closing (SaveDataBeforeExit) does not ask again after "No".
         if (dialogResult != DialogResult.Cancel)
+        {
+          docLayout.isDataDirty = false;
           Application.Exit();
+        }
       }
     }
 
@@ -2277,7 +2280,7 @@ namespace SMCLForms
     private void ChangeRecentFilesMenu(string strFileName)
     {
       string strLastFile1 = GetRegKey("LastFile1", "");
-      string strLastFile2 = GetRegKey("LastFile1", "");
+      string strLastFile2 = GetRegKey("LastFile2", "");
 
       // A file already in either slot leaves the menu unchanged.
       if (strFileName == strLastFile1 || strFileName == strLastFile2) return;
@@ -2468,7 +2471,9 @@ namespace SMCLForms
           strFilePreffix = Path.GetFileName(strDocumentName);
         else
           strFilePreffix = Path.GetFileName((strDocumentName.Substring(0, i)));
-        docLayout.OpenFileAndBuildLayout(strDocumentName);
+        // A file that does not load leaves editing disabled and stays out of the recent files.
+        if (docLayout.OpenFileAndBuildLayout(strDocumentName) == "")
+          return;
         ChangeRecentFilesMenu(strDocumentName);
 
         this.Text = "Электронная анкета Пример: " + Path.GetFileNameWithoutExtension(strDocumentName);
@@ -3140,7 +3145,7 @@ namespace SMCLForms
       {
         bAutoSave = true;
         rKey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\EVNORIO\\Editor\\1.0");
-        rKey.SetValue("AutoSavetput", bAutoSave.ToString().ToUpper());
+        rKey.SetValue("AutoSave", bAutoSave.ToString().ToUpper());
         rKey.Close();
       }
       menuAutoSave.Checked = bAutoSave;
