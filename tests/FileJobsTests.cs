@@ -25,6 +25,10 @@ namespace SMCLForms.Tests
 		public void Dispose()
 		{
 			Thread.CurrentThread.CurrentCulture = culture;
+			// autosave (on by default) names its copies after the file prefix, here "filejobs" (taken from this
+			// folder's name, before its dash); the program never deletes them
+			foreach (string copy in Directory.GetFiles(Path.GetTempPath(), "filejobsAutoSave?.smcl"))
+				File.Delete(copy);
 			Settings().DeleteValue("AutoSaveFile", false);
 			Directory.Delete(dir, true);
 		}
@@ -225,7 +229,6 @@ namespace SMCLForms.Tests
 				Assert.Equal("Иванов", Node(Doc(form), "LASTNAME").Value);
 				Assert.True(Field<MenuItem>(form, "menuSaveFile").Enabled);
 			}
-			File.Delete(copy);
 		}
 
 		[Fact]
