@@ -30,7 +30,7 @@ namespace SMCLForms.Tests
 		{
 			Thread.CurrentThread.CurrentCulture = new CultureInfo("ru-RU");
 			SmclDocument doc = new SmclDocument(SmclForm.Load(new SmclEnv(new SmclResolver(Path.GetFullPath("Samples")), null), "res://form/ANKETA_1"));
-			foreach (string[] v in new[] { new[] { "LASTNAME", "Иванов" }, new[] { "FIRSTNAME", "Пётр" }, new[] { "ADDRESS.CITY", "Тула" }, new[] { "ADDRESS.STREET", mark } })
+			foreach (string[] v in new[] { new[] { "LASTNAME", "Иванов" }, new[] { "FIRSTNAME", "Пётр" }, new[] { "IDDOC.PASSPORT.SERIES", "1234" }, new[] { "IDDOC.PASSPORT.NUMBER", "123456" }, new[] { "ADDRESS.POSTCODE", "300000" }, new[] { "ADDRESS.CITY", "Тула" }, new[] { "ADDRESS.STREET", mark } })
 				((SmclSimpleNode)new SmclPath("ANKETA." + v[0]).EvaluateRoot(doc)).Value = v[1];
 			doc.Save(file, false);
 			form = new Form1(file);
