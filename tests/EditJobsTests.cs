@@ -336,8 +336,12 @@ namespace SMCLForms.Tests
 				Application.DoEvents();
 				Assert.Equal("ANKETA.ADDRESS", Shown);
 				Assert.True(Cell("CITY").isFocused());
-				Assert.Single(dialogs.Seen);
-			});
+
+				// another document starts with no errors to walk
+				Menu("Документ", "Новый").PerformClick();
+				Assert.False(Menu("Проверить", "Следующая ошибка").Enabled || Menu("Проверить", "Пркдыдущая ошибка").Enabled);
+				Assert.Equal(3, dialogs.Seen.Count);
+			}, "OK", "No", "OK");
 		}
 
 		[Fact]

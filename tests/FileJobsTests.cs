@@ -106,6 +106,8 @@ namespace SMCLForms.Tests
 			using (Form1 form = DialogDriver.StartProgram())
 			using (DialogDriver dialogs = new DialogDriver("OK"))
 			{
+				// the wheel over the window before any document scrolls nothing
+				typeof(Form1).GetMethod("OnMouseWheel", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { new MouseEventArgs(MouseButtons.None, 0, 0, 0, -120) });
 				Tool(form, 0);
 				Assert.Contains("ANKETA_1", Assert.Single(dialogs.Seen));
 				Assert.EndsWith(": Анкета", form.Text);
@@ -122,21 +124,26 @@ namespace SMCLForms.Tests
 		{
 			string file = Path.Combine(dir, "new.smc"), copy = Path.Combine(dir, "copy.smc");
 			using (Form1 form = DialogDriver.StartProgram())
-			using (DialogDriver dialogs = new DialogDriver("OK", file, copy, "OK", "OK"))
+			using (DialogDriver dialogs = new DialogDriver("OK", "Yes", "Cancel", file, copy, "OK", "OK"))
 			{
 				Click(form, "menuNewFile");
-				Fill(Doc(form), "Иванов");
+				Fill(Doc(form), "Петров");
 				form.docLayout.RebuildCurrentLayout();
+				// Yes to the save prompt of New, then a cancelled Save As: New stops and the typed name stays
+				Type(form, "LASTNAME", "Иванов");
+				Click(form, "menuNewFile");
+				Assert.Equal("Save As|", dialogs.Seen[2]);
+				Assert.Equal("Иванов", Node(Doc(form), "LASTNAME").Value);
 				Tool(form, 2);
-				Assert.StartsWith("Save As|", dialogs.Seen[1]);
+				Assert.StartsWith("Save As|", dialogs.Seen[3]);
 				Click(form, "menuSaveFileAs");
 				Assert.Equal(copy, form.strDocumentName);
 				Assert.False(form.docLayout.isDataDirty);
 				// an emptied required field blocks the save and is shown
 				Type(form, "LASTNAME", "");
 				Tool(form, 2);
-				Assert.Contains("\"Фамилия\"", dialogs.Seen[3]);
-				Assert.Equal(5, dialogs.Seen.Count);
+				Assert.Contains("\"Фамилия\"", dialogs.Seen[5]);
+				Assert.Equal(7, dialogs.Seen.Count);
 			}
 			Assert.True(File.Exists(file));
 			SmclDocument loaded = SmclDocument.Load(copy);
@@ -171,7 +178,7 @@ namespace SMCLForms.Tests
 		{
 			string first = Path.Combine(dir, "first.smc"), second = Path.Combine(dir, "second.smc");
 			using (Form1 form = DialogDriver.StartProgram())
-			using (DialogDriver dialogs = new DialogDriver(first, second))
+			using (DialogDriver dialogs = new DialogDriver(first, second, "No", "OK"))
 			{
 				Saved("first.smc", "Петров");
 				Saved("second.smc", "Сидоров");
@@ -185,7 +192,13 @@ namespace SMCLForms.Tests
 				Assert.Equal(first, form.GetRegKey("LastFile2", ""));
 				Assert.Equal(first, form.LastFile2);
 				Assert.Equal(second, Field<MenuItem>(form, "menuRecentFile1").Text);
-				Assert.Equal(2, dialogs.Seen.Count);
+				// a changed document is offered for saving first; a recent file gone since does not open
+				Type(form, "LASTNAME", "Козлов");
+				File.Delete(second);
+				Click(form, "menuRecentFile1");
+				Assert.Equal("|Сохранить изменения?", dialogs.Seen[2]);
+				Assert.False(Field<MenuItem>(form, "menuSaveFile").Enabled);
+				Assert.Equal(4, dialogs.Seen.Count);
 			}
 		}
 
@@ -210,9 +223,13 @@ namespace SMCLForms.Tests
 			using (new DialogDriver(Path.Combine(dir, "auto.smc")))
 			{
 				Saved("auto.smc", "Иванов");
-				// on a fresh profile the click records the setting under the name it is read by
-				Click(form, "menuAutoSave");
-				Assert.Equal("TRUE", Settings().GetValue("AutoSave"));
+				// autosave is on by default; each click turns it over, under the name the setting is read by
+				foreach (bool on in new[] { false, true, false, true })
+				{
+					Click(form, "menuAutoSave");
+					Assert.Equal(on, Field<MenuItem>(form, "menuAutoSave").Checked);
+					Assert.Equal(on.ToString().ToUpper(), Settings().GetValue("AutoSave").ToString().ToUpper());
+				}
 				Click(form, "menuOpenFile");
 				form.DocTreeView.SelectedNode = form.DocTreeView.Nodes[0].Nodes[0];
 				Application.DoEvents();
@@ -227,7 +244,11 @@ namespace SMCLForms.Tests
 				typeof(Form1).GetMethod("timerStart_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, null });
 				Assert.Contains("Возвратиться к резервной копии?", Assert.Single(dialogs.Seen));
 				Assert.Equal("Иванов", Node(Doc(form), "LASTNAME").Value);
-				Assert.True(Field<MenuItem>(form, "menuSaveFile").Enabled);
+				// the recovered document is saved in Documents beside the program, under its name
+				string documents = Path.Combine(Application.StartupPath, "Documents");
+				Click(form, "menuSaveFile");
+				Assert.Equal("Иванов", Node(SmclDocument.Load(Path.Combine(documents, "filejobs.smc")), "LASTNAME").Value);
+				Directory.Delete(documents, true);
 			}
 		}
 

@@ -35,6 +35,7 @@ namespace SMCLForms.Tests
 				Assert.True(form.DocTreeView.Nodes[0].Nodes.Count > 0);
 				Assert.True(form.docLayout.visiblePanel.Controls.Count > 0);
 				Assert.True(form.docLayout.visiblePanel.Visible);
+				Assert.False(form.docLayout.isDataDirty);
 			}
 			File.Delete(file);
 		}

@@ -1653,6 +1653,8 @@ namespace SMCLForms
       toolBarButtonCheck.Enabled = true;
       toolBarButtonNextError.Enabled = false;
       toolBarButtonPrevError.Enabled = false;
+      menuNextError.Enabled = false;
+      menuPrevError.Enabled = false;
     }
 
     /// <summary>
@@ -2366,9 +2368,8 @@ namespace SMCLForms
 
         return bResult;
       }
-      // A cancelled Save As dialog also returns true, so callers carry on as after a successful
-      // save.
-      return true;
+      // A cancelled Save As dialog returns false, so callers stop as after a failed save.
+      return false;
     }
 
     /// <summary>
@@ -2617,8 +2618,12 @@ namespace SMCLForms
           this.Text = "Электронная Анкета Пример: " + strDocumentName;
 
           // The recovered document is saved next time under StartupPath\Documents, not to its
-          // original location.
-          strDocumentName = GetUniqFilename(Application.StartupPath + "\\Documents", strDocumentName, ".smc");
+          // original location. GetUniqFilename gives the bare name when that name is free there.
+          string strDocumentsDir = Application.StartupPath + "\\Documents";
+          Directory.CreateDirectory(strDocumentsDir);
+          strDocumentName = GetUniqFilename(strDocumentsDir, strDocumentName, ".smc");
+          if (strDocumentName.IndexOf("\\") < 0)
+            strDocumentName = strDocumentsDir + "\\" + strDocumentName + ".smc";
 
           strResult = docLayout.OpenFileAndBuildLayout(autoFilePath);
         }
@@ -2642,6 +2647,7 @@ namespace SMCLForms
       if (strMessage == "" && strDocumentName != null && strDocumentName != "")
       {
         strMessage = docLayout.OpenFileAndBuildLayout(strDocumentName);
+        docLayout.isDataDirty = false;
       }
 
       // A non-empty caption means a layout was built, so editing and the signature panel are
@@ -3042,8 +3048,11 @@ namespace SMCLForms
     {
       // Delta is 120 per wheel notch and the arithmetic is integer, left to right. With 3 lines
       // per notch and a 15 px font, one notch gives 120 * 3 / 120 * 15 = 45 px. A small delta such
-      // as 30 gives 90 / 120 = 0, so nothing scrolls. This needs docLayout.visiblePanel to be
-      // non-null, or it throws.
+      // as 30 gives 90 / 120 = 0, so nothing scrolls. With no document shown there is nothing to
+      // scroll.
+      if (docLayout.visiblePanel == null)
+        return;
+
       int scrollAmount = mea.Delta * SystemInformation.MouseWheelScrollLines / 120 *
                          docLayout.visiblePanel.font.Height;
 
@@ -3142,15 +3151,15 @@ namespace SMCLForms
           bAutoSave = true;
 
         bAutoSave = !bAutoSave;
+        rKey.SetValue("AutoSave", bAutoSave.ToString());
+        rKey.Close();
         // Turning autosave off deletes any existing autosave copy at once.
         if (!bAutoSave)
           docLayout.CleanAutoSave();
-        rKey.SetValue("AutoSave", bAutoSave.ToString());
-        rKey.Close();
       }
       else
       {
-        bAutoSave = true;
+        // With no settings yet autosave is on, as in isAutoSaveOn, so the first click turns it off.
         rKey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\EVNORIO\\Editor\\1.0");
         rKey.SetValue("AutoSave", bAutoSave.ToString().ToUpper());
         rKey.Close();
@@ -3372,8 +3381,13 @@ namespace SMCLForms
       // An empty string means the recent-file slot is unused.
       if (LastFile1 != "")
       {
+        DialogResult dialogResult = DialogResult.Yes;
+        if (!saveCurrentData(ref dialogResult) || dialogResult == DialogResult.Cancel)
+          return;
+        ClearErrors();
         strDocumentName = LastFile1;
-        docLayout.OpenFileAndBuildLayout(LastFile1);
+        if (docLayout.OpenFileAndBuildLayout(LastFile1) == "")
+          return;
 
         this.Text = "Электронная анкета Пример: " + Path.GetFileNameWithoutExtension(LastFile1);
         EnableDocEditing();
@@ -3387,8 +3401,13 @@ namespace SMCLForms
     {
       if (LastFile2 != "")
       {
+        DialogResult dialogResult = DialogResult.Yes;
+        if (!saveCurrentData(ref dialogResult) || dialogResult == DialogResult.Cancel)
+          return;
+        ClearErrors();
         strDocumentName = LastFile2;
-        docLayout.OpenFileAndBuildLayout(LastFile2);
+        if (docLayout.OpenFileAndBuildLayout(LastFile2) == "")
+          return;
 
         this.Text = "Электронная анкета Пример: " + Path.GetFileNameWithoutExtension(LastFile2);
         EnableDocEditing();
