@@ -102,6 +102,33 @@ namespace SMCLForms.Tests
 			Assert.Contains("LASTNAME", e.Message);
 		}
 
+		// SIGNER follows LASTNAME, and ATTACHED's switch follows IDDOC.KIND.
+		[Fact]
+		public void FollowerSharesItsLeadersValueAndReportsEachChangeOnce()
+		{
+			SmclDocument doc = new SmclDocument(Anketa());
+			SmclSimpleNode lastName = Field(doc, "LASTNAME"), signer = Field(doc, "SIGNER");
+			lastName.Value = "Иванов";
+			signer.Value = null;
+			Assert.Null(lastName.Value);
+
+			int changes = 0;
+			signer.ValueChange += delegate { changes++; };
+			signer.Value = "Петров";
+			Assert.Equal("Петров", lastName.Value);
+			Assert.Equal(1, changes);
+			signer.Value = "Петров";
+			Assert.Equal(1, changes);
+			lastName.Value = "Сидоров";
+			Assert.Equal("Сидоров", signer.Value);
+			Assert.Equal(2, changes);
+
+			Field(doc, "IDDOC.KIND").Value = 3L;
+			Assert.NotNull(new SmclPath("ATTACHED.DOCCOPY").Evaluate(doc));
+			Field(doc, "IDDOC.KIND").Value = 1L;
+			Assert.NotNull(new SmclPath("ATTACHED.PASSCOPY").Evaluate(doc));
+		}
+
 		static void Fill(SmclNode node, params object[] pathValues)
 		{
 			for (int i = 0; i < pathValues.Length; i += 2)

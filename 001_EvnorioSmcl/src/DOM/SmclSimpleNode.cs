@@ -30,6 +30,7 @@ namespace Evnorio.Smcl.DOM
 					if (NodeType.Leader != null)
 					{
 						_Leader = (SmclSimpleNode)SmclPath.MakeAbsolute(NodeType.Leader).Evaluate(this);
+						_Value = _Leader.Value;
 						_Leader.ValueChange +=
 							new System.EventHandler(Switch_ValueChange);
 						ValueChange +=
@@ -114,14 +115,15 @@ namespace Evnorio.Smcl.DOM
 						throw new SmclException("value not in voc",
 							NodeType.Name, NodeType.Lookup.Vocabulary.Name, value2);
 				}
+				// a follower keeps its leader's value in _Value too, so it tells its own changes from the leader's
+				SmclSimpleNode leader = Leader;
 				if (value2 != null || _Value != null)
 				{
 					if (value2 == null || value2.CompareTo(_Value) != 0)
 					{
-						if (Leader == null)
-							_Value = value2;
-						else
-							Leader.Value = value2;
+						_Value = value2;
+						if (leader != null)
+							leader.Value = value2;
 						OnValueChange();
 					}
 				}
