@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Security.Permissions;
 using System.Xml.Schema;
 using Evnorio.Smcl;
 using Xunit;
@@ -37,6 +39,24 @@ namespace SMCLForms.Tests
 
 			ObjectCache typed = new ObjectCache(typeof(string));
 			Assert.Throws<ArgumentException>(() => typed["k"] = item);
+		}
+
+		// A relative host folder lies under the program's folder, whatever the working folder is.
+		[Fact]
+		public void ResolverDemandsReadingOfTheFolderItReads()
+		{
+			SmclResolver resolver = new SmclResolver("Samples");
+			string cwd = Directory.GetCurrentDirectory();
+			Directory.SetCurrentDirectory(Path.GetTempPath());
+			try
+			{
+				string folder = Path.GetDirectoryName(resolver.ResolveResHostToPath(new Uri("res://form/ANKETA_1")));
+				Assert.Contains(folder, resolver.GetIODemands().GetPathList(FileIOPermissionAccess.Read));
+			}
+			finally
+			{
+				Directory.SetCurrentDirectory(cwd);
+			}
 		}
 
 		[Fact]

@@ -64,10 +64,10 @@ namespace Evnorio.Smcl {
 		
 		public FileIOPermission GetIODemands() {
 			// Grants full access to the temp directory and read access to each mapped host
-			// directory.
+			// directory, a relative one taken under the application base directory as in ResolveResHostToPath.
 			FileIOPermission p = new FileIOPermission(FileIOPermissionAccess.AllAccess, Path.GetTempPath());
 			foreach (string host in ResHosts.AllKeys) {
-				p.AddPathList(FileIOPermissionAccess.Read, new DirectoryInfo(ResHosts[host]).FullName);
+				p.AddPathList(FileIOPermissionAccess.Read, new DirectoryInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ResHosts[host])).FullName);
 			}
 			return p;
 		}
