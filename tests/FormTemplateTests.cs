@@ -5,6 +5,7 @@ using System.Xml.Schema;
 using Evnorio.Smcl;
 using Evnorio.Smcl.Debug;
 using Evnorio.Smcl.SOM;
+using Microsoft.Win32;
 using Xunit;
 
 // Forms share the registry-backed UriCache and the static form ObjectCache, so tests run one at a time.
@@ -119,6 +120,12 @@ namespace SMCLForms.Tests
 			Assert.True(cache[norm].IsValid && cache[xsd].IsValid);
 			Assert.NotEqual(normFile, cache[norm].FileName);
 			Assert.Equal("ANKETA.CHILD.BIRTHDATE", Node(rebuilt, "ANKETA.CHILD.BIRTHDATE").FullName);
+
+			// a dependency stamp that does not read as a date leaves the copy invalid
+			using (RegistryKey index = SmclOptions.RegistryBase.OpenSubKey(UriCache.CacheIndexRegistryPath))
+			using (RegistryKey dependencies = index.OpenSubKey(System.Uri.EscapeDataString(norm.ToString())).OpenSubKey("Dependencies", true))
+				dependencies.SetValue(Uri, "broken");
+			Assert.False(cache[norm].IsValid);
 		}
 
 		class Log : ISmclLog

@@ -172,6 +172,7 @@ namespace Evnorio.Smcl {
 				catch {
 					// catching any exception here we're stating the cache entry is invalid and thus will retrieve the resource from
 					// other sources
+					valid = false;
 				}
 				return valid;
 			}
