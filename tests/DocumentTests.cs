@@ -177,6 +177,27 @@ namespace SMCLForms.Tests
 			Directory.Delete(dir, true);
 		}
 
+		// Read as a document, a bundle reads its other documents with the reader's environment, which alone knows PACKET_1.
+		[Fact]
+		public void BundleReadAsADocumentReadsTheRestWithItsEnvironment()
+		{
+			string dir = TempDir();
+			File.WriteAllText(Path.Combine(dir, "PACKET_1.xml"), File.ReadAllText("Samples/ANKETA_1.xml").Replace("ANKETA", "PACKET"), new UTF8Encoding(true));
+			File.Copy("Samples/ANKETA_1.xml", Path.Combine(dir, "ANKETA_1.xml"));
+			SmclEnv env = Env(dir);
+			SmclBundle bundle = new SmclBundle();
+			bundle.Env = env;
+			bundle.Add(new SmclDocument(SmclForm.Load(env, "res://form/ANKETA_1")));
+			bundle.Add(new SmclDocument(SmclForm.Load(env, "res://form/PACKET_1")));
+			MemoryStream saved = new MemoryStream(bundle.Save(false));
+
+			SmclForm.ObjectCache.Clear();
+			SmclDocument first = SmclDocument.Load(env, new XmlTextReader(new StreamReader(saved, env.Encoding)));
+			Assert.Equal(2, first.Bundle.Documents.Count);
+			Assert.Equal("PACKET", first.Bundle[1].Form.Name);
+			Directory.Delete(dir, true);
+		}
+
 		[Fact]
 		public void BundleReadsFindsSavesAndTransforms()
 		{

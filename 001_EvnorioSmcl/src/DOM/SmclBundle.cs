@@ -258,7 +258,7 @@ namespace Evnorio.Smcl.DOM {
 		/// </summary>
 		private void FirstDocRead_Callback(XmlTextReader reader, SmclDocument doc) {
 			Add(doc);
-			while (reader.IsStartElement()) Add(SmclDocument.Load(reader));
+			while (reader.IsStartElement()) Add(SmclDocument.Load(_Env, reader));
 			reader.ReadEndElement();
 		}
 	}
