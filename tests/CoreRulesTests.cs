@@ -1,8 +1,10 @@
 using System;
 using System.IO;
 using System.Security.Permissions;
+using System.Xml;
 using System.Xml.Schema;
 using Evnorio.Smcl;
+using Evnorio.Smcl.Debug;
 using Xunit;
 
 namespace SMCLForms.Tests
@@ -57,6 +59,16 @@ namespace SMCLForms.Tests
 			{
 				Directory.SetCurrentDirectory(cwd);
 			}
+		}
+
+		// The public helper constructors give no schema collection.
+		[Fact]
+		public void ValidatingReaderReadsWithAHelperWithoutSchemas()
+		{
+			SmclValidatingReader reader = new SmclValidatingReader(new XmlTextReader(new StringReader("<a/>")),
+				new SmclXsltHelper(new SmclEnv()), SmclLogSourceType.SmclDocument);
+			while (reader.Read()) {}
+			Assert.True(reader.IsValid);
 		}
 
 		[Fact]

@@ -37,8 +37,8 @@ namespace Evnorio.Smcl
 		private void InitValidator()
 		{
 			XmlResolver = _Helper.XmlResolver;
-			// Schemas from the helper must be added before validation begins on the first Read.
-			Schemas.Add(_Helper.Schemas);
+			// Schemas from the helper, if it has any, must be added before validation begins on the first Read.
+			if (_Helper.Schemas != null) Schemas.Add(_Helper.Schemas);
 			ValidationEventHandler += new ValidationEventHandler(OnValidationError);
 			ValidationType = ValidationType.Schema;
 		}
