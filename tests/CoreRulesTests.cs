@@ -19,6 +19,12 @@ namespace SMCLForms.Tests
 			Assert.IsType<XmlSchemaComplexType>(map["t"]);
 			Assert.Null(map["unknown"]);
 			Assert.Throws<ArgumentException>(() => map["e"] = new XmlSchemaElement());
+
+			// an element whose type has attributes only, and so no particle, is mapped too
+			XmlSchema schema = XmlSchema.Read(new StringReader("<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema' targetNamespace='urn:t'>" +
+				"<xs:element name='root' id='r'><xs:complexType><xs:attribute name='a' type='xs:string'/></xs:complexType></xs:element></xs:schema>"), null);
+			schema.Compile(null);
+			Assert.IsType<XmlSchemaElement>(new IdMapper(schema, new XmlQualifiedName("root", "urn:t"))["r"]);
 		}
 
 		[Fact]

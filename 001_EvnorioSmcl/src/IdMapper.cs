@@ -68,9 +68,10 @@ namespace Evnorio.Smcl
 		public void Add(XmlSchemaElement xsdDef) 
 		{
 			Add((XmlSchemaAnnotated)xsdDef);
-			// Only complex types whose particle is a sequence, choice or all are walked. Any other
-			// particle fails the cast.
-			if (xsdDef.SchemaType is XmlSchemaComplexType) 
+			// Only complex types whose particle is a sequence, choice or all are walked; one with no
+			// particle (attributes or simple content only) has nothing to walk. Any other particle
+			// fails the cast.
+			if (xsdDef.SchemaType is XmlSchemaComplexType && ((XmlSchemaComplexType)xsdDef.SchemaType).Particle != null) 
 				Add((XmlSchemaGroupBase)((XmlSchemaComplexType)xsdDef.SchemaType).Particle);
 		}
 
