@@ -344,8 +344,8 @@ namespace Evnorio.Smcl.SOM
 				_Delimiter = delimiter;
 			}
 			/// <summary>
-			/// Joins evaluated sources in order with the delimiter. A source that evaluates to null
-			/// throws here, which lets Element.Evaluate fall through to the next case. Empty values
+			/// Joins evaluated sources in order with the delimiter. A source whose path names no node
+			/// throws an SmclException here, which lets Element.Evaluate fall through to the next case. Empty values
 			/// are not separated: "a", "", "b" gives "a b".
 			/// </summary>
 			public override Object Evaluate(SmclPathTreeNodeBase context)
