@@ -227,7 +227,10 @@ namespace Evnorio.Smcl.DOM
 				writer.WriteEndElement();
 			}
 			else
+			{
+				_LastSaved = System.DateTime.Now;
 				Serialize(writer);
+			}
 		}
 
 		/// <summary>Returns the form-validated contents of this <see cref="SmclDocument"/> serialized into a <see cref="byte[]"/>.</summary>
