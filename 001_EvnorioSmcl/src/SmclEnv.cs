@@ -153,15 +153,17 @@ namespace Evnorio.Smcl
 			if (_CommonSchemas==null) 
 			{
 				_CommonSchemas = new XmlSchemaCollection();
+				using (XmlTextReader norm = new XmlTextReader(OpenUri("res://xml/smcl-norm.xsd")))
 				_CommonSchemas.Add
 				(
 					SmclNamespaces.Norm,
-					new XmlTextReader(OpenUri("res://xml/smcl-norm.xsd"))
+					norm
 				);
+                using (XmlTextReader envelope = new XmlTextReader(OpenUri("res://xml/smcl-envelope.xsd")))
                 _CommonSchemas.Add
                     (
                     SmclNamespaces.Envelope,
-                    new XmlTextReader(OpenUri("res://xml/smcl-envelope.xsd"))
+                    envelope
                     );
             }
 			// A new collection is returned each time, so callers can add schemas without changing
