@@ -25,7 +25,7 @@ namespace Evnorio.Smcl.SOM {
 		[Obsolete]
 		public bool OwnSwitch {
 			get {
-				return _Switch.Leader == null;
+				return Switch.Leader == null;
 			}
 		}
 
@@ -42,11 +42,10 @@ namespace Evnorio.Smcl.SOM {
 			object obj;
 			string[] vocValues;
 			XmlNodeList children = SmclDef.SelectNodes("*");
-			// Every child node is cast to XmlElement, so the definition must hold element children
-			// only.
-			foreach (XmlElement child in SmclDef.ChildNodes) {
+			// Only the element children are taken; the first of them is the switch.
+			foreach (XmlElement child in children) {
 				node = CreateNodeTypeObject(child);
-				if (child == SmclDef.FirstChild) {
+				if (child == children[0]) {
 					_Switch = (SmclSimpleNodeType)node;
 					// With LEADER set, the switch follows the leader. A choice leader is replaced
 					// by its own switch, and the path is stored in absolute form.

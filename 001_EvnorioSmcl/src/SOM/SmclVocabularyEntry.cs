@@ -28,8 +28,9 @@ namespace Evnorio.Smcl.SOM
 			_Use = XmlConvert.ToBoolean(entry.GetAttribute("USE"));
 			
 			// Each DEFAULT is converted to the CLR type of the schema element whose id matches the
-			// field. An id absent from the mapper causes a NullReferenceException.
-			foreach (XmlElement field in entry)
+			// field. An id absent from the mapper causes a NullReferenceException. Only element
+			// children are fields.
+			foreach (XmlElement field in entry.SelectNodes("*"))
 				SetFieldValue
 					(
 						field.GetAttribute("NAME"),
