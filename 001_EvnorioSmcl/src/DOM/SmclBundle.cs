@@ -145,15 +145,19 @@ namespace Evnorio.Smcl.DOM {
 		/// <param name="identifying">Determines whether the document could be uniquely identified in its bundle, otherwise it could be considered local.</param>
 		public void InsertBefore(SmclDocument newDoc, Guid refDocGuid, bool identifying)	{
 			if (newDoc == null) return;
-			// Removing first means re-inserting a document already in the bundle moves it instead
-			// of duplicating it. It also happens before the reference lookup, so the index is
-			// taken from the list without it.
-			_Documents.Remove(newDoc);
-			SmclDocument refDoc = this[refDocGuid];
-			// An unmatched reference guid appends at the end, and Add relies on this by passing
-			// Guid.Empty.
-			int offset = refDoc != null? _Documents.IndexOf(refDoc): _Documents.Count;
-			_Documents.Insert(offset, newDoc);
+			// The remove, lookup and insert hold the lock the indexer and Remove take, so no other
+			// insertion or removal comes between them.
+			lock (_Documents) {
+				// Removing first means re-inserting a document already in the bundle moves it instead
+				// of duplicating it. It also happens before the reference lookup, so the index is
+				// taken from the list without it.
+				_Documents.Remove(newDoc);
+				SmclDocument refDoc = this[refDocGuid];
+				// An unmatched reference guid appends at the end, and Add relies on this by passing
+				// Guid.Empty.
+				int offset = refDoc != null? _Documents.IndexOf(refDoc): _Documents.Count;
+				_Documents.Insert(offset, newDoc);
+			}
 			// A non-identifying document still sits in the list but is not bound to this bundle.
 			if (identifying) newDoc.SetBundle(this);
 		}
@@ -163,7 +167,7 @@ namespace Evnorio.Smcl.DOM {
 		/// </summary>
 		/// <param name="doc">Document to remove.</param>
 		public void Remove(SmclDocument doc) {
-			_Documents.Remove(doc);
+			lock (_Documents) _Documents.Remove(doc);
 		}
 
 		#region Saving & Transforming
