@@ -32,9 +32,9 @@ namespace Evnorio.Smcl.Operations {
 					((MemoryStream)input).Capacity = (int)input.Length;
 					_InputBytes = ((MemoryStream)input).GetBuffer();
 				} else {
-					// Other streams are read from their current position to the end.
-					_InputBytes = new byte[input.Length - input.Position];
-					input.Read(_InputBytes, 0, _InputBytes.Length);
+					// Other streams are read from their current position to the end, however few
+					// bytes each read returns.
+					_InputBytes = new BinaryReader(input).ReadBytes((int)(input.Length - input.Position));
 				}
 			}
 
@@ -138,13 +138,13 @@ namespace Evnorio.Smcl.Operations {
 			System.Reflection.AssemblyName an = new System.Reflection.AssemblyName();
 			an.Name = System.Reflection.Assembly.GetAssembly(GetType()).GetName().Name;
 			// Emits an assembly named like this type's assembly, containing one type derived from
-			// this type. It is saved to a temporary file and returned as bytes.
+			// this type. It is saved to a temporary file, returned as bytes and deleted.
 			System.Reflection.Emit.AssemblyBuilder ab = AppDomain.CurrentDomain.DefineDynamicAssembly(an, System.Reflection.Emit.AssemblyBuilderAccess.Save);
 			System.Reflection.Emit.ModuleBuilder mb = ab.DefineDynamicModule(GetType().Name +".main");
 			mb.DefineType(GetType().FullName +".Dynamic", 0, GetType());
 			string n = Path.GetTempFileName();
 			ab.Save(n);
-			using (FileStream f = File.Open(n, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
+			using (FileStream f = new FileStream(n, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 4096, FileOptions.DeleteOnClose)) {
 				return new BinaryReader(f).ReadBytes((int)f.Length);
 			}
 		}
@@ -189,8 +189,8 @@ namespace Evnorio.Smcl.Operations {
 			/// cross the boundary by value. The stream must support Length.
 			/// </summary>
 			public byte[] GetEntityBytes(Uri absoluteUri, string role) {
-				Stream s = (Stream)Env.XmlResolver.GetEntity(absoluteUri, role, typeof(Stream));
-				return new BinaryReader(s).ReadBytes((int)s.Length);
+				using (Stream s = (Stream)Env.XmlResolver.GetEntity(absoluteUri, role, typeof(Stream)))
+					return new BinaryReader(s).ReadBytes((int)s.Length);
 			}
 		} // ClientAgentBase
 	} // SmclBundleTransform

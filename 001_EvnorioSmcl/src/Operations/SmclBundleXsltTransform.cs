@@ -31,10 +31,10 @@ namespace Evnorio.Smcl.Operations {
 		public object this [string localName] {
 			get { return _Args[localName];}
 			set {
-				_Args[localName] = value;
-				// Parameters must be of a type marked Serializable.
-				if (!Attribute.IsDefined(value.GetType(), typeof(SerializableAttribute), false))
+				// Parameters must be of a type marked Serializable; a rejected one is not stored.
+				if (value == null || !Attribute.IsDefined(value.GetType(), typeof(SerializableAttribute), false))
 					throw new ArgumentException("Only serializable parameters are currently supported", "value");
+				_Args[localName] = value;
 			}
 		}
 
