@@ -114,8 +114,9 @@ namespace Evnorio.Smcl
 
 		protected override void Dispose(bool disposing) 
 		{
-			// Disposal empties the cache on both the disposing and the finalizer path.
-			Clear();
+			// Disposal empties the cache; the finalizer path leaves the cached objects alone.
+			if (disposing) Clear();
+			base.Dispose(disposing);
 		}
 	}
 
