@@ -102,6 +102,33 @@ namespace SMCLForms.Tests
 			Assert.Contains("LASTNAME", e.Message);
 		}
 
+		// SIGNER follows LASTNAME, and ATTACHED's switch follows IDDOC.KIND.
+		[Fact]
+		public void FollowerSharesItsLeadersValueAndReportsEachChangeOnce()
+		{
+			SmclDocument doc = new SmclDocument(Anketa());
+			SmclSimpleNode lastName = Field(doc, "LASTNAME"), signer = Field(doc, "SIGNER");
+			lastName.Value = "Иванов";
+			signer.Value = null;
+			Assert.Null(lastName.Value);
+
+			int changes = 0;
+			signer.ValueChange += delegate { changes++; };
+			signer.Value = "Петров";
+			Assert.Equal("Петров", lastName.Value);
+			Assert.Equal(1, changes);
+			signer.Value = "Петров";
+			Assert.Equal(1, changes);
+			lastName.Value = "Сидоров";
+			Assert.Equal("Сидоров", signer.Value);
+			Assert.Equal(2, changes);
+
+			Field(doc, "IDDOC.KIND").Value = 3L;
+			Assert.NotNull(new SmclPath("ATTACHED.DOCCOPY").Evaluate(doc));
+			Field(doc, "IDDOC.KIND").Value = 1L;
+			Assert.NotNull(new SmclPath("ATTACHED.PASSCOPY").Evaluate(doc));
+		}
+
 		static void Fill(SmclNode node, params object[] pathValues)
 		{
 			for (int i = 0; i < pathValues.Length; i += 2)
@@ -147,6 +174,27 @@ namespace SMCLForms.Tests
 				File.WriteAllText(file, text.Replace(c[0], c[1]));
 				Assert.Equal(c[2], Assert.Throws<SmclException>(() => SmclDocument.Load(Env("Samples"), file)).ResName);
 			}
+			Directory.Delete(dir, true);
+		}
+
+		// Read as a document, a bundle reads its other documents with the reader's environment, which alone knows PACKET_1.
+		[Fact]
+		public void BundleReadAsADocumentReadsTheRestWithItsEnvironment()
+		{
+			string dir = TempDir();
+			File.WriteAllText(Path.Combine(dir, "PACKET_1.xml"), File.ReadAllText("Samples/ANKETA_1.xml").Replace("ANKETA", "PACKET"), new UTF8Encoding(true));
+			File.Copy("Samples/ANKETA_1.xml", Path.Combine(dir, "ANKETA_1.xml"));
+			SmclEnv env = Env(dir);
+			SmclBundle bundle = new SmclBundle();
+			bundle.Env = env;
+			bundle.Add(new SmclDocument(SmclForm.Load(env, "res://form/ANKETA_1")));
+			bundle.Add(new SmclDocument(SmclForm.Load(env, "res://form/PACKET_1")));
+			MemoryStream saved = new MemoryStream(bundle.Save(false));
+
+			SmclForm.ObjectCache.Clear();
+			SmclDocument first = SmclDocument.Load(env, new XmlTextReader(new StreamReader(saved, env.Encoding)));
+			Assert.Equal(2, first.Bundle.Documents.Count);
+			Assert.Equal("PACKET", first.Bundle[1].Form.Name);
 			Directory.Delete(dir, true);
 		}
 
