@@ -376,5 +376,24 @@ namespace SMCLForms.Tests
 				}
 			}, "14");
 		}
+
+		[Fact]
+		public void ASpreadsheetRowGoesIntoTheSelectedRowAndAnEmptyClipboardPastesNothing()
+		{
+			Run(() =>
+			{
+				Clipboard.Clear();
+				Button(16);
+				Menu("Редактировать", "Вставить из Excel").PerformClick();
+
+				// one row from the spreadsheet, with the focus outside the selected row
+				Click(Cell("MIDDLENAME"));
+				Click((TableCell)Panel.RowSelectors[0]);
+				Excel("Завод\t1990\t2000\r\n");
+				Button(16);
+				Assert.Equal("Завод 1990 2000", Cell("ORG").SimpleNode.Value + " " + Cell("YEARFROM").SimpleNode.Value + " " + Cell("YEARTO").SimpleNode.Value);
+				Assert.Empty(dialogs.Seen);
+			});
+		}
 	}
 }

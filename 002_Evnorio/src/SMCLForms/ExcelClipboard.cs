@@ -18,9 +18,9 @@ namespace SMCLForms {
 
 			IDataObject obj = Clipboard.GetDataObject();
 			// Data is only read when both Unicode text and DIF are present, which is how
-			// spreadsheet copies are told apart from plain text; otherwise rows and columns stay
-			// 0.
-			if(obj.GetDataPresent(DataFormats.UnicodeText) && obj.GetDataPresent(DataFormats.Dif)) 
+			// spreadsheet copies are told apart from plain text; otherwise, or with an empty
+			// clipboard, rows and columns stay 0.
+			if(obj != null && obj.GetDataPresent(DataFormats.UnicodeText) && obj.GetDataPresent(DataFormats.Dif)) 
             {
 				object oText = obj.GetData(DataFormats.UnicodeText);
 				_strBuf = (string)oText;

@@ -1494,7 +1494,8 @@ namespace Evnorio.Smcl.GUI.Layout
 					this._docLayout.SetExcelCBParams(ecb, tableIndex, num, num2);
 					// A multi-row clipboard first duplicates the selected row Rows-1 times; the
 					// parameters stored with SetExcelCBParams tell the layout where to paste after
-					// the rebuild. A single row pastes straight into the existing cells.
+					// the rebuild. A single row pastes straight into the existing cells, from the
+					// origin cell, which takes the focus first as it does after the rebuild.
 					if (ecb.Rows > 1)
 					{
 						this._formMain.SetPanelText("Вставка новых строк из Excel...");
@@ -1503,8 +1504,11 @@ namespace Evnorio.Smcl.GUI.Layout
 						this._formMain.SetPanelText("");
 						this._formMain.Cursor = Cursors.Default;
 					}
-					else
+					else if (num2 >= 0)
 					{
+						TableCell originCell = (TableCell)((TableRow)tableCell.Parent).Controls[num2];
+						originCell.ActivateSimpleControl();
+						this.FocusedCell = originCell;
 						this.PasteDataFromExcel(ecb);
 					}
 				}
