@@ -395,5 +395,17 @@ namespace SMCLForms.Tests
 				Assert.Empty(dialogs.Seen);
 			});
 		}
+
+		[Fact]
+		public void ACancelledOpenLeavesNoErrorsToWalk()
+		{
+			Run(() =>
+			{
+				Menu("Проверить", "Проверить документ").PerformClick();
+				Menu("Документ", "Открыть").PerformClick();
+				Assert.Equal("Open|", dialogs.Seen[1]);
+				Assert.False(Menu("Проверить", "Следующая ошибка").Enabled || Bar.Buttons[13].Enabled);
+			}, "OK", "Cancel");
+		}
 	}
 }

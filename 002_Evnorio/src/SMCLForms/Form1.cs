@@ -1954,6 +1954,11 @@ namespace SMCLForms
       if (errChecker != null)
         errChecker.errorsList.Clear();
       errChecker = null;
+      // With no checker left there are no errors to walk.
+      toolBarButtonNextError.Enabled = false;
+      toolBarButtonPrevError.Enabled = false;
+      menuNextError.Enabled = false;
+      menuPrevError.Enabled = false;
     }
 
     /// <summary>
