@@ -91,9 +91,7 @@ namespace Evnorio.Smcl.GUI.Layout
 		}
 		public TableCell SearchSimpleControlByIndex(int index)
 		{
-			// The upper bound excludes the last element, so the final registered cell is never
-			// returned by index.
-			if (index < 0 || index >= this.SimpleControlTableCells.Count - 1)
+			if (index < 0 || index >= this.SimpleControlTableCells.Count)
 			{
 				return null;
 			}
@@ -558,7 +556,7 @@ namespace Evnorio.Smcl.GUI.Layout
 				foreach (object current in table.Controls)
 				{
 					TableRow tableRow = (TableRow)current;
-					if (this.SetFocusByID(table, ControlID))
+					if (this.SetFocusByID(tableRow, ControlID))
 					{
 						return true;
 					}
@@ -804,6 +802,7 @@ namespace Evnorio.Smcl.GUI.Layout
 			}
 			finally
 			{
+				this._Rebuilding = false;
 				base.ResumeLayout(false);
 				this.Visible = visible;
 				Cursor.Current = Cursors.Default;
@@ -1424,8 +1423,10 @@ namespace Evnorio.Smcl.GUI.Layout
 				this._formMain.progressPanelBar.Visible = false;
 				this._formMain.progressPanelBar.Value = 0;
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				this._formMain.progressPanelBar.Visible = false;
+				MessageBox.Show(this, ex.Message);
 			}
 		}
 		public void InsertExcelRows(ExcelClipBoard ecb)
