@@ -45,8 +45,8 @@ namespace MSOffice
             }
         }
         /// <summary>
-        /// Failures are swallowed: callers cannot tell from this method whether the RTF file was
-        /// written.
+        /// Failures are passed on to the caller, after Word has quit, so the caller knows the RTF
+        /// file was not written.
         /// </summary>
         public void ConvertToRtf(string FileNameInput, string FileNameRTF)
         {
@@ -64,9 +64,9 @@ namespace MSOffice
                 object InputFileNameType2 = FileNameInput;
                 // Interop parameters are ref objects, so literals need boxed locals and unused
                 // ones take Type.Missing.
-                Doc = app.Documents.Open(ref InputFileNameType2, ref missingType1, ref missingType1,
+                Doc = app.Documents.Open(ref InputFileNameType2, ref missingType1, ref readOnlyType2True,
                     ref missingType1, ref missingType1, ref missingType1, ref missingType1, ref missingType1,
-                    ref missingType1, ref missingType1, ref missingType1, ref readOnlyType2True, ref missingType1,
+                    ref missingType1, ref missingType1, ref missingType1, ref missingType1, ref missingType1,
                     ref missingType1, ref missingType1);
                 object name2ws = FileNameRTF;
                 // Selects rich text as the save format; the output file name alone does not choose
@@ -82,6 +82,7 @@ namespace MSOffice
             catch (Exception ex)
             {
                 string errStr = "Exception occurred:" + ex.Message;
+                throw new Exception(errStr, ex);
             }
             finally
             {

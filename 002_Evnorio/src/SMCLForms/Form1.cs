@@ -3297,6 +3297,7 @@ namespace SMCLForms
       if (rKey != null)
       {
         strRes = rKey.GetValue(KeyName, strDefault).ToString();
+        rKey.Close();
       }
       return strRes;
     }

@@ -29,8 +29,8 @@ namespace SMCLForms.Converters
         }
 
         /// <summary>
-        /// Writes the HTML to a file, creating or truncating it. If ConvertTo throws, Close is
-        /// never reached and the stream stays open until collected.
+        /// Writes the HTML to a file, creating or truncating it. The stream is closed even if
+        /// ConvertTo throws.
         /// </summary>
         public void SaveAsHTML(string strFileName, System.Drawing.Font font)
         {
@@ -53,8 +53,14 @@ namespace SMCLForms.Converters
 
             // The settings in EditableHTML, Hyphenation and FixedHTMLLayout are read here at call
             // time, so set them before calling.
-            smclPaperLayout.ConvertTo(fs, "text/html", converterParams);
-            fs.Close();
+            try
+            {
+                smclPaperLayout.ConvertTo(fs, "text/html", converterParams);
+            }
+            finally
+            {
+                fs.Close();
+            }
 
         }
 

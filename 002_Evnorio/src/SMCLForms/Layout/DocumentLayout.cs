@@ -197,8 +197,9 @@ namespace SMCLForms.Layout
             if (bSaveAutoScrollPosition)
             {
                 // AutoScrollPosition reads back negative offsets but must be assigned positive
-                // ones, so Y is negated; X is passed through unchanged. A read of (0, -240) is
-                // restored by assigning (0, 240).
+                // ones, so both are negated. A read of (-30, -240) is restored by assigning
+                // (30, 240).
+                ptCurrent.X = -ptCurrent.X;
                 ptCurrent.Y = -ptCurrent.Y;
                 _panelParent.AutoScrollPosition = ptCurrent;
                 //Если была удалена строка таблицы, то необходимо установить курсор на первый элемент предыдущей строки
