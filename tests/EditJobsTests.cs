@@ -382,16 +382,20 @@ namespace SMCLForms.Tests
 		{
 			Run(() =>
 			{
-				Clipboard.Clear();
-				Button(16);
-				Menu("Редактировать", "Вставить из Excel").PerformClick();
-
 				// one row from the spreadsheet, with the focus outside the selected row
 				Click(Cell("MIDDLENAME"));
 				Click((TableCell)Panel.RowSelectors[0]);
 				Excel("Завод\t1990\t2000\r\n");
 				Button(16);
-				Assert.Equal("Завод 1990 2000", Cell("ORG").SimpleNode.Value + " " + Cell("YEARFROM").SimpleNode.Value + " " + Cell("YEARTO").SimpleNode.Value);
+				Func<string> row = () => Cell("ORG").SimpleNode.Value + " " + Cell("YEARFROM").SimpleNode.Value + " " + Cell("YEARTO").SimpleNode.Value;
+				Assert.Equal("Завод 1990 2000", row());
+
+				// an empty clipboard pastes nothing
+				Clipboard.Clear();
+				Assert.True(Bar.Buttons[16].Enabled && Menu("Редактировать", "Вставить из Excel").Enabled);
+				Button(16);
+				Menu("Редактировать", "Вставить из Excel").PerformClick();
+				Assert.Equal("Завод 1990 2000", row());
 				Assert.Empty(dialogs.Seen);
 			});
 		}
