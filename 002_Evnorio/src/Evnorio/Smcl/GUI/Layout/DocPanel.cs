@@ -91,9 +91,7 @@ namespace Evnorio.Smcl.GUI.Layout
 		}
 		public TableCell SearchSimpleControlByIndex(int index)
 		{
-			// The upper bound excludes the last element, so the final registered cell is never
-			// returned by index.
-			if (index < 0 || index >= this.SimpleControlTableCells.Count - 1)
+			if (index < 0 || index >= this.SimpleControlTableCells.Count)
 			{
 				return null;
 			}
@@ -558,7 +556,7 @@ namespace Evnorio.Smcl.GUI.Layout
 				foreach (object current in table.Controls)
 				{
 					TableRow tableRow = (TableRow)current;
-					if (this.SetFocusByID(table, ControlID))
+					if (this.SetFocusByID(tableRow, ControlID))
 					{
 						return true;
 					}
@@ -804,6 +802,7 @@ namespace Evnorio.Smcl.GUI.Layout
 			}
 			finally
 			{
+				this._Rebuilding = false;
 				base.ResumeLayout(false);
 				this.Visible = visible;
 				Cursor.Current = Cursors.Default;
@@ -1424,8 +1423,10 @@ namespace Evnorio.Smcl.GUI.Layout
 				this._formMain.progressPanelBar.Visible = false;
 				this._formMain.progressPanelBar.Value = 0;
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				this._formMain.progressPanelBar.Visible = false;
+				MessageBox.Show(this, ex.Message);
 			}
 		}
 		public void InsertExcelRows(ExcelClipBoard ecb)
@@ -1494,7 +1495,8 @@ namespace Evnorio.Smcl.GUI.Layout
 					this._docLayout.SetExcelCBParams(ecb, tableIndex, num, num2);
 					// A multi-row clipboard first duplicates the selected row Rows-1 times; the
 					// parameters stored with SetExcelCBParams tell the layout where to paste after
-					// the rebuild. A single row pastes straight into the existing cells.
+					// the rebuild. A single row pastes straight into the existing cells, from the
+					// origin cell, which takes the focus first as it does after the rebuild.
 					if (ecb.Rows > 1)
 					{
 						this._formMain.SetPanelText("Вставка новых строк из Excel...");
@@ -1503,8 +1505,11 @@ namespace Evnorio.Smcl.GUI.Layout
 						this._formMain.SetPanelText("");
 						this._formMain.Cursor = Cursors.Default;
 					}
-					else
+					else if (num2 >= 0)
 					{
+						TableCell originCell = (TableCell)((TableRow)tableCell.Parent).Controls[num2];
+						originCell.ActivateSimpleControl();
+						this.FocusedCell = originCell;
 						this.PasteDataFromExcel(ecb);
 					}
 				}
