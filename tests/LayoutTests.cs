@@ -208,5 +208,21 @@ namespace SMCLForms.Tests
 
 			Assert.Throws<ArgumentException>(() => layout.ConvertTo("application/rtf"));
 		}
+
+		[Fact]
+		public void RebuiltNavTreeLetsGoOfItsOldNodes()
+		{
+			SmclDocument doc = NewDocument("Samples", "ANKETA_1");
+			SmclLayout layout = Layout(doc, LayoutTarget.Screen, OmittedNodesExclusionBoundary.ExcludeNone);
+			SmclTableRow row = SummaryRows(layout)[1];
+			SmclNavTreeNode old = layout.RootNavTreeNode.Children[1];
+			int changes = 0;
+			old.ValueChange += delegate { changes++; };
+
+			row.Duplicate();
+			Set(row.DataSource, "LASTNAME", "Петров");
+			Assert.StartsWith("Петров", layout.RootNavTreeNode.Children[1].Anchor.Title);
+			Assert.Equal(0, changes);
+		}
 	}
 }

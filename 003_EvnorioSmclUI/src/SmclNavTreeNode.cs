@@ -26,6 +26,11 @@ namespace Evnorio.Smcl.UI
 		/// handler.
 		/// </summary>
 		EventHandler _AnchorTarget_ChildrenChange;
+		/// <summary>
+		/// The children and the intermediate objects of the last build, let go when a refresh
+		/// discards them.
+		/// </summary>
+		ArrayList _Built, _Watched = new ArrayList();
 		
 
 		//
@@ -73,7 +78,7 @@ namespace Evnorio.Smcl.UI
 		{
 			ArrayList children = new ArrayList();
 			CreateChildren(children, _Anchor.Target);
-			SetChildren(children);
+			SetChildren(_Built = children);
 		}
 
 		//
@@ -100,7 +105,10 @@ namespace Evnorio.Smcl.UI
 				// Intermediate objects are watched so that changes below them also rebuild this
 				// node.
 				if (node != _Anchor.Target)
+				{
 					BindChildrenChange(node);
+					_Watched.Add(node);
+				}
 				//
 				// NOTE: Yes, this is not good at all.
 				foreach (PropertyInfo property in node.GetType().GetProperties())
@@ -138,12 +146,39 @@ namespace Evnorio.Smcl.UI
 		}
 
 		/// <summary>
-		/// Clearing the children forces CreateChildren on the next access.
+		/// Clearing the children forces CreateChildren on the next access. The discarded children
+		/// and the objects watched for them are let go first.
 		/// </summary>
 		protected override bool OnRefresh()
 		{
+			Unbind();
 			SetChildren(null);
 			return true;
+		}
+
+		void Unbind()
+		{
+			foreach (object node in _Watched)
+				if (node is SmclTreeNodeBase)
+					((SmclTreeNodeBase)node).ChildrenChange-=
+						_AnchorTarget_ChildrenChange;
+			_Watched.Clear();
+			if (_Built != null)
+				foreach (SmclNavTreeNode child in _Built)
+					child.Release();
+			_Built = null;
+		}
+
+		/// <summary>
+		/// A discarded node no longer follows its anchor, its target or anything below them.
+		/// </summary>
+		void Release()
+		{
+			_Anchor.ValueChange-=new EventHandler(Anchor_ValueChange);
+			if (_Anchor.Target is SmclTreeNodeBase)
+				((SmclTreeNodeBase)_Anchor.Target).ChildrenChange-=
+					_AnchorTarget_ChildrenChange;
+			Unbind();
 		}
 
 		void AnchorTarget_ChildrenChange(object sender, EventArgs e)
