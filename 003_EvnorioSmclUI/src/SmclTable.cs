@@ -212,8 +212,8 @@ namespace Evnorio.Smcl.UI
 				}
 			}
 
-			// Rows[0] assumes at least one row exists in an explicit table.
-			if (_TableType == TableType.Explicit)
+			// An explicit table whose every row was omitted has no borders to apply.
+			if (_TableType == TableType.Explicit && Rows.Length > 0)
 			{
 				// Apply top and bottom borders
 				foreach (SmclTableCell cell in Rows[0].Cells)
