@@ -81,11 +81,11 @@ namespace Evnorio.Smcl.UI
 		public LayoutTarget LayoutTarget
 		{
 			get { return _LayoutTarget; }
-			// Every assignment rebuilds the layout, even an unchanged one. There is no Reset here,
-			// so the old trees are replaced without being disposed.
+			// Every assignment rebuilds the layout, even an unchanged one; the old trees are disposed.
 			set
 			{
 				_LayoutTarget = value;
+				Reset();
 				CreateLayout();
 			}
 		}
@@ -231,6 +231,7 @@ namespace Evnorio.Smcl.UI
 				Reset();
 				NavigateAnchor = null;
 			}
+			base.Dispose(disposing);
 		}
 
 		/// <summary>
