@@ -46,7 +46,7 @@ namespace Evnorio.Smcl.GUI.Layout
 		/// <summary>
 		/// Only positive sizes are applied, so zero or negative keeps the current width or height.
 		/// </summary>
-		private void AdjustSize(int newWidth, int newHeight)
+		public void AdjustSize(int newWidth, int newHeight)
 		{
 			if (newWidth > 0)
 			{

@@ -30,6 +30,7 @@ namespace Evnorio.Smcl.GUI.Layout
 			Pages.Clear();
 			currentPage = 0;
 			FormPage page = new FormPage();
+			page.AdjustSize(0, maxPageSizeInPixels);
 			Pages.Add(page);
 		}
 
@@ -86,6 +87,7 @@ namespace Evnorio.Smcl.GUI.Layout
 				curr = new FormPage();
 				// An x of -1 keeps the page's own x unchanged, since Move ignores negative values.
 				curr.Move(-1, prevY);
+				curr.AdjustSize(0, maxPageSizeInPixels);
 				Pages.Add(curr);
 			} 
 			else 
