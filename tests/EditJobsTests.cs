@@ -376,5 +376,16 @@ namespace SMCLForms.Tests
 				}
 			}, "14");
 		}
+
+		[Fact]
+		public void AFieldPlacedBelowTheRowBeforeIsFollowedAfterItsRightEdge()
+		{
+			Run(() =>
+			{
+				TableCell date = Cell("FILLDATE"); // SKIPS 2, then the signer in the same row
+				TableCell signer = (TableCell)date.Parent.Controls[date.Parent.Controls.IndexOf(date) + 1];
+				Assert.Equal(date.Left + date.Width, signer.Left);
+			});
+		}
 	}
 }

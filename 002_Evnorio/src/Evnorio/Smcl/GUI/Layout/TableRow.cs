@@ -107,8 +107,8 @@ namespace Evnorio.Smcl.GUI.Layout
 			objCell.Left = (int)nCurrentX;
 			objCell.Top  = (int)nCurrentY;
 			dFreeXPos = objCell.Width-2;
-			nRowHeight= objCell.Height>nRowHeight?objCell.Height:nRowHeight;
-			dFreeXPos = System.Math.Max(dFreeXPos,(objCell.Left+objCell.Left));
+			nRowHeight= System.Math.Max(objCell.Top+objCell.Height,nRowHeight);
+			dFreeXPos = System.Math.Max(dFreeXPos,(objCell.Left+objCell.Width));
 			nFreeYPos = System.Math.Max(nFreeYPos,objCell.Height+objCell.Top);
 			this.Controls.Add(objCell);
 			objCell.Parent=this;
