@@ -387,5 +387,20 @@ namespace SMCLForms.Tests
 				Assert.Equal(date.Left + date.Width, signer.Left);
 			});
 		}
+
+		[Fact]
+		public void ADateWithoutItsYearKeepsTheYearColumnsToTypeIn()
+		{
+			Run(() =>
+			{
+				Click(Cell("BIRTHDATE"));
+				DateBox box = (DateBox)Cell("BIRTHDATE").InnerControl;
+				box.Text = "5.03";
+				Assert.Equal(" 5.03.    ", box.Text);
+				foreach (Keys key in new[] { Keys.Right, Keys.Right, Keys.D2 })
+					Call(box, typeof(DateBox), "OnKeyDown", new KeyEventArgs(key));
+				Assert.Equal(" 5.03.   2", box.Text);
+			});
+		}
 	}
 }

@@ -98,15 +98,9 @@ namespace Evnorio.Smcl.GUI.Controls
                 _day = sVal.Substring(0, pos);
                 int	pos1;
                 pos1 = sVal.IndexOf('.', pos+1);
+                // With only one dot, the rest is the month and the year is left blank.
                 if (pos1 == -1)
-                {
-                    // With only one dot, at least two characters must follow it, or Substring
-                    // throws.
-                    _month = sVal.Substring(pos + 1, 2);
-                    _year = "";
-                    base.Text = this.ToString();
-                    return;
-                }
+                    pos1 = sVal.Length;
                 _month = sVal.Substring(pos + 1, pos1-pos-1);
                 if (pos1 < sVal.Length)
                     _year = sVal.Substring(pos1 + 1);
@@ -143,6 +137,7 @@ namespace Evnorio.Smcl.GUI.Controls
         /// </summary>
         protected override void OnGotFocus(EventArgs e)
         {
+            base.OnGotFocus(e);
             this.ForeColor = System.Drawing.SystemColors.WindowText;
             SelectPart(SelectedPart.date_day);
             MarkAsValid();
@@ -236,6 +231,7 @@ namespace Evnorio.Smcl.GUI.Controls
                 ShowSelectedPart();
                 _bSelectionChanged = false;
             }
+            base.OnKeyUp(kpa);
         }
         private string strKeyToString(Keys Key)
         {
@@ -287,6 +283,7 @@ namespace Evnorio.Smcl.GUI.Controls
         /// </summary>
         protected override void OnKeyDown(KeyEventArgs kpa)
         {
+            base.OnKeyDown(kpa);
             this.SelectionLength = 0;
             kpa.Handled = true;
             switch	(kpa.KeyCode)
@@ -396,6 +393,7 @@ namespace Evnorio.Smcl.GUI.Controls
                     if (g.MeasureString(Text.Substring(0,xx), this.Font).Width > mea.X)
                         break;
                 }
+                g.Dispose();
                 // Counts 1-3 fall on the day and its dot, 4-6 on the month and its dot, the rest
                 // on the year.
                 if (xx<=3)
