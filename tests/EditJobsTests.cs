@@ -402,5 +402,30 @@ namespace SMCLForms.Tests
 				Assert.Equal(" 5.03.   2", box.Text);
 			});
 		}
+
+		[Fact]
+		public void AStringControlRestrictsBoxesMadeAfterItsAlphabetWasSet()
+		{
+			using (StringControl control = new StringControl())
+			{
+				control.Alphabet = "$$NUMBER"; // the designer's alphabetical order
+				control.Mask = "VV\\-VV";
+				KeyPressEventArgs letter = new KeyPressEventArgs('Q'), digit = new KeyPressEventArgs('7');
+				Call(control.Controls[2], typeof(TextMaskedStrBox), "OnKeyPress", letter);
+				Call(control.Controls[2], typeof(TextMaskedStrBox), "OnKeyPress", digit);
+				Assert.True(letter.Handled);
+				Assert.False(digit.Handled);
+			}
+		}
+
+		[Fact]
+		public void PagesTakeTheRequestedPageSize()
+		{
+			PageParams pages = new PageParams(1000);
+			Assert.Equal(1000, pages.PageArea.Height);
+			pages.ToNextPage();
+			Assert.Equal(new Rectangle(0, 1000, 32000, 1000), pages.PageArea);
+			Assert.Equal(1, pages.GetPageIndexByPixelPos(1500));
+		}
 	}
 }

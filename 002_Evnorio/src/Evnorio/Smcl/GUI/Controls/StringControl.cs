@@ -47,8 +47,7 @@ namespace Evnorio.Smcl.GUI.Controls
 			set
 			{
 				strAlphabet = value;
-                // Only boxes that already exist get this value. Boxes created by a later Mask
-                // assignment are not given it.
+                // Boxes created by a later Mask assignment are given it there.
                 foreach (Control c in Controls)
                 {
                     if (c is TextMaskedStrBox) { ((TextMaskedStrBox)c).Alphabet = strAlphabet; }
@@ -180,6 +179,7 @@ namespace Evnorio.Smcl.GUI.Controls
 				{
 					TextMaskedStrBox tmsb = new TextMaskedStrBox();
                     tmsb.TextChanged += new EventHandler(onTextChanged);
+					tmsb.Alphabet = strAlphabet;
 					tmsb.Mask = "";
 					Controls.Add(tmsb);
 					// Returning here skips SetNewFont, so the single box keeps its default size.
@@ -197,6 +197,7 @@ namespace Evnorio.Smcl.GUI.Controls
                     tmsb.TextChanged += new EventHandler(onTextChanged);
 
 					tmsb.BorderStyle = BorderStyle.FixedSingle;
+					tmsb.Alphabet = strAlphabet;
 					tmsb.Mask = strMask.Substring(istring,i-istring);
 
                     Controls.Add(tmsb);
@@ -227,6 +228,7 @@ namespace Evnorio.Smcl.GUI.Controls
                     TextMaskedStrBox tmsb = new TextMaskedStrBox();
                     tmsb.TextChanged += new EventHandler(onTextChanged);
                     tmsb.BorderStyle = BorderStyle.FixedSingle;
+                    tmsb.Alphabet = strAlphabet;
                     tmsb.Mask = strMask.Substring(istring, strMask.Length - istring);
 
                     Controls.Add(tmsb);
@@ -313,6 +315,7 @@ namespace Evnorio.Smcl.GUI.Controls
                     ctrl.Size = new Size((int)sizef.Width, h);
                 }
             }
+			g.Dispose();
 
 			this.ResumeLayout();
 
