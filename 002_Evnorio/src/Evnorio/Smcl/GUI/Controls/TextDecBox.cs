@@ -106,6 +106,7 @@ namespace Evnorio.Smcl.GUI.Controls
 
 		protected override void OnGotFocus( System.EventArgs e )
 		{
+			base.OnGotFocus(e);
 			this.ForeColor = System.Drawing.SystemColors.WindowText;
 		}
 
@@ -226,6 +227,7 @@ namespace Evnorio.Smcl.GUI.Controls
 		protected override void OnKeyPress( System.Windows.Forms.KeyPressEventArgs kpea )
 		{
 			kpea.Handled = bKeyHandled( kpea );
+			base.OnKeyPress(kpea);
 		}
 
 
@@ -243,6 +245,7 @@ namespace Evnorio.Smcl.GUI.Controls
 		}
         protected override void OnKeyUp(KeyEventArgs kpa)
         {
+            base.OnKeyUp(kpa);
             if (!bSwitchOnFill) return;
             switch (kpa.KeyCode)
             {

@@ -71,6 +71,7 @@ namespace Evnorio.Smcl.GUI.Controls
 		
 		protected override void OnGotFocus( System.EventArgs e )
 		{
+			base.OnGotFocus(e);
 			this.ForeColor = System.Drawing.SystemColors.WindowText;
 			_ErrMessage = "";
 		}
@@ -90,7 +91,7 @@ namespace Evnorio.Smcl.GUI.Controls
 					{
 						return "Значение элемента вне допустимого диапазона";
 					}
-					else if (FieldSize > 0 && this.Text.Length != FieldSize)
+					else if (FieldSize > 0 && this.Text.TrimStart('+', '-').Length != FieldSize)
 					{
 						return "Число цифр должно быть равно "+FieldSize.ToString();
 					}
@@ -123,6 +124,7 @@ namespace Evnorio.Smcl.GUI.Controls
 
 		protected override void OnKeyUp(System.Windows.Forms.KeyEventArgs kpa )
 		{
+			base.OnKeyUp(kpa);
             // Handled is set on key-up, after the character has already been entered, so this does
             // not block input; typed characters are filtered in OnKeyPress.
             kpa.Handled = bKeyDownHandled(kpa);
@@ -157,6 +159,7 @@ namespace Evnorio.Smcl.GUI.Controls
 		protected override void OnKeyPress( System.Windows.Forms.KeyPressEventArgs kpea )
 		{
 			kpea.Handled = bKeyHandled( kpea );
+			base.OnKeyPress(kpea);
 		}
 		
 		

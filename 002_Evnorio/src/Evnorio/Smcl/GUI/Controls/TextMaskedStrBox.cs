@@ -74,6 +74,7 @@ namespace Evnorio.Smcl.GUI.Controls
 		
 		protected override void OnGotFocus(EventArgs e)
 		{
+			base.OnGotFocus(e);
 			this.ForeColor = SystemColors.WindowText;
 		}
 		
@@ -88,6 +89,7 @@ namespace Evnorio.Smcl.GUI.Controls
 
 		protected override void OnKeyUp(KeyEventArgs kpa)
 		{
+			base.OnKeyUp(kpa);
 			if (bSwitchOnFill)
 			{
 				if ((kpa.KeyCode != Keys.Tab) && (kpa.KeyCode != Keys.Left) && (kpa.KeyCode != Keys.Back) && (kpa.KeyCode != Keys.Delete) && (kpa.KeyCode != Keys.Back))
@@ -102,6 +104,7 @@ namespace Evnorio.Smcl.GUI.Controls
 		{
 			int i = this.SelectionStart;
 			kpea.Handled = !bCheckByMask(kpea.KeyChar, i);
+			base.OnKeyPress(kpea);
 		}
 
 		/// <summary>

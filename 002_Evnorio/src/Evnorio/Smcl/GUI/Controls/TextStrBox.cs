@@ -79,11 +79,13 @@ namespace Evnorio.Smcl.GUI.Controls
 		
 		protected override void OnGotFocus(EventArgs e)
 		{
+			base.OnGotFocus(e);
 			this.ForeColor = SystemColors.WindowText;
 		}
 		
 		protected override void OnLostFocus(EventArgs e)
 		{
+			base.OnLostFocus(e);
 			this.SelectionStart = 0;
 			this.SelectionLength = 0;
 			if (Text.Length > 0)
@@ -111,6 +113,7 @@ namespace Evnorio.Smcl.GUI.Controls
 		protected override void OnKeyPress(KeyPressEventArgs kpea)
 		{
 			kpea.Handled = !bCheckByAlphabet(kpea);
+			base.OnKeyPress(kpea);
 		}
 
 		private bool bCheckByAlphabet(System.Windows.Forms.KeyPressEventArgs kpea)
