@@ -62,6 +62,7 @@ namespace Evnorio.Smcl.GUI.Controls
                 Point[]	val_array ={xx1, xx2, xx3};
                 e.Graphics.DrawLines(pen, val_array);
             }
+            pen.Dispose();
 
         }
 

@@ -54,7 +54,8 @@ namespace Evnorio.Smcl.GUI.Controls
                 gr.FillPolygon(Brushes.LightGray, pts, System.Drawing.Drawing2D.FillMode.Winding);                
             }
 
-            gr.DrawPolygon(new Pen(Color.Black, 1), pts);
+            using (Pen pen = new Pen(Color.Black, 1))
+                gr.DrawPolygon(pen, pts);
         }
 
         public bool Selected

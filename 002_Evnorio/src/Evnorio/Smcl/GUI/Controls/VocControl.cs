@@ -58,6 +58,7 @@ namespace Evnorio.Smcl.GUI.Controls
         {
           result = Math.Max(result, (int)gr.MeasureString(Items[i].ToString(), Font).Width);
         }
+      gr.Dispose();
       return result;
     }
     
@@ -88,7 +89,8 @@ namespace Evnorio.Smcl.GUI.Controls
       strItemName = strItemName.Replace(" ", "");
       strItemName = strItemName.ToUpper(new System.Globalization.CultureInfo("ru-RU"));
 
-      for (int i = 1; i < Items.Count; i++)
+      // Index 0 is the blank entry only for a field without a default.
+      for (int i = _smclNode.NodeType.DefaultValue == null ? 1 : 0; i < Items.Count; i++)
       {
         string s = Items[i].ToString();
         s = s.Replace(" ", "");

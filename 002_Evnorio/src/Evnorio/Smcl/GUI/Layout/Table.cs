@@ -26,11 +26,10 @@ namespace Evnorio.Smcl.GUI.Layout
 			{ this.Close(); }
 
 		/// <summary>
-		/// StartTable resets the stacking position but not the widest row seen, so Close still sees
-		/// widths from before the restart.
+		/// StartTable resets the stacking position and the widest row seen.
 		/// </summary>
 		public void StartTable()
-			{   this.Controls.Clear(); nextYPos=0; }
+			{   this.Controls.Clear(); nextYPos=0; maxRowWidth=0; }
 
 		public void Add(TableRow objTableRow)
 			{	objTableRow.Parent=this;

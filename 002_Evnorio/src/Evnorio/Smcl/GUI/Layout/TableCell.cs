@@ -774,16 +774,20 @@ Height = nHeight;
 				if (this.objInactive._type == CellControl.CellType.cText) {
 					Brush brush = new SolidBrush(this.ControlBackColor);
 					this.objInactive.Paint(CornerPoint, gr, pen, brush, textBrush, _ownerPanel.Font);
+					brush.Dispose();
 				}
 				if (this.objInactive._type == CellControl.CellType.cVocControl) 
 				{ Brush brush = new SolidBrush(this.ControlBackColor);
-					this.objInactive.Paint(CornerPoint, gr, pen, brush, textBrush, _ownerPanel.Font);}
+					this.objInactive.Paint(CornerPoint, gr, pen, brush, textBrush, _ownerPanel.Font);
+					brush.Dispose();}
 				if (this.objInactive._type == CellControl.CellType.cHyperLink) {
 					Brush brush = new SolidBrush(this.ControlBackColor);
-					this.objInactive.Paint(CornerPoint, gr, pen, brush, textBrush, _ownerPanel.LabelFont);}
+					this.objInactive.Paint(CornerPoint, gr, pen, brush, textBrush, _ownerPanel.LabelFont);
+					brush.Dispose();}
 				if (objInactive._type == CellControl.CellType.cSelector) {
 					Brush brush = new SolidBrush(ControlBackColor);
 					objInactive.Paint(CornerPoint, gr, pen, brush, textBrush, _ownerPanel.LabelFont);
+					brush.Dispose();
 				}
 			}
 			if (this.labelFixedText != null) {

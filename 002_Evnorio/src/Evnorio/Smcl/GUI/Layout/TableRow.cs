@@ -36,7 +36,8 @@ namespace Evnorio.Smcl.GUI.Layout
 
         // Clear everything in the row for when we are adding rows with further data
 		public void Clear()
-		{	this.Controls.Clear();
+		{	foreach (TableCell objCell in this.Controls) { objCell.Dispose(); }
+			this.Controls.Clear();
 			numCells=0;
 			nFreeXPos=0;
 			dFreeXPos=0;
