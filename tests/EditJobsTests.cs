@@ -411,5 +411,56 @@ namespace SMCLForms.Tests
 				Assert.False(Menu("Проверить", "Следующая ошибка").Enabled || Bar.Buttons[13].Enabled);
 			}, "OK", "Cancel");
 		}
+
+		[Fact]
+		public void AFieldPlacedBelowTheRowBeforeIsFollowedAfterItsRightEdge()
+		{
+			Run(() =>
+			{
+				TableCell date = Cell("FILLDATE"); // SKIPS 2, then the signer in the same row
+				TableCell signer = (TableCell)date.Parent.Controls[date.Parent.Controls.IndexOf(date) + 1];
+				Assert.Equal(date.Left + date.Width, signer.Left);
+			});
+		}
+
+		[Fact]
+		public void ADateWithoutItsYearKeepsTheYearColumnsToTypeIn()
+		{
+			Run(() =>
+			{
+				Click(Cell("BIRTHDATE"));
+				DateBox box = (DateBox)Cell("BIRTHDATE").InnerControl;
+				box.Text = "5.03";
+				Assert.Equal(" 5.03.    ", box.Text);
+				foreach (Keys key in new[] { Keys.Right, Keys.Right, Keys.D2 })
+					Call(box, typeof(DateBox), "OnKeyDown", new KeyEventArgs(key));
+				Assert.Equal(" 5.03.   2", box.Text);
+			});
+		}
+
+		[Fact]
+		public void AStringControlRestrictsBoxesMadeAfterItsAlphabetWasSet()
+		{
+			using (StringControl control = new StringControl())
+			{
+				control.Alphabet = "$$NUMBER"; // the designer's alphabetical order
+				control.Mask = "VV\\-VV";
+				KeyPressEventArgs letter = new KeyPressEventArgs('Q'), digit = new KeyPressEventArgs('7');
+				Call(control.Controls[2], typeof(TextMaskedStrBox), "OnKeyPress", letter);
+				Call(control.Controls[2], typeof(TextMaskedStrBox), "OnKeyPress", digit);
+				Assert.True(letter.Handled);
+				Assert.False(digit.Handled);
+			}
+		}
+
+		[Fact]
+		public void PagesTakeTheRequestedPageSize()
+		{
+			PageParams pages = new PageParams(1000);
+			Assert.Equal(1000, pages.PageArea.Height);
+			pages.ToNextPage();
+			Assert.Equal(new Rectangle(0, 1000, 32000, 1000), pages.PageArea);
+			Assert.Equal(1, pages.GetPageIndexByPixelPos(1500));
+		}
 	}
 }

@@ -36,7 +36,8 @@ namespace Evnorio.Smcl.GUI.Layout
 
         // Clear everything in the row for when we are adding rows with further data
 		public void Clear()
-		{	this.Controls.Clear();
+		{	foreach (TableCell objCell in this.Controls) { objCell.Dispose(); }
+			this.Controls.Clear();
 			numCells=0;
 			nFreeXPos=0;
 			dFreeXPos=0;
@@ -107,8 +108,8 @@ namespace Evnorio.Smcl.GUI.Layout
 			objCell.Left = (int)nCurrentX;
 			objCell.Top  = (int)nCurrentY;
 			dFreeXPos = objCell.Width-2;
-			nRowHeight= objCell.Height>nRowHeight?objCell.Height:nRowHeight;
-			dFreeXPos = System.Math.Max(dFreeXPos,(objCell.Left+objCell.Left));
+			nRowHeight= System.Math.Max(objCell.Top+objCell.Height,nRowHeight);
+			dFreeXPos = System.Math.Max(dFreeXPos,(objCell.Left+objCell.Width));
 			nFreeYPos = System.Math.Max(nFreeYPos,objCell.Height+objCell.Top);
 			this.Controls.Add(objCell);
 			objCell.Parent=this;
