@@ -1,5 +1,5 @@
 // Stands in for the SMCL remoting host: the server program on which SmclEnv.CreateRemote
-// (001_EvnorioSmcl/src/SmclEnv.cs) activates SmclEnv objects. That program is not part of this repository.
+// (Evnorio.Smcl/src/SmclEnv.cs) activates SmclEnv objects. That program is not part of this repository.
 // Usage: SmclRemoteHost <port>. Registers SmclEnv as a client-activated type on a TCP channel bound to
 // 127.0.0.1:<port>, writes "ready" and runs until it is stopped.
 using System;
