@@ -91,22 +91,22 @@ namespace Evnorio.Smcl
 			SmclPathTreeNodeBase target = null;
 			// An empty first segment means the expression began with the separator and is resolved
 			// from the root.
-			string[] exp = Expression.Split(PathSeparator);
-			string exp2 = exp[0];
+			string[] segments = Expression.Split(PathSeparator);
+			string head = segments[0];
 			// The rest of the path is evaluated recursively. When it becomes empty, the current
 			// node is the result.
-			string exp3 = string.Join(PathSeparatorString, exp, 1, exp.Length-1);
+			string rest = string.Join(PathSeparatorString, segments, 1, segments.Length-1);
 
 			// An empty expression returns the context unchanged. This ends the recursion.
 			if(Expression == string.Empty)
 				return context; 
 
-			if(exp2 == string.Empty)
+			if(head == string.Empty)
 				if(context is DummyRoot) target = context;
 				else target = new DummyRoot(((SmclPathTreeNodeBase)context.Root));
 			else if (context.Children!=null)
 				foreach(SmclPathTreeNodeBase sp in context.Children)
-					if(sp.Name==exp2) 
+					if(sp.Name==head) 
 					{
 						if(!sp.HasUnambiguousName) 
 							throw new SmclException
@@ -122,11 +122,11 @@ namespace Evnorio.Smcl
 			
 			// A null target means no child matched, or the context has no children. Both throw an
 			// unknown-node error.
-			if(target!=null) return new SmclPath(exp3).Evaluate(target);
+			if(target!=null) return new SmclPath(rest).Evaluate(target);
 			throw new SmclException
 				(
 					"unexisting node in path", 
-					Expression, exp2, context.Name
+					Expression, head, context.Name
 				);
 		}
 		#region Auxiliary

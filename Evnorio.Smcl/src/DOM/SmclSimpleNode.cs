@@ -107,23 +107,23 @@ namespace Evnorio.Smcl.DOM
 			}
 			set
 			{
-				System.IComparable value2 = value;
-				if (value2 != null)
+				System.IComparable newValue = value;
+				if (newValue != null)
 				{
-					value2 = (System.IComparable)Convert.ChangeType(value, NodeType.ValueType);
-					if (NodeType.Lookup != null && !NodeType.Lookup.Exists(value2))
+					newValue = (System.IComparable)Convert.ChangeType(value, NodeType.ValueType);
+					if (NodeType.Lookup != null && !NodeType.Lookup.Exists(newValue))
 						throw new SmclException("value not in voc",
-							NodeType.Name, NodeType.Lookup.Vocabulary.Name, value2);
+							NodeType.Name, NodeType.Lookup.Vocabulary.Name, newValue);
 				}
 				// a follower keeps its leader's value in _Value too, so it tells its own changes from the leader's
 				SmclSimpleNode leader = Leader;
-				if (value2 != null || _Value != null)
+				if (newValue != null || _Value != null)
 				{
-					if (value2 == null || value2.CompareTo(_Value) != 0)
+					if (newValue == null || newValue.CompareTo(_Value) != 0)
 					{
-						_Value = value2;
+						_Value = newValue;
 						if (leader != null)
-							leader.Value = value2;
+							leader.Value = newValue;
 						OnValueChange();
 					}
 				}

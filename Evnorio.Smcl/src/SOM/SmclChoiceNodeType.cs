@@ -39,7 +39,7 @@ namespace Evnorio.Smcl.SOM {
 		protected override void CreateChildren() {
 			SmclNodeType defaultCase = null;
 			SmclNodeType node;
-			object obj;
+			object caseKey;
 			string[] vocValues;
 			XmlNodeList children = SmclDef.SelectNodes("*");
 			// Only the element children are taken; the first of them is the switch.
@@ -65,14 +65,14 @@ namespace Evnorio.Smcl.SOM {
 					vocValues = node["MEANVOC"].Split('|');
 					if (vocValues[0] != "DEFAULT") {
 						foreach (string value in vocValues) {
-							obj = SmclNormFormats.XsdToClsType(value, _Switch.ValueType);
-							if (! _Switch.Lookup.Index.ContainsKey(obj)) {
-								throw new SmclException("unexisting vocabulary key", this, node, obj);
+							caseKey = SmclNormFormats.XsdToClsType(value, _Switch.ValueType);
+							if (! _Switch.Lookup.Index.ContainsKey(caseKey)) {
+								throw new SmclException("unexisting vocabulary key", this, node, caseKey);
 							}
-							if (! _Cases.ContainsKey(obj)) {
-								_Cases.Add(obj, node);
+							if (! _Cases.ContainsKey(caseKey)) {
+								_Cases.Add(caseKey, node);
 							} else {
-								throw new SmclException("duplicate meanvoc", this, node, _Cases[obj], obj);
+								throw new SmclException("duplicate meanvoc", this, node, _Cases[caseKey], caseKey);
 							}
 						}
 					} else if (defaultCase == null) {
