@@ -67,7 +67,7 @@ namespace Evnorio.Smcl.SOM
 		
 		public override bool Read()
 		{
-			bool noMoreNodes = base.Read();
+			bool nodeRead = base.Read();
 			// Records the validated schema type of every element carrying an id; this happens only
 			// during reading, so ElementTypes is complete only after the whole document has been
 			// read, and stays null if no element has an id.
@@ -78,7 +78,7 @@ namespace Evnorio.Smcl.SOM
 					_ElementTypes[GetAttribute("id")] = SchemaType;
 				}
 
-			return noMoreNodes;
+			return nodeRead;
 		}
 		#endregion
 
