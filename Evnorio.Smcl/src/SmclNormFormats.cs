@@ -64,7 +64,7 @@ namespace Evnorio.Smcl
 				System.DateTime dt = (System.DateTime)v;
 				// A value with no time part is written as a date. For example, midnight on 2 March
 				// becomes "2000-03-02".
-				return XmlConvert.ToString((System.DateTime)v, dt.Date==dt ? Date : DateTime);
+				return XmlConvert.ToString(dt, dt.Date==dt ? Date : DateTime);
 			}
 
 			// The invariant culture keeps '.' as the decimal separator. The pattern never uses an

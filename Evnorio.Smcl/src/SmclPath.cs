@@ -53,7 +53,7 @@ namespace Evnorio.Smcl
 		{
 			ArrayList path = new ArrayList();
 			
-			for(SmclPathTreeNodeBase i = target; i!=null; i=(SmclPathTreeNodeBase)i.Parent) 
+			for(SmclPathTreeNodeBase i = target; i!=null; i=i.Parent) 
 			{
 				// Every ancestor must have a unique name, or the path could not lead back to this
 				// node.

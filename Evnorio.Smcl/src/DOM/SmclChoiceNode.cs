@@ -66,7 +66,7 @@ namespace Evnorio.Smcl.DOM {
 		protected override SmclNodeCollection ChildrenOptimistic => new SmclNodeCollection(Switch, _Cases.Values);
 
 		/// <summary>See <see cref="SmclNode.ImmediateState"/>.</summary>
-		protected internal override object ImmediateState => (Switch.Value == null) ? (object) null : MakeStateIdentifier(Children);
+		protected internal override object ImmediateState => (Switch.Value == null) ? null : MakeStateIdentifier(Children);
 
 		#endregion Internal implementation
 

@@ -37,7 +37,7 @@ namespace Evnorio.Smcl.DOM
 				foreach (SmclNode item in InnerList)
 					if (item.NodeType.Name == name)
 						return item;
-				return (SmclNode) null;
+				return null;
 			}
 		}
 

@@ -195,7 +195,7 @@ namespace Evnorio.Smcl.SOM
 				// An entry not marked for use is still returned when its text equals the default,
 				// so a current value stays selectable.
 				if(valuetxt!=null && (i.Use || (defaultValue!=null && 
-					valuetxt is IComparable && ValuesEqual((IComparable)valuetxt, defaultValue))))
+					valuetxt is IComparable && ValuesEqual(valuetxt, defaultValue))))
 					r.Add(new DictionaryEntry(i[_ValueField], valuetxt));
 			}
 			return r;
