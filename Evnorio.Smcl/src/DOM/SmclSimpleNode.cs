@@ -95,7 +95,7 @@ namespace Evnorio.Smcl.DOM
 			}
 		}
 
-		/// <summary>The actual value of the <see cref="SmclSimpleNode"/>. If there is a vocabulary involved (see <see cref="SmclVocabularyLookUp"/>), the value has to correspond to the items of the vocabulary - or an exception is thrown. If in doubt -- use the <see cref="Text"/> property.</summary>
+		/// <summary>The actual value of the <see cref="SmclSimpleNode"/>. If there is a vocabulary involved (see <see cref="SmclVocabularyAccessor"/>), the value has to correspond to the items of the vocabulary - or an exception is thrown. If in doubt -- use the <see cref="Text"/> property.</summary>
 		public System.IComparable Value
 		{
 			get

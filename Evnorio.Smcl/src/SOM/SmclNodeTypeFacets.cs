@@ -15,7 +15,7 @@ namespace Evnorio.Smcl.SOM
 	/// Also implements string indexer <see cref="this[string]"/>
 	/// and its overload <see cref="this[Type]"/>, which provides 
 	/// wrapper over original hashtable, returning values in the string array manner.
-	/// <seealso cref="SmclNodeType.Facets"/>
+	/// <seealso cref="SmclSimpleNodeType.Facets"/>
 	/// </remarks>
 	public class SmclNodeTypeFacets : DictionaryBase
 	{
