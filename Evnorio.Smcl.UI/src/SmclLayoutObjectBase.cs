@@ -250,10 +250,10 @@ namespace Evnorio.Smcl.UI
 			/// Null values are skipped. A collection is always written as an element. A single
 			/// value is an element only if its own type is XmlSerializable.
 			/// </summary>
-			public static SerMemberValue[] Evaluate(object obj, IDictionary elements)
+			public static SerMemberValue[] Evaluate(object obj, IDictionary members)
 			{
-				ArrayList ret = new ArrayList(elements.Count);
-				foreach (DictionaryEntry item in elements)
+				ArrayList ret = new ArrayList(members.Count);
+				foreach (DictionaryEntry item in members)
 				{
 					SerMemberValue smv = new SerMemberValue((MemberInfo)item.Value, (string)item.Key);
 					object value = GetValue(obj, smv.Member);
