@@ -67,11 +67,11 @@ namespace Evnorio.Smcl.UI
 				{
 					SmclNode node = (SmclNode) dataSource.Current;
 					// The skip attribute depends on target: SKIPS on screen, SKIPD on paper.
-					string operation = node.NodeType[(OwnerLayout.LayoutTarget == LayoutTarget.Screen? "SKIPS": "SKIPD")];
+					string skip = node.NodeType[(OwnerLayout.LayoutTarget == LayoutTarget.Screen? "SKIPS": "SKIPD")];
 
 					// An empty skip value ends the row, leaving the enumerator on that node for
 					// the caller.
-					if (operation == string.Empty)
+					if (skip == string.Empty)
 						break;
 
 					// The first node always becomes a cell; breaks apply only from the second
@@ -86,11 +86,11 @@ namespace Evnorio.Smcl.UI
 								break;
 						}
 
-						if (UInt16.Parse(operation) > 0)
+						if (UInt16.Parse(skip) > 0)
 						{
 							// A skip of N ends the row before this node and pads N-1 below; a skip
 							// of 1 adds no padding.
-							_PaddingBottom = (UInt16) (UInt16.Parse(operation) - 1);
+							_PaddingBottom = (UInt16) (UInt16.Parse(skip) - 1);
 							break;
 						}
 					}
