@@ -46,8 +46,8 @@ namespace Evnorio.Smcl.UI {
     /// throws.
     /// </summary>
     public Font Font { get { return new Font (this ["css:font-family"], int.Parse (new Regex ("(\\d+)pt").Match (this ["css:font-size"]).Groups [1].Value),
-            (this ["css:font-weight"] == "bold" ? FontStyle.Bold : 0) |
-            (this ["css:font-style" ] == "italic" ? FontStyle.Italic : 0), GraphicsUnit.Point
+            (this ["css:font-weight"] == "bold" ? FontStyle.Bold : FontStyle.Regular) |
+            (this ["css:font-style" ] == "italic" ? FontStyle.Italic : FontStyle.Regular), GraphicsUnit.Point
         ); }
         set {
             this ["css:font-family" ] = value.FontFamily.Name;
