@@ -517,19 +517,16 @@ namespace Evnorio.Smcl.GUI.Layout
 		}
 		public bool SetFocusByID(long ControlID)
 		{
-			bool result;
 			foreach (TableCell tableCell in this.SimpleControlTableCells)
 			{
 				if (tableCell.SimpleNodeID == ControlID)
 				{
 					tableCell.PrepareSimpleControl();
 					tableCell.SetFocus();
-					result = true;
-					return result;
+					return true;
 				}
 			}
-			result = false;
-			return result;
+			return false;
 		}
 		private bool SetFocusByID(object startCtrl, long ControlID)
 		{
@@ -584,8 +581,7 @@ namespace Evnorio.Smcl.GUI.Layout
 			{
 				if (table.TableTag != null && table.TableTag.ToString() == tagString)
 				{
-					result = table;
-					return result;
+					return table;
 				}
 				result = this.GetTableByID(table, TagVal);
 				if (result != null)
@@ -635,8 +631,7 @@ namespace Evnorio.Smcl.GUI.Layout
 						{
 							if (tableCell.CanHaveFocus())
 							{
-								long simpleNodeID = tableCell.SimpleNodeID;
-								return simpleNodeID;
+								return tableCell.SimpleNodeID;
 							}
 						}
 						return -1L;
@@ -670,8 +665,7 @@ namespace Evnorio.Smcl.GUI.Layout
 						{
 							if (tableCell.CanHaveFocus())
 							{
-								long simpleNodeID = tableCell.SimpleNodeID;
-								return simpleNodeID;
+								return tableCell.SimpleNodeID;
 							}
 						}
 						return -1L;
@@ -859,8 +853,7 @@ namespace Evnorio.Smcl.GUI.Layout
 					{
 						SmclSimpleNode simpleContent = smclTableCell.SimpleContent;
 						SmclNodeType nodeType = simpleContent.NodeType;
-						string text = nodeType.Title;
-						string titleString = text + ":";
+						string titleString = nodeType.Title + ":";
 						if (simpleContent.Value != null)
 						{
 							titleString += simpleContent.Value.ToString();
@@ -1628,8 +1621,7 @@ namespace Evnorio.Smcl.GUI.Layout
 					tableCell = this.NavigateToCell(ctrl2, ref currentItem, ItemToFind);
 					if (tableCell != null)
 					{
-						TableCell result = tableCell;
-						return result;
+						return tableCell;
 					}
 				}
 				return null;
@@ -1644,15 +1636,13 @@ namespace Evnorio.Smcl.GUI.Layout
 						TableCell tableCell2 = (TableCell)current;
 						if (currentItem == ItemToFind)
 						{
-							TableCell result2 = tableCell2;
-							return result2;
+							return tableCell2;
 						}
 						currentItem++;
 						tableCell = this.NavigateToCell(current, ref currentItem, ItemToFind);
 						if (tableCell != null)
 						{
-							TableCell result = tableCell;
-							return result;
+							return tableCell;
 						}
 					}
 				}
@@ -1670,15 +1660,13 @@ namespace Evnorio.Smcl.GUI.Layout
 					TableCell tableCell4 = (TableCell)current2;
 					if (currentItem == ItemToFind)
 					{
-						TableCell result3 = tableCell4;
-						return result3;
+						return tableCell4;
 					}
 					currentItem++;
 					tableCell = this.NavigateToCell(current2, ref currentItem, ItemToFind);
 					if (tableCell != null)
 					{
-						TableCell result = tableCell;
-						return result;
+						return tableCell;
 					}
 				}
 			}

@@ -226,8 +226,7 @@ namespace Evnorio.Smcl.GUI.Layout {
 			// Highlights the row selector kept in the first cell of the parent row. Any cell
 			// without a TableRow parent, or with an empty row, throws and is ignored by the catch.
 			try {
-				TableCell Cell = (TableCell)(this);
-				TableRow  Row  = (TableRow)(Cell.Parent);
+				TableRow  Row  = (TableRow)(this.Parent);
 				TableCell iCell = (TableCell)(Row.Controls[0]);
 				if (iCell.objInactive != null &&  (iCell.objInactive is TableRowSelector)) {
 					// The inner try keeps a failing selector setter from ending the whole handler.
@@ -286,8 +285,7 @@ private void onLeave(object sender, System.EventArgs ea)
 	e.Paste = false;
 	OnCopyPasteChanged(e);
 	try {
-		TableCell Cell = (TableCell)(this);
-		TableRow  Row  = (TableRow)(Cell.Parent);
+		TableRow  Row  = (TableRow)(this.Parent);
 		TableCell iCell = (TableCell)(Row.Controls[0]);
 		if (iCell.objInactive != null &&  (iCell.objInactive is TableRowSelector)) {
 			try {
@@ -648,8 +646,7 @@ bool bValidateOnNavigate = _ownerPanel._formMain.docLayout.bValidateOnNavigate;
 
 		public TableRowSelector GetSelector()
 		{if (this.objInactive is TableRowSelector) {
-			 TableRowSelector ctrl = (TableRowSelector)objInactive;
-			 return ctrl;
+			 return (TableRowSelector)objInactive;
 			}
 			return null;
 		}
