@@ -127,19 +127,19 @@ namespace Evnorio.Smcl.GUI.Controls
 			char cMask = strMask[iCharPos];
 			switch(cMask) 
 			{
-				case (Char)'V':
+				case 'V':
 					return bCheckByAlphabet(cChar);
-				case (Char)'0':
+				case '0':
 					return isNumber(cChar);
-				case (Char)'9':
+				case '9':
 					return isNumber(cChar) || cChar == ' ';
-				case (Char)'L':
+				case 'L':
 					return isLatin(cChar);
-				case (Char)'l':
+				case 'l':
 					return isLatin(cChar) || cChar == ' ';
-				case (Char)'R':
+				case 'R':
 					return isRussian(cChar);
-				case (Char)'r':
+				case 'r':
 					return isRussian(cChar) || cChar == ' ';
 				default:
 					return bCheckByAlphabet(cChar);

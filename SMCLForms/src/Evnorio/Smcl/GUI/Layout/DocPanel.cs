@@ -142,7 +142,7 @@ namespace Evnorio.Smcl.GUI.Layout
 			get
 			{
 				// The row height is 1.25 times the font height. Example: a 16 px font gives 20.
-				return (int)((double)this.Font.Height * 1.25);
+				return (int)(this.Font.Height * 1.25);
 			}
 		}
 		private void disposeChildControls(Control ctrl)
@@ -692,7 +692,7 @@ namespace Evnorio.Smcl.GUI.Layout
 		private void UnLinkEventHahdlerRecursively(SmclLayoutObjectBase vLayout, EventHandler eHandler)
 		{
 			vLayout.ChildrenChange -= eHandler;
-			foreach (SmclLayoutObjectBase vLayout2 in (IEnumerable)vLayout.Children)
+			foreach (SmclLayoutObjectBase vLayout2 in vLayout.Children)
 			{
 				this.UnLinkEventHahdlerRecursively(vLayout2, eHandler);
 			}
@@ -703,7 +703,7 @@ namespace Evnorio.Smcl.GUI.Layout
 			{
 				vLayout.ChildrenChange += eHandler;
 			}
-			foreach (SmclLayoutObjectBase vLayout2 in (IEnumerable)vLayout.Children)
+			foreach (SmclLayoutObjectBase vLayout2 in vLayout.Children)
 			{
 				this.LinkEventHandlerRecursively(vLayout2, eHandler, true);
 			}
@@ -957,7 +957,7 @@ namespace Evnorio.Smcl.GUI.Layout
 				string text = ((SmclNode)table.Parent.DataSource).NodeType.TypeName;
 				if (table.Rows[0].DataSource != null)
 				{
-					text = ((SmclNodeType)table.Rows[0].DataSource.NodeType).TypeName;
+					text = table.Rows[0].DataSource.NodeType.TypeName;
 				}
 				tCell.SummaryType = text;
 				switch (text)
@@ -1009,11 +1009,11 @@ namespace Evnorio.Smcl.GUI.Layout
 				tableRow.Width = tCell.Width;
 				// The selector column is num4 pixels wide, expressed as a percentage of full width
 				// plus 1. Example: font 13, full width 800 gives 8/800*100+1 = 2%, which is 16 px.
-				num2 = (double)num4 * 100.0 / (double)this.nFullWidth + 1.0;
+				num2 = num4 * 100.0 / this.nFullWidth + 1.0;
 				tableCell = new TableCell(this);
 				tableCell.Border = 4;
 				tableCell.BorderColor = SystemColors.ControlText;
-				tableCell.Width = (int)(num2 * (double)this.nFullWidth / 100.0);
+				tableCell.Width = (int)(num2 * this.nFullWidth / 100.0);
 				tableCell.Left = 0;
 				tableCell.IndexInParent = num6++;
 				if (smclTableRow.CanDelete || smclTableRow.CanDuplicate)
@@ -1033,7 +1033,7 @@ namespace Evnorio.Smcl.GUI.Layout
 					HorizontalBorder horizontalBorder = smclTableCell.HorizontalBorder;
 					tableCell = new TableCell(this);
 					tableCell.IndexInParent = num6++;
-					num3 = (double)smclTableCell.Width;
+					num3 = smclTableCell.Width;
 					tableCell.Border = 4;
 					// The border code starts at 4; TOP adds 1 and BOTTOM adds 2.
 					if ((horizontalBorder & HorizontalBorder.Top) != 0)
@@ -1049,9 +1049,9 @@ namespace Evnorio.Smcl.GUI.Layout
 					{
 						// Each cell starts at the running percentage and is 1 px wider than its
 						// share so that neighbouring borders overlap.
-						num = num3 * (double)this.nFullWidth / 100.0 + 1.0;
+						num = num3 * this.nFullWidth / 100.0 + 1.0;
 						tableCell.Width = (int)num;
-						tableCell.Left = (int)(num2 * (double)this.nFullWidth / 100.0);
+						tableCell.Left = (int)(num2 * this.nFullWidth / 100.0);
 					}
 					else
 					{
@@ -1355,7 +1355,7 @@ namespace Evnorio.Smcl.GUI.Layout
 			foreach (SmclTable smclTable in parent.Tables)
 			{
 				// Returns the position of the table within its parent, or -1 when it is not found.
-				if (((object)smclTable).Equals(table))
+				if (smclTable.Equals(table))
 				{
 					return num;
 				}

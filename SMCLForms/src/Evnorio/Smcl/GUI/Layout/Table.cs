@@ -45,7 +45,7 @@ namespace Evnorio.Smcl.GUI.Layout
 		public void Close()
         {
 			TableCell objCell = null;
-			this.Height = (int)nextYPos;
+			this.Height = nextYPos;
 			this.Width = maxRowWidth;
             // A "Layout" table keeps its computed size but skips stretching the last cell of each
             // row.

@@ -1223,7 +1223,7 @@ if (iLength==0) {iLength=20;}
 			string strTypeName = stype.TypeName;
 			string strTitle = stype.Title;
 			int iTitlePosition = stype.PosTitle;
-			int iFieldPosition = (int)stype.PosField;
+			int iFieldPosition = stype.PosField;
 			string strMask = "";
 			string strVal;
 			if (dNode.Value != null) {strVal = dNode.Value.ToString();
@@ -1281,7 +1281,7 @@ if (iLength==0) {iLength=20;}
 				if (bEditable) { 
 					// A lookup typed BOOLEAN is still shown as a checkbox. Its Tag holds the node
 					// so the checked state writes straight to the node.
-					if (((SmclSimpleNodeType)dNode.NodeType).TypeName == "BOOLEAN") {
+					if (dNode.NodeType.TypeName == "BOOLEAN") {
 						bool b = false;
 						if (dNode.Value != null) {
 							b = (bool) dNode.Value;
@@ -1326,9 +1326,9 @@ if (iLength==0) {iLength=20;}
 							if (iLength == 0) {iLength = 255;}
 							if (strVal == "") { strVal = strDefault; }
 							int nSize=0;
-							string strSize=((SmclSimpleNodeType)dNode.NodeType)["SIZE"];
+							string strSize=dNode.NodeType["SIZE"];
 							if (strSize != "") nSize = System.Convert.ToInt32(strSize);
-							string strAlph =((SmclSimpleNodeType)dNode.NodeType)["ALPHABET"];
+							string strAlph =dNode.NodeType["ALPHABET"];
 							if (strMask == "") { CanBeInactive = true; }
 							this.InsertString(stype, ChangeDataHandler, strTitle, strVal, strMask, strAlph, iTitlePosition, iFieldPosition, iLength, nSize, nSkipRows, nControlWidth, MaxWidth);
 							if (objControl != null) {
@@ -1345,7 +1345,7 @@ if (iLength==0) {iLength=20;}
 						 break;
 				 case "INTEGER":
 						 if (bEditable) {
-							int imaxlen=0; string strSize=((SmclSimpleNodeType)dNode.NodeType)["SIZE"];
+							int imaxlen=0; string strSize=dNode.NodeType["SIZE"];
 							if (strSize != "") imaxlen = System.Convert.ToInt32(strSize);
 							if (strVal == "") {strVal = strDefault;}
 							this.CanBeInactive = true;

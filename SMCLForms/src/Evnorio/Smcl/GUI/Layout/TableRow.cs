@@ -53,7 +53,7 @@ namespace Evnorio.Smcl.GUI.Layout
 			// A cell with a preset left stays there and pushes the running position out to at
 			// least that point; others go at the running position.
 			if (objCell.Left>0)
-			{	dFreeXPos=System.Math.Max((double)objCell.Left, dFreeXPos);
+			{	dFreeXPos=System.Math.Max(objCell.Left, dFreeXPos);
 			} 
 
 			else 
@@ -83,30 +83,30 @@ namespace Evnorio.Smcl.GUI.Layout
 		                TableCell c = (TableCell)obj;
 		                // Every cell takes the row height so the cells in a row line up at the
 		                // bottom.
-		                c.Height = (int)nRowHeight;
+		                c.Height = nRowHeight;
 		                x = x > c.Left + c.Width ? x : c.Left + c.Width;
 		            }
 		            else
 		            {
 		                // Any non-cell child is only reported and not counted in the row width.
-		                MessageBox.Show((IWin32Window)this.Owner, obj.ToString());
+		                MessageBox.Show(this.Owner, obj.ToString());
 		            }
 		        }
 		    }
 		    catch(Exception ex) 
             {
-		        MessageBox.Show((IWin32Window)this.Owner, ex.Message);
+		        MessageBox.Show(this.Owner, ex.Message);
 		    }
-			this.Height = (int)nRowHeight;
-			this.Width = (int)x;
+			this.Height = nRowHeight;
+			this.Width = x;
 		}
 
         // similar to table
 		public void PlaceInnerCellVLayout(int yPos, TableCell objCell)
         {
 			nCurrentY=nFreeYPos;
-			objCell.Left = (int)nCurrentX;
-			objCell.Top  = (int)nCurrentY;
+			objCell.Left = nCurrentX;
+			objCell.Top  = nCurrentY;
 			dFreeXPos = objCell.Width-2;
 			nRowHeight= System.Math.Max(objCell.Top+objCell.Height,nRowHeight);
 			dFreeXPos = System.Math.Max(dFreeXPos,(objCell.Left+objCell.Width));
