@@ -563,9 +563,9 @@ namespace Evnorio.Smcl.GUI.Layout
 			if (startCtrl is DocPanel)
 			{
 				DocPanel docPanel = (DocPanel)startCtrl;
-				foreach (Control current2 in docPanel.Controls)
+				foreach (Control current in docPanel.Controls)
 				{
-					if (this.SetFocusByID(current2, ControlID))
+					if (this.SetFocusByID(current, ControlID))
 					{
 						return true;
 					}
@@ -615,7 +615,7 @@ namespace Evnorio.Smcl.GUI.Layout
 		}
 		public long GetFirstControlInTheNextRow(long currentRowID, long TableIndex)
 		{
-			bool flag = false;
+			bool bPastCurrentRow = false;
 			try
 			{
 				Table tableByID = this.GetTableByID(TableIndex);
@@ -625,7 +625,7 @@ namespace Evnorio.Smcl.GUI.Layout
 				}
 				foreach (TableRow tableRow in tableByID.Controls)
 				{
-					if (flag)
+					if (bPastCurrentRow)
 					{
 						foreach (TableCell tableCell in tableRow.Controls)
 						{
@@ -638,7 +638,7 @@ namespace Evnorio.Smcl.GUI.Layout
 					}
 					if (tableRow.SelectorID == currentRowID)
 					{
-						flag = true;
+						bPastCurrentRow = true;
 					}
 				}
 			}
@@ -757,10 +757,10 @@ namespace Evnorio.Smcl.GUI.Layout
 			this._formMain.DisableRowInserting();
 			this._formMain.DisableRowDeleting();
 			this.currentSubForm = subform;
-			string typeName = ((SmclNode)subform.DataSource).NodeType.Title;
+			string formTitle = ((SmclNode)subform.DataSource).NodeType.Title;
 			TableCell tableCell = new TableCell(this);
 			tableCell.Width = this.nFullWidth;
-			tableCell.InsertTitle(0, typeName, null);
+			tableCell.InsertTitle(0, formTitle, null);
 			TableRow tableRow = new TableRow(this);
 			tableRow.Width = this.nFullWidth;
 			tableRow.Add(tableCell);
@@ -781,13 +781,13 @@ namespace Evnorio.Smcl.GUI.Layout
 				// are prepared on demand as focus moves.
 				if (this.SimpleControlTableCells.Count > 0)
 				{
-					TableCell tableCell2 = (TableCell)this.SimpleControlTableCells[0];
-					tableCell2.PrepareSimpleControl();
+					TableCell edgeCell = (TableCell)this.SimpleControlTableCells[0];
+					edgeCell.PrepareSimpleControl();
 					if (this.SimpleControlTableCells.Count > 1)
 					{
-						tableCell2 = (TableCell)this.SimpleControlTableCells[this.SimpleControlTableCells.Count - 1];
+						edgeCell = (TableCell)this.SimpleControlTableCells[this.SimpleControlTableCells.Count - 1];
 					}
-					tableCell2.PrepareSimpleControl();
+					edgeCell.PrepareSimpleControl();
 				}
 			}
 			catch (Exception ex)
@@ -802,30 +802,30 @@ namespace Evnorio.Smcl.GUI.Layout
 				Cursor.Current = Cursors.Default;
 				// The panel size is taken from the extent of the placed tables plus a
 				// one-font-height margin, and passed to the form as its scroll size.
-				int num = 0;
-				int num2 = 0;
-				foreach (Table table2 in this.Tables)
+				int maxRight = 0;
+				int maxBottom = 0;
+				foreach (Table panelTable in this.Tables)
 				{
-					num = Math.Max(num, table2.Left + table2.Width);
-					num2 = Math.Max(num2, table2.Top + table2.Height);
+					maxRight = Math.Max(maxRight, panelTable.Left + panelTable.Width);
+					maxBottom = Math.Max(maxBottom, panelTable.Top + panelTable.Height);
 				}
-				this.Width = num + this.Font.Height;
-				this.Height = num2 + this.Font.Height;
+				this.Width = maxRight + this.Font.Height;
+				this.Height = maxBottom + this.Font.Height;
 				this._formMain.SetScrollSize(new Size(this.Width, this.Height));
 			}
 			return true;
 		}
 		public void ResizePanel()
 		{
-			int num = 0;
-			int num2 = 0;
+			int maxRight = 0;
+			int maxBottom = 0;
 			foreach (Table table in this.Tables)
 			{
-				num = Math.Max(num, table.Left + table.Width);
-				num2 = Math.Max(num2, table.Top + table.Height);
+				maxRight = Math.Max(maxRight, table.Left + table.Width);
+				maxBottom = Math.Max(maxBottom, table.Top + table.Height);
 			}
-			this.Width = num + this.Font.Height;
-			this.Height = num2 + this.Font.Height;
+			this.Width = maxRight + this.Font.Height;
+			this.Height = maxBottom + this.Font.Height;
 			this._formMain.SetScrollSize(new Size(this.Width, this.Height));
 		}
 		private void BuildSummaryTable_Structure(SmclTable table, ref Table tCell, int nWidth)
@@ -844,11 +844,11 @@ namespace Evnorio.Smcl.GUI.Layout
 				}
 				foreach (SmclTableCell smclTableCell in smclTableRow.Cells)
 				{
-					TableCell tableCell2 = new TableCell(this);
-					tableCell2.Border = 0;
-					tableCell2.Width = nWidth;
-					tableCell2.FullWidth = tableCell2.Width;
-					tableCell2.Left = 0;
+					TableCell valueCell = new TableCell(this);
+					valueCell.Border = 0;
+					valueCell.Width = nWidth;
+					valueCell.FullWidth = valueCell.Width;
+					valueCell.Left = 0;
 					if (smclTableCell.SimpleContent != null)
 					{
 						SmclSimpleNode simpleContent = smclTableCell.SimpleContent;
@@ -858,10 +858,10 @@ namespace Evnorio.Smcl.GUI.Layout
 						{
 							titleString += simpleContent.Value.ToString();
 						}
-						tableCell2.InsertHyperLink(titleString, smclTableRow.Anchor);
+						valueCell.InsertHyperLink(titleString, smclTableRow.Anchor);
 					}
-					tableCell2.FitSizeToContent();
-					tableRow.Add(tableCell2);
+					valueCell.FitSizeToContent();
+					tableRow.Add(valueCell);
 				}
 				tableRow.Close();
 				tableRow.FitSizeToContent();
@@ -871,16 +871,16 @@ namespace Evnorio.Smcl.GUI.Layout
 		}
 		private void BuildSummaryTable_Array(SmclTable table, ref Table tCell, int nWidth)
 		{
-			int num = this.Font.Height + 2;
+			int selectorWidth = this.Font.Height + 2;
 			TableCell tableCell = null;
-			string text = " ";
+			string headerText = " ";
 			if (table.Rows.Length > 1 && table.Rows[1].Title != null)
 			{
-				text = table.Rows[1].Title;
+				headerText = table.Rows[1].Title;
 			}
 			tableCell = new TableCell(this);
 			tableCell.Width = this.nFullWidth;
-			tableCell.InsertTitle(0, text, null);
+			tableCell.InsertTitle(0, headerText, null);
 			tableCell.FitSizeToContent();
 			TableRow tableRow = new TableRow(this);
 			tableRow.Width = this.nFullWidth;
@@ -891,12 +891,12 @@ namespace Evnorio.Smcl.GUI.Layout
 			tCell.cellBorder = 15;
 			foreach (SmclTableRow smclTableRow in table.Rows)
 			{
-				TableRow tableRow2 = new TableRow(this);
-				tableRow2.Width = nWidth;
+				TableRow dataRow = new TableRow(this);
+				dataRow.Width = nWidth;
 				tableCell = new TableCell(this);
 				tableCell.Border = 5;
 				tableCell.BorderColor = SystemColors.ControlText;
-				tableCell.Width = num;
+				tableCell.Width = selectorWidth;
 				Evnorio.Smcl.GUI.Controls.TableRowSelector tableRowSelector = null;
 				if (smclTableRow.CanDuplicate || smclTableRow.CanDelete)
 				{
@@ -905,39 +905,39 @@ namespace Evnorio.Smcl.GUI.Layout
 					tableCell.InsertSelector(tableRowSelector);
 					tableRowSelector.Left = 3;
 					tableRowSelector.Top = 2;
-					tableRow2.SelectorID = tableRowSelector.ID;
+					dataRow.SelectorID = tableRowSelector.ID;
 				}
-				tableRow2.Add(tableCell);
+				dataRow.Add(tableCell);
 				foreach (SmclTableCell smclTableCell in smclTableRow.Cells)
 				{
 					tableCell = new TableCell(this);
 					tableCell.Border = 5;
 					tableCell.BorderColor = SystemColors.ControlText;
 					tableCell.Left = 0;
-					tableCell.Width = (this.nFullWidth - num) * smclTableCell.Width / 100;
+					tableCell.Width = (this.nFullWidth - selectorWidth) * smclTableCell.Width / 100;
 					tableCell.FullWidth = tableCell.Width;
-					string text2 = "";
+					string cellTitle = "";
 					if (smclTableCell.Title != null)
 					{
-						text2 = smclTableCell.Title;
+						cellTitle = smclTableCell.Title;
 					}
 					if (smclTableRow.Anchor != null)
 					{
-						tableCell.InsertHyperLink(text2, smclTableRow.Anchor);
+						tableCell.InsertHyperLink(cellTitle, smclTableRow.Anchor);
 					}
 					else
 					{
-						tableCell.InsertTitle(0, text2, null);
+						tableCell.InsertTitle(0, cellTitle, null);
 					}
 					smclTableCell.ValueChange += new EventHandler(tableCell.onCellValueChange);
-					tableRow2.Add(tableCell);
+					dataRow.Add(tableCell);
 				}
-				tableRow2.Close();
+				dataRow.Close();
 				if (tableRowSelector != null)
 				{
-					tableRowSelector.Top = (tableRow2.Height - tableRowSelector.Height) / 2;
+					tableRowSelector.Top = (dataRow.Height - tableRowSelector.Height) / 2;
 				}
-				tCell.Add(tableRow2);
+				tCell.Add(dataRow);
 			}
 			tCell.Close();
 		}
@@ -954,13 +954,13 @@ namespace Evnorio.Smcl.GUI.Layout
 			int result = 0;
 			try
 			{
-				string text = ((SmclNode)table.Parent.DataSource).NodeType.TypeName;
+				string typeName = ((SmclNode)table.Parent.DataSource).NodeType.TypeName;
 				if (table.Rows[0].DataSource != null)
 				{
-					text = table.Rows[0].DataSource.NodeType.TypeName;
+					typeName = table.Rows[0].DataSource.NodeType.TypeName;
 				}
-				tCell.SummaryType = text;
-				switch (text)
+				tCell.SummaryType = typeName;
+				switch (typeName)
 				{
 					case "STRUCTURE":
 						this.BuildSummaryTable_Structure(table, ref tCell, nWidth);
@@ -983,13 +983,13 @@ namespace Evnorio.Smcl.GUI.Layout
 		private void BuildExplicitTable(SmclTable table, ref Table tCell, int nWidth)
 		{
 			TableCell tableCell = null;
-			TableCell tableCell2 = null;
+			TableCell prevCell = null;
 			tCell.Layout = "Explicit";
 			tCell.cellBorder = 15;
-			double num = 0.0;
-			double num2 = 0.0;
-			double num3 = 0.0;
-			int num4 = this.Font.Height - 5;
+			double cellWidth = 0.0;
+			double leftPercent = 0.0;
+			double widthPercent = 0.0;
+			int selectorWidth = this.Font.Height - 5;
 			int width = table.Width;
 			if (width > 0)
 			{
@@ -999,23 +999,23 @@ namespace Evnorio.Smcl.GUI.Layout
 			{
 				tCell.Width = nWidth;
 			}
-			int num5 = 0;
+			int rowIndex = 0;
 			foreach (SmclTableRow smclTableRow in table.Rows)
 			{
-				int num6 = 0;
+				int cellIndex = 0;
 				Evnorio.Smcl.GUI.Controls.TableRowSelector tableRowSelector = null;
 				TableRow tableRow = new TableRow(this);
-				tableRow.IndexInParent = num5++;
+				tableRow.IndexInParent = rowIndex++;
 				tableRow.Width = tCell.Width;
-				// The selector column is num4 pixels wide, expressed as a percentage of full width
+				// The selector column is selectorWidth px wide, expressed as a percentage of full width
 				// plus 1. Example: font 13, full width 800 gives 8/800*100+1 = 2%, which is 16 px.
-				num2 = num4 * 100.0 / this.nFullWidth + 1.0;
+				leftPercent = selectorWidth * 100.0 / this.nFullWidth + 1.0;
 				tableCell = new TableCell(this);
 				tableCell.Border = 4;
 				tableCell.BorderColor = SystemColors.ControlText;
-				tableCell.Width = (int)(num2 * this.nFullWidth / 100.0);
+				tableCell.Width = (int)(leftPercent * this.nFullWidth / 100.0);
 				tableCell.Left = 0;
-				tableCell.IndexInParent = num6++;
+				tableCell.IndexInParent = cellIndex++;
 				if (smclTableRow.CanDelete || smclTableRow.CanDuplicate)
 				{
 					tableRowSelector = new Evnorio.Smcl.GUI.Controls.TableRowSelector(this);
@@ -1026,14 +1026,14 @@ namespace Evnorio.Smcl.GUI.Layout
 					tableRow.SelectorID = tableRowSelector.ID;
 				}
 				tableRow.Add(tableCell);
-				tableCell2 = null;
+				prevCell = null;
 				foreach (SmclTableCell smclTableCell in smclTableRow.Cells)
 				{
-					num3 = 0.0;
+					widthPercent = 0.0;
 					HorizontalBorder horizontalBorder = smclTableCell.HorizontalBorder;
 					tableCell = new TableCell(this);
-					tableCell.IndexInParent = num6++;
-					num3 = smclTableCell.Width;
+					tableCell.IndexInParent = cellIndex++;
+					widthPercent = smclTableCell.Width;
 					tableCell.Border = 4;
 					// The border code starts at 4; TOP adds 1 and BOTTOM adds 2.
 					if ((horizontalBorder & HorizontalBorder.Top) != 0)
@@ -1045,27 +1045,27 @@ namespace Evnorio.Smcl.GUI.Layout
 						tableCell.Border += 2;
 					}
 					tableCell.BorderColor = SystemColors.ControlText;
-					if (num3 > 0.0)
+					if (widthPercent > 0.0)
 					{
 						// Each cell starts at the running percentage and is 1 px wider than its
 						// share so that neighbouring borders overlap.
-						num = num3 * this.nFullWidth / 100.0 + 1.0;
-						tableCell.Width = (int)num;
-						tableCell.Left = (int)(num2 * this.nFullWidth / 100.0);
+						cellWidth = widthPercent * this.nFullWidth / 100.0 + 1.0;
+						tableCell.Width = (int)cellWidth;
+						tableCell.Left = (int)(leftPercent * this.nFullWidth / 100.0);
 					}
 					else
 					{
 						tableCell.Width = nWidth;
 						tableCell.Left = 0;
 					}
-					num2 += num3;
+					leftPercent += widthPercent;
 					// The previous cell is trimmed or stretched to end exactly where this one
 					// starts, because integer rounding of the percentages can leave gaps.
-					if (tableCell2 != null && tableCell2.Width != tableCell.Left - tableCell2.Left + 1)
+					if (prevCell != null && prevCell.Width != tableCell.Left - prevCell.Left + 1)
 					{
-						tableCell2.SetExplicitWidth(tableCell.Left - tableCell2.Left + 1);
+						prevCell.SetExplicitWidth(tableCell.Left - prevCell.Left + 1);
 					}
-					tableCell2 = tableCell;
+					prevCell = tableCell;
 					tableCell.TableType = "Explicit";
 					tableCell.FullWidth = tableCell.Width;
 					if (smclTableCell.SimpleContent != null)
@@ -1094,14 +1094,14 @@ namespace Evnorio.Smcl.GUI.Layout
 		}
 		private void BuildNormalLayout(SmclTable table, ref Table tCell, int nWidth)
 		{
-			int num = table.Width;
+			int tableWidth = table.Width;
 			tCell.Layout = "Layout";
 			foreach (SmclTableRow smclTableRow in table.Rows)
 			{
 				TableRow tableRow = new TableRow(this);
-				if (num > 0)
+				if (tableWidth > 0)
 				{
-					tableRow.Width = num * this.nFullWidth / 100;
+					tableRow.Width = tableWidth * this.nFullWidth / 100;
 				}
 				else
 				{
@@ -1113,8 +1113,8 @@ namespace Evnorio.Smcl.GUI.Layout
 				}
 				foreach (SmclTableCell smclTableCell in smclTableRow.Cells)
 				{
-					string text = "1";
-					int num2 = 1;
+					string strSkips = "1";
+					int nSkips = 1;
 					TableCell tableCell = new TableCell(this);
 					tableCell.Border = 0;
 					tableCell.Width = ((nWidth > 4) ? nWidth : 4);
@@ -1123,7 +1123,7 @@ namespace Evnorio.Smcl.GUI.Layout
 					if (smclTableCell.SimpleContent != null)
 					{
 						SmclSimpleNode simpleContent = smclTableCell.SimpleContent;
-						text = simpleContent.NodeType["SKIPS"];
+						strSkips = simpleContent.NodeType["SKIPS"];
 						SmclNodeType nodeType = simpleContent.NodeType;
 						string title = nodeType.Title;
 						string typeName = nodeType.TypeName;
@@ -1136,20 +1136,20 @@ namespace Evnorio.Smcl.GUI.Layout
 					}
 					if (smclTableCell.ComplexContent != null)
 					{
-						text = ((SmclNode)smclTableCell.ComplexContent.DataSource).NodeType["SKIPS"];
-						string text2 = "";
-						int num3 = 0;
+						strSkips = ((SmclNode)smclTableCell.ComplexContent.DataSource).NodeType["SKIPS"];
+						string complexTitle = "";
+						int complexTitlePos = 0;
 						// Titles of nested Summary content are not placed here.
 						if (smclTableCell.ComplexContent.DataSource != null && smclTableCell.ComplexContent.Tables[0].TableType.ToString() != "Summary")
 						{
-							text2 = ((SmclNode)smclTableCell.ComplexContent.DataSource).NodeType.Title;
-							num3 = ((SmclNode)smclTableCell.ComplexContent.DataSource).NodeType.PosTitle * this.nFullWidth / 100;
-							if (text2 != "")
+							complexTitle = ((SmclNode)smclTableCell.ComplexContent.DataSource).NodeType.Title;
+							complexTitlePos = ((SmclNode)smclTableCell.ComplexContent.DataSource).NodeType.PosTitle * this.nFullWidth / 100;
+							if (complexTitle != "")
 							{
-								TableRow tableRow2 = new TableRow(this);
-								tableRow2.InsertTitle(num3, text2, this.font);
-								tableRow2.FitSizeToContent();
-								tCell.Add(tableRow2);
+								TableRow titleRow = new TableRow(this);
+								titleRow.InsertTitle(complexTitlePos, complexTitle, this.font);
+								titleRow.FitSizeToContent();
+								tCell.Add(titleRow);
 							}
 						}
 						int width = nWidth;
@@ -1164,11 +1164,11 @@ namespace Evnorio.Smcl.GUI.Layout
 					// SKIPS gives vertical spacing. A value of 1 or less places the cell inline in
 					// the row; N places it below the previous content after N-1 blank font-height
 					// lines. Convert.ToInt32 throws on non-numeric text.
-					if (text != "")
+					if (strSkips != "")
 					{
-						num2 = Convert.ToInt32(text);
+						nSkips = Convert.ToInt32(strSkips);
 					}
-					if (num2 <= 1)
+					if (nSkips <= 1)
 					{
 						tableRow.Add(tableCell);
 					}
@@ -1176,8 +1176,8 @@ namespace Evnorio.Smcl.GUI.Layout
 					{
 						// The stacked position is tracked in the row's own nLastRowBottom,
 						// separate from the panel's.
-						tableRow.PlaceInnerCellVLayout(tableRow.nLastRowBottom + this.Font.Height * (num2 - 1), tableCell);
-						tableRow.nLastRowBottom += tableCell.Height + this.Font.Height * (num2 - 1);
+						tableRow.PlaceInnerCellVLayout(tableRow.nLastRowBottom + this.Font.Height * (nSkips - 1), tableCell);
+						tableRow.nLastRowBottom += tableCell.Height + this.Font.Height * (nSkips - 1);
 					}
 				}
 				tableRow.Close();
@@ -1191,47 +1191,47 @@ namespace Evnorio.Smcl.GUI.Layout
 			foreach (SmclTable table in sTables)
 			{
 				int width = table.Width;
-				int num = 0;
-				Table table2;
+				int extraLines = 0;
+				Table newTable;
 				if (width > 0)
 				{
-					table2 = new Table(this, width * this.nFullWidth / 100);
+					newTable = new Table(this, width * this.nFullWidth / 100);
 				}
 				else
 				{
-					table2 = new Table(this, nWidth);
+					newTable = new Table(this, nWidth);
 				}
-				table2.TableTag = null;
-				string text = table.TableType.ToString();
-				switch (text)
+				newTable.TableTag = null;
+				string tableType = table.TableType.ToString();
+				switch (tableType)
 				{
 					case "Layout":
-						this.BuildNormalLayout(table, ref table2, nWidth);
+						this.BuildNormalLayout(table, ref newTable, nWidth);
 						break;
 					case "Summary":
-						num = this.BuildSummaryTable(table, ref table2, nWidth);
+						extraLines = this.BuildSummaryTable(table, ref newTable, nWidth);
 						// At the top level only array summaries get a table ID, but nested
 						// summaries always get one.
-						if (table2.SummaryType == "ARRAY")
+						if (newTable.SummaryType == "ARRAY")
 						{
-							table2.TableTag = this.NextTableID();
+							newTable.TableTag = this.NextTableID();
 						}
 						break;
 					case "Explicit":
-						this.BuildExplicitTable(table, ref table2, nWidth);
-						table2.TableTag = this.NextTableID();
+						this.BuildExplicitTable(table, ref newTable, nWidth);
+						newTable.TableTag = this.NextTableID();
 						break;
 					default:
-						MessageBox.Show(this, "Wrong table type:" + text);
+						MessageBox.Show(this, "Wrong table type:" + tableType);
 						break;
 				}
 				// An array summary reserves one extra font-height of space above the table.
-				if (num > 0)
+				if (extraLines > 0)
 				{
-					this.nLastRowBottom += this.Font.Height * num;
+					this.nLastRowBottom += this.Font.Height * extraLines;
 				}
-				this.PlaceInnerCellVLayout(this.nLastRowBottom, table2);
-				this.nLastRowBottom += table2.Height;
+				this.PlaceInnerCellVLayout(this.nLastRowBottom, newTable);
+				this.nLastRowBottom += newTable.Height;
 			}
 		}
 		public void BuildLayout(SmclTable[] sTables, TableCell tc, int nWidth)
@@ -1239,42 +1239,42 @@ namespace Evnorio.Smcl.GUI.Layout
 			foreach (SmclTable table in sTables)
 			{
 				int width = table.Width;
-				int num = 0;
-				Table table2;
+				int extraLines = 0;
+				Table newTable;
 				if (width > 0)
 				{
-					table2 = new Table(this, width * this.nFullWidth / 100);
+					newTable = new Table(this, width * this.nFullWidth / 100);
 				}
 				else
 				{
-					table2 = new Table(this, nWidth);
+					newTable = new Table(this, nWidth);
 				}
-				table2.TableTag = null;
-				string text = table.TableType.ToString();
-				switch (text)
+				newTable.TableTag = null;
+				string tableType = table.TableType.ToString();
+				switch (tableType)
 				{
 					case "Layout":
-						this.BuildNormalLayout(table, ref table2, nWidth);
+						this.BuildNormalLayout(table, ref newTable, nWidth);
 						break;
 					case "Summary":
-						num = this.BuildSummaryTable(table, ref table2, nWidth);
-						table2.TableTag = this.NextTableID();
+						extraLines = this.BuildSummaryTable(table, ref newTable, nWidth);
+						newTable.TableTag = this.NextTableID();
 						break;
 					case "Explicit":
-						this.BuildExplicitTable(table, ref table2, nWidth);
-						table2.TableTag = this.NextTableID();
+						this.BuildExplicitTable(table, ref newTable, nWidth);
+						newTable.TableTag = this.NextTableID();
 						break;
 					default:
-						MessageBox.Show(this, "1. Wrong table type:" + text);
+						MessageBox.Show(this, "1. Wrong table type:" + tableType);
 						break;
 				}
-				if (num > 0)
+				if (extraLines > 0)
 				{
 					// Nested tables stack inside the cell using the cell's own nLastRowBottom.
-					tc.nLastRowBottom += this.Font.Height * num;
+					tc.nLastRowBottom += this.Font.Height * extraLines;
 				}
-				tc.PlaceInnerCellVLayout(tc.nLastRowBottom, table2);
-				tc.nLastRowBottom += table2.Height;
+				tc.PlaceInnerCellVLayout(tc.nLastRowBottom, newTable);
+				tc.nLastRowBottom += newTable.Height;
 			}
 		}
 		public Evnorio.Smcl.GUI.Controls.TableRowSelector SelectedRow
@@ -1351,15 +1351,15 @@ namespace Evnorio.Smcl.GUI.Layout
 		private long TableIndex(SmclTable table)
 		{
 			SmclVerticalLayout parent = table.Parent;
-			long num = 0L;
+			long index = 0L;
 			foreach (SmclTable smclTable in parent.Tables)
 			{
 				// Returns the position of the table within its parent, or -1 when it is not found.
 				if (smclTable.Equals(table))
 				{
-					return num;
+					return index;
 				}
-				num += 1L;
+				index += 1L;
 			}
 			return -1L;
 		}
@@ -1379,22 +1379,22 @@ namespace Evnorio.Smcl.GUI.Layout
 			}
 			try
 			{
-				int indexInParent = this.FocusedCell.IndexInParent;
-				int indexInParent2 = this.FocusedCell.Parent.IndexInParent;
-				TableCell parent = this.FocusedCell.Parent.Parent;
+				int firstColumn = this.FocusedCell.IndexInParent;
+				int firstRow = this.FocusedCell.Parent.IndexInParent;
+				TableCell table = this.FocusedCell.Parent.Parent;
 				// The progress maximum is the last row index the loop may reach, not the number of
 				// rows pasted, so the bar can end short of full.
-				this._formMain.progressPanelBar.Maximum = Math.Min(parent.Controls.Count, indexInParent2 + cb.Rows);
+				this._formMain.progressPanelBar.Maximum = Math.Min(table.Controls.Count, firstRow + cb.Rows);
 				this._formMain.progressPanelBar.Value = 0;
 				this._formMain.progressPanelBar.Visible = true;
 				// Rows are walked from the focused row and columns from the focused cell, clipped
 				// to both the clipboard size and the table size. Example: focus at row 3, column
 				// 2, with a 4x3 clipboard, fills rows 3..6 and columns 2..4 where they exist.
-				for (int i = indexInParent2; i < parent.Controls.Count && i < indexInParent2 + cb.Rows; i++)
+				for (int i = firstRow; i < table.Controls.Count && i < firstRow + cb.Rows; i++)
 				{
 					this._formMain.progressPanelBar.PerformStep();
-					TableRow tableRow = (TableRow)parent.Controls[i];
-					for (int j = indexInParent; j < tableRow.Controls.Count && j < indexInParent + cb.Columns; j++)
+					TableRow tableRow = (TableRow)table.Controls[i];
+					for (int j = firstColumn; j < tableRow.Controls.Count && j < firstColumn + cb.Columns; j++)
 					{
 						TableCell tableCell = (TableCell)tableRow.Controls[j];
 						SmclSimpleNodeType nodeType = tableCell.SimpleNode.NodeType;
@@ -1404,11 +1404,11 @@ namespace Evnorio.Smcl.GUI.Layout
 						{
 							if (nodeType.Lookup == null)
 							{
-								tableCell.SetValue(cb.GetCell(i - indexInParent2, j - indexInParent));
+								tableCell.SetValue(cb.GetCell(i - firstRow, j - firstColumn));
 							}
 							else
 							{
-								tableCell.SetVocValue(cb.GetCell(i - indexInParent2, j - indexInParent));
+								tableCell.SetVocValue(cb.GetCell(i - firstRow, j - firstColumn));
 							}
 						}
 					}
@@ -1462,8 +1462,8 @@ namespace Evnorio.Smcl.GUI.Layout
 					{
 						this._formMain.docLayout.ChangedTableIndex = Convert.ToInt32(table.TableTag);
 					}
-					int num = -1;
-					int num2 = -1;
+					int originRow = -1;
+					int originColumn = -1;
 					// The paste origin is the focused cell only when it lies in the selected row;
 					// otherwise it is the first editable cell of that row.
 					if (this.FocusedCell == null || !this.FocusedCell.Parent.Equals(tableCell.Parent))
@@ -1473,19 +1473,19 @@ namespace Evnorio.Smcl.GUI.Layout
 						{
 							if (current.isSimpleControl)
 							{
-								num = current.Parent.IndexInParent;
-								num2 = current.IndexInParent;
+								originRow = current.Parent.IndexInParent;
+								originColumn = current.IndexInParent;
 								break;
 							}
 						}
 					}
 					else
 					{
-						num = this.FocusedCell.Parent.IndexInParent;
-						num2 = this.FocusedCell.IndexInParent;
+						originRow = this.FocusedCell.Parent.IndexInParent;
+						originColumn = this.FocusedCell.IndexInParent;
 					}
 					int tableIndex = Convert.ToInt32(table.TableTag);
-					this._docLayout.SetExcelCBParams(ecb, tableIndex, num, num2);
+					this._docLayout.SetExcelCBParams(ecb, tableIndex, originRow, originColumn);
 					// A multi-row clipboard first duplicates the selected row Rows-1 times; the
 					// parameters stored with SetExcelCBParams tell the layout where to paste after
 					// the rebuild. A single row pastes straight into the existing cells, from the
@@ -1498,9 +1498,9 @@ namespace Evnorio.Smcl.GUI.Layout
 						this._formMain.SetPanelText("");
 						this._formMain.Cursor = Cursors.Default;
 					}
-					else if (num2 >= 0)
+					else if (originColumn >= 0)
 					{
-						TableCell originCell = (TableCell)((TableRow)tableCell.Parent).Controls[num2];
+						TableCell originCell = (TableCell)((TableRow)tableCell.Parent).Controls[originColumn];
 						originCell.ActivateSimpleControl();
 						this.FocusedCell = originCell;
 						this.PasteDataFromExcel(ecb);
@@ -1604,24 +1604,24 @@ namespace Evnorio.Smcl.GUI.Layout
 		}
 		public TableCell NavigateToCell(int ItemToFind)
 		{
-			int num = 0;
-			return this.NavigateToCell(this, ref num, ItemToFind);
+			int currentItem = 0;
+			return this.NavigateToCell(this, ref currentItem, ItemToFind);
 		}
 		/// <summary>
 		/// Cells are counted depth first in control order; a cell is counted before its children.
 		/// </summary>
 		public TableCell NavigateToCell(object ctrl, ref int currentItem, int ItemToFind)
 		{
-			TableCell tableCell = null;
+			TableCell found = null;
 			if (ctrl is DocPanel)
 			{
 				DocPanel docPanel = (DocPanel)ctrl;
-				foreach (Table ctrl2 in docPanel.Controls)
+				foreach (Table childTable in docPanel.Controls)
 				{
-					tableCell = this.NavigateToCell(ctrl2, ref currentItem, ItemToFind);
-					if (tableCell != null)
+					found = this.NavigateToCell(childTable, ref currentItem, ItemToFind);
+					if (found != null)
 					{
-						return tableCell;
+						return found;
 					}
 				}
 				return null;
@@ -1633,16 +1633,16 @@ namespace Evnorio.Smcl.GUI.Layout
 				{
 					if (current is TableCell)
 					{
-						TableCell tableCell2 = (TableCell)current;
+						TableCell cell = (TableCell)current;
 						if (currentItem == ItemToFind)
 						{
-							return tableCell2;
+							return cell;
 						}
 						currentItem++;
-						tableCell = this.NavigateToCell(current, ref currentItem, ItemToFind);
-						if (tableCell != null)
+						found = this.NavigateToCell(current, ref currentItem, ItemToFind);
+						if (found != null)
 						{
-							return tableCell;
+							return found;
 						}
 					}
 				}
@@ -1652,21 +1652,21 @@ namespace Evnorio.Smcl.GUI.Layout
 			{
 				return null;
 			}
-			TableCell tableCell3 = (TableCell)ctrl;
-			foreach (object current2 in tableCell3.Controls)
+			TableCell parentCell = (TableCell)ctrl;
+			foreach (object current in parentCell.Controls)
 			{
-				if (current2 is TableCell)
+				if (current is TableCell)
 				{
-					TableCell tableCell4 = (TableCell)current2;
+					TableCell cell = (TableCell)current;
 					if (currentItem == ItemToFind)
 					{
-						return tableCell4;
+						return cell;
 					}
 					currentItem++;
-					tableCell = this.NavigateToCell(current2, ref currentItem, ItemToFind);
-					if (tableCell != null)
+					found = this.NavigateToCell(current, ref currentItem, ItemToFind);
+					if (found != null)
 					{
-						return tableCell;
+						return found;
 					}
 				}
 			}
@@ -1727,13 +1727,13 @@ namespace Evnorio.Smcl.GUI.Layout
 		{
 			if (Index > 0)
 			{
-				TableCell tableCell = (TableCell)this.SimpleControlTableCells[Index - 1];
-				tableCell.PrepareSimpleControl();
+				TableCell prevCell = (TableCell)this.SimpleControlTableCells[Index - 1];
+				prevCell.PrepareSimpleControl();
 			}
 			if (Index < this.SimpleControlTableCells.Count - 1)
 			{
-				TableCell tableCell2 = (TableCell)this.SimpleControlTableCells[Index + 1];
-				tableCell2.PrepareSimpleControl();
+				TableCell nextCell = (TableCell)this.SimpleControlTableCells[Index + 1];
+				nextCell.PrepareSimpleControl();
 			}
 		}
 		private void PrepareControl(TableCell tc)
@@ -1758,36 +1758,36 @@ namespace Evnorio.Smcl.GUI.Layout
 			// base handler.
 			for (int i = 0; i < this.SimpleControlTableCells.Count; i++)
 			{
-				TableCell tableCell = (TableCell)this.SimpleControlTableCells[i];
-				if (tableCell.MouseInside(mea.X, mea.Y))
+				TableCell cell = (TableCell)this.SimpleControlTableCells[i];
+				if (cell.MouseInside(mea.X, mea.Y))
 				{
-					this.PrepareControl(tableCell);
+					this.PrepareControl(cell);
 					// Preparing neighbours on enter is switched off while SetFocus runs, because
 					// PrepareControl has already done it, and is switched back on afterwards.
-					tableCell._bPerpareNextAndPrevOnEnter = false;
-					tableCell.SetFocus();
-					tableCell.ExpandVocControl();
-					tableCell._bPerpareNextAndPrevOnEnter = true;
+					cell._bPerpareNextAndPrevOnEnter = false;
+					cell.SetFocus();
+					cell.ExpandVocControl();
+					cell._bPerpareNextAndPrevOnEnter = true;
 					return;
 				}
 			}
 			for (int j = 0; j < this.HyperLinkCells.Count; j++)
 			{
-				TableCell tableCell2 = (TableCell)this.HyperLinkCells[j];
-				if (tableCell2.MouseInside(mea.X, mea.Y) && tableCell2.LinkAnchor != null)
+				TableCell linkCell = (TableCell)this.HyperLinkCells[j];
+				if (linkCell.MouseInside(mea.X, mea.Y) && linkCell.LinkAnchor != null)
 				{
-					tableCell2.LinkAnchor.Navigate();
+					linkCell.LinkAnchor.Navigate();
 					return;
 				}
 			}
 			for (int k = 0; k < this.RowSelectors.Count; k++)
 			{
-				TableCell tableCell3 = (TableCell)this.RowSelectors[k];
-				if (tableCell3.MouseInside(mea.X, mea.Y))
+				TableCell selectorCell = (TableCell)this.RowSelectors[k];
+				if (selectorCell.MouseInside(mea.X, mea.Y))
 				{
-					tableCell3.SelectorClick();
-					Rectangle cr = tableCell3.InvalidateCellArea();
-					tableCell3.Paint(this.grfx, Pens.Black, Brushes.Black, cr);
+					selectorCell.SelectorClick();
+					Rectangle cr = selectorCell.InvalidateCellArea();
+					selectorCell.Paint(this.grfx, Pens.Black, Brushes.Black, cr);
 				}
 			}
 			base.OnMouseDown(mea);
@@ -1811,9 +1811,9 @@ namespace Evnorio.Smcl.GUI.Layout
 			// Every editable cell outside the window focused-1 .. focused+1 is deactivated, except
 			// the previously focused one. Example: 10 cells, focus at 5, previous 2: cells 1, 3
 			// and 7..8 are deactivated.
-			int num = 1;
-			int num2 = this.FocusedCellIndex - 1;
-			for (int i = num; i < num2; i++)
+			int start = 1;
+			int end = this.FocusedCellIndex - 1;
+			for (int i = start; i < end; i++)
 			{
 				TableCell tableCell = (TableCell)this.SimpleControlTableCells[i];
 				if (tableCell.SimpleControlIndexOnPanel != prevIndex)
@@ -1821,14 +1821,14 @@ namespace Evnorio.Smcl.GUI.Layout
 					tableCell.DeactivateSimpleControl();
 				}
 			}
-			num = this.FocusedCellIndex + 2;
-			num2 = this.SimpleControlTableCells.Count - 1;
-			for (int j = num; j < num2; j++)
+			start = this.FocusedCellIndex + 2;
+			end = this.SimpleControlTableCells.Count - 1;
+			for (int j = start; j < end; j++)
 			{
-				TableCell tableCell2 = (TableCell)this.SimpleControlTableCells[j];
-				if (tableCell2.SimpleControlIndexOnPanel != prevIndex)
+				TableCell tableCell = (TableCell)this.SimpleControlTableCells[j];
+				if (tableCell.SimpleControlIndexOnPanel != prevIndex)
 				{
-					tableCell2.DeactivateSimpleControl();
+					tableCell.DeactivateSimpleControl();
 				}
 			}
 		}
