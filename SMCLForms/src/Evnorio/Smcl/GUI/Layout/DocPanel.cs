@@ -1011,7 +1011,7 @@ namespace Evnorio.Smcl.GUI.Layout
 				// plus 1. Example: font 13, full width 800 gives 8/800*100+1 = 2%, which is 16 px.
 				leftPercent = selectorWidth * 100.0 / this.nFullWidth + 1.0;
 				tableCell = new TableCell(this);
-				tableCell.Border = 4;
+				tableCell.Border = (int)TableCell.CellBorder.Left;
 				tableCell.BorderColor = SystemColors.ControlText;
 				tableCell.Width = (int)(leftPercent * this.nFullWidth / 100.0);
 				tableCell.Left = 0;
@@ -1034,15 +1034,15 @@ namespace Evnorio.Smcl.GUI.Layout
 					tableCell = new TableCell(this);
 					tableCell.IndexInParent = cellIndex++;
 					widthPercent = smclTableCell.Width;
-					tableCell.Border = 4;
-					// The border code starts at 4; TOP adds 1 and BOTTOM adds 2.
+					tableCell.Border = (int)TableCell.CellBorder.Left;
+					// Every cell has its left border; TOP adds the top one and BOTTOM the bottom one.
 					if ((horizontalBorder & HorizontalBorder.Top) != 0)
 					{
-						tableCell.Border++;
+						tableCell.Border += (int)TableCell.CellBorder.Top;
 					}
 					if ((horizontalBorder & HorizontalBorder.Bottom) != 0)
 					{
-						tableCell.Border += 2;
+						tableCell.Border += (int)TableCell.CellBorder.Bottom;
 					}
 					tableCell.BorderColor = SystemColors.ControlText;
 					if (widthPercent > 0.0)
