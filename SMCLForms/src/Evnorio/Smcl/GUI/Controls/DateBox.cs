@@ -324,9 +324,9 @@ namespace Evnorio.Smcl.GUI.Controls
         default:
             break;
     }
-            // These ranges are Keys.D0-D9 and Keys.NumPad0-NumPad9.
-            if ((int)kpa.KeyCode >= 0x30 && (int)kpa.KeyCode <= 0x39 ||
-        (int)kpa.KeyCode >= 0x60 && (int)kpa.KeyCode <= 0x69)	
+            // A digit from the main row or from the number pad.
+            if (kpa.KeyCode >= Keys.D0 && kpa.KeyCode <= Keys.D9 ||
+        kpa.KeyCode >= Keys.NumPad0 && kpa.KeyCode <= Keys.NumPad9)	
             {
                 string val = GetSelectedPart();
                 SelectionStart = Text.Length;
@@ -381,8 +381,8 @@ namespace Evnorio.Smcl.GUI.Controls
         }
         protected override void OnMouseDown(MouseEventArgs mea)
         {
-            // 0x00100000 is MouseButtons.Left. Other buttons get the default handling.
-            if ((int)mea.Button == 0x00100000)
+            // Only the left button picks a part. Other buttons get the default handling.
+            if (mea.Button == MouseButtons.Left)
             {
                 Graphics g = CreateGraphics();
                 int	xx;
