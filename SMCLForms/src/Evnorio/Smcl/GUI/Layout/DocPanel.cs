@@ -689,12 +689,12 @@ namespace Evnorio.Smcl.GUI.Layout
 				this.LinkEventHandlerRecursively(this.currentSubForm, this.ChildrenChangeHandler, true);
 			}
 		}
-		private void UnLinkEventHahdlerRecursively(SmclLayoutObjectBase vLayout, EventHandler eHandler)
+		private void UnlinkEventHandlerRecursively(SmclLayoutObjectBase vLayout, EventHandler eHandler)
 		{
 			vLayout.ChildrenChange -= eHandler;
-			foreach (SmclLayoutObjectBase vLayout2 in vLayout.Children)
+			foreach (SmclLayoutObjectBase child in vLayout.Children)
 			{
-				this.UnLinkEventHahdlerRecursively(vLayout2, eHandler);
+				this.UnlinkEventHandlerRecursively(child, eHandler);
 			}
 		}
 		private void LinkEventHandlerRecursively(SmclLayoutObjectBase vLayout, EventHandler eHandler, bool bLinkToRoot)
@@ -703,16 +703,16 @@ namespace Evnorio.Smcl.GUI.Layout
 			{
 				vLayout.ChildrenChange += eHandler;
 			}
-			foreach (SmclLayoutObjectBase vLayout2 in vLayout.Children)
+			foreach (SmclLayoutObjectBase child in vLayout.Children)
 			{
-				this.LinkEventHandlerRecursively(vLayout2, eHandler, true);
+				this.LinkEventHandlerRecursively(child, eHandler, true);
 			}
 		}
 		public void UnlinkEventHandlers()
 		{
 			if (this.currentSubForm != null)
 			{
-				this.UnLinkEventHahdlerRecursively(this.currentSubForm, this.ChildrenChangeHandler);
+				this.UnlinkEventHandlerRecursively(this.currentSubForm, this.ChildrenChangeHandler);
 				this.currentSubForm = null;
 			}
 		}
