@@ -2048,10 +2048,7 @@ namespace SMCLForms
     private void toolBarFiles_ButtonClick(object sender,
         System.Windows.Forms.ToolBarButtonClickEventArgs e)
     {
-      // Buttons are matched by their position in toolBarFiles.Buttons, which follows the AddRange
-      // order in InitializeComponent. Separators sit at 3, 8, 11, 15, 18 and 20. Adding or moving
-      // any button shifts every index below it.
-      if (e.Button == toolBarFiles.Buttons[0])//new
+      if (e.Button == toolBarButtonNewDocument)
       {
         DialogResult dialogResult = DialogResult.Yes;
 
@@ -2061,7 +2058,7 @@ namespace SMCLForms
             CreateNewFile();
         }
       }
-      else if (e.Button == toolBarFiles.Buttons[1])//open
+      else if (e.Button == toolBarButtonOpenDocument)
       {
         DialogResult dialogResult = DialogResult.Yes;
 
@@ -2071,27 +2068,27 @@ namespace SMCLForms
             OpenDocument();
         }
       }
-      else if (e.Button == toolBarFiles.Buttons[2])//save
+      else if (e.Button == toolBarButtonSaveDocument)
       {
         SaveDocument();
       }
-      else if (e.Button == toolBarFiles.Buttons[4])//cut
+      else if (e.Button == toolBarButtonCut)
       {
         docPanel.Cut(this.docPanel);
       }
-      else if (e.Button == toolBarFiles.Buttons[5])//copy
+      else if (e.Button == toolBarButtonCopy)
       {
         docPanel.Copy(this.docPanel);
       }
-      else if (e.Button == toolBarFiles.Buttons[6])//paste
+      else if (e.Button == toolBarButtonPaste)
       {
         docPanel.Paste(this.docPanel);
       }
-      else if (e.Button == toolBarFiles.Buttons[7])//undo
+      else if (e.Button == toolBarButtonUndo)
       {
         docPanel.Undo(this.docPanel);
       }
-      else if (e.Button == toolBarFiles.Buttons[9])//insert row
+      else if (e.Button == toolBarButtonInsertRow)
       {
         docLayout.LastRowOperation = "INSERT";
         // This needs a selected row on the visible panel.
@@ -2099,35 +2096,35 @@ namespace SMCLForms
         docPanel.InsertRow();
         docLayout.isDataDirty = true;
       }
-      else if (e.Button == toolBarFiles.Buttons[10])//delete row
+      else if (e.Button == toolBarButtonDeleteRow)
       {
         docLayout.LastRowOperation = "DELETE";
         docLayout.RowIDBefore = docPanel.SelectedRow.ID;
         docPanel.DeleteRow();
         docLayout.isDataDirty = true;
       }
-      else if (e.Button == toolBarFiles.Buttons[12])//check document
+      else if (e.Button == toolBarButtonCheck)
       {
         CheckDocument();
       }
-      else if (e.Button == toolBarFiles.Buttons[13])//next error
+      else if (e.Button == toolBarButtonNextError)
       {
         GoToNextError();
       }
-      else if (e.Button == toolBarFiles.Buttons[14])//prev error
+      else if (e.Button == toolBarButtonPrevError)
       {
         GoToPrevError();
       }
-      else if (e.Button == toolBarFiles.Buttons[16])//insert rows from excel
+      else if (e.Button == toolBarButtonInsertRows)
       {
         InsertTableFromExcel();
       }
-      else if (e.Button == toolBarFiles.Buttons[17])//copy excel
+      else if (e.Button == toolBarButtonExcel)
       {
         docLayout.isDataDirty = true;
         CopyTableFromExcel();
       }
-      else if (e.Button == toolBarFiles.Buttons[19])//help
+      else if (e.Button == toolBarButtonHelp)
       {
         string strHelpFile = Application.StartupPath + "\\SMCLForms.chm";
 
@@ -3045,8 +3042,7 @@ namespace SMCLForms
     /// </summary>
     public void SetPanelText(string strText)
     {
-      // Panel 1 is statusBarPanelActionResult, per the AddRange order in InitializeComponent.
-      statusBar1.Panels[1].Text = strText;
+      statusBarPanelActionResult.Text = strText;
     }
 
     protected override void OnMouseWheel(MouseEventArgs mea)
