@@ -2704,14 +2704,7 @@ namespace SMCLForms
 
       if (er != null && er.Message != null)
       {
-        string[] Paths = new string[5];
-        Paths[0] = "Элемент \"";
-        Paths[1] = er.Name;
-        Paths[2] = "\"";
-        Paths[3] = er.Message;
-        Paths[4] = ".\nНеобходимо заполнить элемент корректно\n";
-
-        errMsg = Paths[0] + Paths[1] + Paths[2] + Paths[3] + Paths[4];
+        errMsg = "Элемент \"" + er.Name + "\"" + er.Message + ".\nНеобходимо заполнить элемент корректно\n";
 
         MessageBox.Show(errMsg, "Ошибка", MessageBoxButtons.OK,
                         MessageBoxIcon.Error, MessageBoxDefaultButton.Button2);
@@ -2818,14 +2811,7 @@ namespace SMCLForms
 
       if (er != null && er.Message != null)
       {
-        string[] Paths = new string[5];
-        Paths[0] = "Элемент \"";
-        Paths[1] = er.Name;
-        Paths[2] = "\"";
-        Paths[3] = er.Message;
-        Paths[4] = ".\nНеобходимо заполнить элемент корректно\n";
-
-        errMsg = Paths[0] + Paths[1] + Paths[2] + Paths[3] + Paths[4];
+        errMsg = "Элемент \"" + er.Name + "\"" + er.Message + ".\nНеобходимо заполнить элемент корректно\n";
 
         MessageBox.Show(errMsg, "Ошибка",
          MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button2);
@@ -2874,13 +2860,7 @@ namespace SMCLForms
       string strErrMsg;
       if (er != null && er.Message != null)
       {
-        string[] Paths = new string[5];
-        Paths[0] = "Элемент \"";
-        Paths[1] = er.Name;
-        Paths[2] = "\"";
-        Paths[3] = er.Message;
-        Paths[4] = ".\nНеобходимо заполнить элемент корректно\n";
-        strErrMsg = Paths[0] + Paths[1] + Paths[2] + Paths[3] + Paths[4];
+        strErrMsg = "Элемент \"" + er.Name + "\"" + er.Message + ".\nНеобходимо заполнить элемент корректно\n";
 
         MessageBox.Show(strErrMsg, "Ошибка",
           MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button2);
