@@ -1306,8 +1306,7 @@ namespace SMCLForms
     {
       if (tvDoc.Nodes.Count == 0) return;
 
-      object obj = null;
-      obj = tvDoc.Tag;
+      object oldTag = tvDoc.Tag;
       // "NoAction" in tvDoc.Tag makes tvDoc_AfterSelect skip navigation while the tree is rebuilt.
       // The previous tag is restored at the end.
       tvDoc.Tag = "NoAction";
@@ -1327,7 +1326,7 @@ namespace SMCLForms
         foreach (SmclNavTreeNode child in navNode.Children)
           FillTreeObject(child, tnCurrNode);
 
-      tvDoc.Tag = obj;
+      tvDoc.Tag = oldTag;
     }
 
     /// <summary>
@@ -1427,13 +1426,12 @@ namespace SMCLForms
 
       if (tn != null)
       {
-        object obj = null;
-        obj = tvDoc.Tag;
+        object oldTag = tvDoc.Tag;
         // Selecting the node would otherwise run tvDoc_AfterSelect and call Navigate on the
         // position being synchronised again.
         tvDoc.Tag = "NoAction";
         tvDoc.SelectedNode = tn;
-        tvDoc.Tag = obj;
+        tvDoc.Tag = oldTag;
       }
     }
 
@@ -1773,14 +1771,14 @@ namespace SMCLForms
       for (int i = 0; i < errChecker.errorsList.Count; i++)
       {
         String strErrorDescription = ((ErrDescription)errChecker.errorsList[i]).Description;
-        long lErDocument = ((ErrDescription)errChecker.errorsList[i]).SimpleControlID;
+        long lControlID = ((ErrDescription)errChecker.errorsList[i]).SimpleControlID;
 
         ListViewItem item = new ListViewItem();
         item.Text = "Документ";
 
         item.SubItems.Add("Error").BackColor = Color.Red;
         item.SubItems.Add(strErrorDescription);
-        item.SubItems.Add(lErDocument.ToString());
+        item.SubItems.Add(lControlID.ToString());
         listViewErrors.Items.Add(item);
       }
 
@@ -2171,16 +2169,16 @@ namespace SMCLForms
     /// </summary>
     private void InsertTableFromExcel()
     {
-      ExcelClipBoard o = new ExcelClipBoard();
+      ExcelClipBoard excelCB = new ExcelClipBoard();
 
-      if (o.Rows > 0 && o.Columns > 0)
+      if (excelCB.Rows > 0 && excelCB.Columns > 0)
       {
         DialogResult _dlgRes;
 
         // Confirmation is asked only when more than one row is being inserted.
-        if (o.Rows > 1)
+        if (excelCB.Rows > 1)
         {
-          _dlgRes = MessageBox.Show(this, "Вставить в таблицу новыe строки с данными из Excel (" + o.Rows.ToString() + " ) ?",
+          _dlgRes = MessageBox.Show(this, "Вставить в таблицу новыe строки с данными из Excel (" + excelCB.Rows.ToString() + " ) ?",
               "", MessageBoxButtons.YesNo, MessageBoxIcon.Question,
               MessageBoxDefaultButton.Button1);
         }
@@ -2194,7 +2192,7 @@ namespace SMCLForms
           docLayout.LastRowOperation = "INSERT_Excel";
           docLayout.RowIDBefore = docPanel.SelectedRow.ID;
           docLayout.isDataDirty = true;
-          docPanel.InsertExcelRows(o);
+          docPanel.InsertExcelRows(excelCB);
         }
       }
 
@@ -2205,12 +2203,12 @@ namespace SMCLForms
     /// </summary>
     private void CopyTableFromExcel()
     {
-      ExcelClipBoard o = new ExcelClipBoard();
+      ExcelClipBoard excelCB = new ExcelClipBoard();
 
       if (docPanel != null)
       {
         Cursor.Current = Cursors.WaitCursor;
-        docPanel.PasteDataFromExcel(o);
+        docPanel.PasteDataFromExcel(excelCB);
         Cursor.Current = Cursors.Default;
       }
 
@@ -2379,19 +2377,19 @@ namespace SMCLForms
     /// </summary>
     private bool CheckDocBeforeSave()
     {
-      ErrDataEventArgs o = docPanel.CheckAndSaveSimpleControls();
+      ErrDataEventArgs er = docPanel.CheckAndSaveSimpleControls();
 
-      if (o != null)
+      if (er != null)
       {
-        string errMsg = "Элемент \"" + o.Name + "\"\n" + o.Message
+        string errMsg = "Элемент \"" + er.Name + "\"\n" + er.Message
           + ".\nНеобходимо заполнить форму корректно\nперед записью на диск.\nНекоректная информация в файл не записывается";
 
         DialogResult dRes = MessageBox.Show(this, errMsg, "Ошибка",
               MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
 
 
-        o.tCell.HideError();
-        o.tCell.ActivateSimpleControl();
+        er.tCell.HideError();
+        er.tCell.ActivateSimpleControl();
 
         if (dRes == DialogResult.Cancel)
           return false;
@@ -2882,9 +2880,8 @@ namespace SMCLForms
       if (saveFileDialog.ShowDialog() == DialogResult.OK)
       {
         Cursor.Current = Cursors.WaitCursor;
-        // This holds the full target file path, not a folder.
-        string strSaveDirectory = saveFileDialog.FileName;
-        string strDirName = Path.GetDirectoryName(strSaveDirectory);
+        string strFileName = saveFileDialog.FileName;
+        string strDirName = Path.GetDirectoryName(strFileName);
         SetRegKey("LastDir", strDirName);
         SetPanelText("Преобразование документа в формат HTML ...");
         SmclSequenceNode rootNode = docLayout.GetLayout().DataSource;
@@ -2898,7 +2895,7 @@ namespace SMCLForms
         smclHtml.Hyphenation = menuHyphenate.Checked;
         smclHtml.FixedHTMLLayout = menuFixedTabLayout.Checked;
 
-        smclHtml.SaveAsHTML(strSaveDirectory, docLayout.visiblePanel.Font);
+        smclHtml.SaveAsHTML(strFileName, docLayout.visiblePanel.Font);
         SetPanelText("");
       }
       Cursor.Current = Cursors.Default;
@@ -3423,11 +3420,11 @@ namespace SMCLForms
       if (docLayout == null)
         return;
 
-      string fPath = "Имя шаблона \t" + docLayout.TemplateName
+      string strMessage = "Имя шаблона \t" + docLayout.TemplateName
         + "\nВерсия шаблона\t" + docLayout.TemplateVersion + "\nДата выпуска \t"
         + docLayout.TemplateDateCreated;
 
-      MessageBox.Show(this, fPath,
+      MessageBox.Show(this, strMessage,
                       "Параметры шаблона документа", MessageBoxButtons.OK, MessageBoxIcon.Information
                      );
     }
