@@ -179,7 +179,7 @@ namespace SMCLForms
     private MenuItem menuExportHTMLWholeDoc;
     private MenuItem menuExportHTMLCurrentNode;
     private MenuItem menuExportRTFWholeDoc;
-    private MenuItem menuTxportRTFCurrentNode;
+    private MenuItem menuExportRTFCurrentNode;
     private MenuItem menuFixedTabLayout;
     private MenuItem menuItem7;
     private MenuItem menuHyphenate;
@@ -250,7 +250,7 @@ namespace SMCLForms
       SetPrintModeMenu();
 
       // если разрешено подписывать документы
-      menuSignature.Enabled = isSingingEnabled();
+      menuSignature.Enabled = isSigningEnabled();
 
       LogMessage("Form1():214");
 
@@ -400,7 +400,7 @@ namespace SMCLForms
       this.menuExportHTMLCurrentNode = new System.Windows.Forms.MenuItem();
       this.menuExportRTF = new System.Windows.Forms.MenuItem();
       this.menuExportRTFWholeDoc = new System.Windows.Forms.MenuItem();
-      this.menuTxportRTFCurrentNode = new System.Windows.Forms.MenuItem();
+      this.menuExportRTFCurrentNode = new System.Windows.Forms.MenuItem();
       this.menuSeparator4 = new System.Windows.Forms.MenuItem();
       this.menuRecentFile1 = new System.Windows.Forms.MenuItem();
       this.menuRecentFile2 = new System.Windows.Forms.MenuItem();
@@ -643,7 +643,7 @@ namespace SMCLForms
       this.menuExportRTF.Index = 1;
       this.menuExportRTF.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.menuExportRTFWholeDoc,
-            this.menuTxportRTFCurrentNode});
+            this.menuExportRTFCurrentNode});
       this.menuExportRTF.Text = "RTF";
       this.menuExportRTF.Click += new System.EventHandler(this.menuExportRTF_Click);
       // 
@@ -653,11 +653,11 @@ namespace SMCLForms
       this.menuExportRTFWholeDoc.Text = "Весь документ";
       this.menuExportRTFWholeDoc.Click += new System.EventHandler(this.menuExportRTFWholeDoc_Click);
       // 
-      // menuTxportRTFCurrentNode
+      // menuExportRTFCurrentNode
       // 
-      this.menuTxportRTFCurrentNode.Index = 1;
-      this.menuTxportRTFCurrentNode.Text = "Текущий раздел";
-      this.menuTxportRTFCurrentNode.Click += new System.EventHandler(this.menuTxportRTFCurrentNode_Click);
+      this.menuExportRTFCurrentNode.Index = 1;
+      this.menuExportRTFCurrentNode.Text = "Текущий раздел";
+      this.menuExportRTFCurrentNode.Click += new System.EventHandler(this.menuExportRTFCurrentNode_Click);
       // 
       // menuSeparator4
       // 
@@ -2964,7 +2964,7 @@ namespace SMCLForms
     /// <summary>
     /// Чтение регистра
     /// </summary>
-    public bool isSingingEnabled()
+    public bool isSigningEnabled()
     {
       return GetBoolRegKey("SigningEnabled", false);
     }
@@ -3542,7 +3542,7 @@ namespace SMCLForms
     /// <summary>
     /// Экспорт текущего раздела
     /// </summary>
-    private void menuTxportRTFCurrentNode_Click(object sender, EventArgs e)
+    private void menuExportRTFCurrentNode_Click(object sender, EventArgs e)
     {
       Cursor.Current = Cursors.WaitCursor;
       ExportToRTF(true);
