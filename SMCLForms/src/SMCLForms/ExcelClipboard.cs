@@ -61,7 +61,7 @@ namespace SMCLForms {
 			if(Index < 0 || Index >= _nRows || _strBuf == "") 
                  return ""; 
 			// Set some local variables
-			string strFoo = "";
+			string strRow = "";
 			int nIndex2  = 0;
 			int nMyIndex = 0;
 			int nStart   = 0;
@@ -71,17 +71,17 @@ namespace SMCLForms {
 				nStart   = _strBuf.IndexOf("\r",nIndex2);
 				// Set the return value to whatever is between the last two newline characters
 				//  when we return this, it will be the string we want
-				strFoo   = _strBuf.Substring(nIndex2,nStart-nIndex2);
+				strRow   = _strBuf.Substring(nIndex2,nStart-nIndex2);
 				// Start looking for newline characters from one character after
 				// the last found newline character;
 				nIndex2  = nStart + 2;
 				// Every time we find a newline character, add to a counter
 				//  when this whole thing exits, nMyIndex will be the "nth" newline character
-				//  and strFoo will be the "nth - 1" string
+				//  and strRow will be the "nth - 1" string
 				nMyIndex++;
 			}
 			// Return the nth row of strBuf;
-			return strFoo;
+			return strRow;
 		}
 
         // This lops down the line and then gets the particular cell

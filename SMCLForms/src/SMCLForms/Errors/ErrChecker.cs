@@ -126,18 +126,18 @@ namespace SMCLForms.Errors
             if (subform.DataSource is SmclArray) // Если это хидер повторяющейся формы, то она должна уже быть заполнена данными
                 return errCounter; 
 
-            bool flag = false;
+            bool bRepeatingFormHeader = false;
             //Вычисляем заполненность формы
             foreach (SmclTable frmTable in subform.Tables)
                 if (frmTable.TableType.ToString() != "Summary")
                     errCounter += CheckTable(frmTable, navNode.Anchor);
                 // the last row is a data row; the first is the heading row of a summary with columns
                 else if (((SmclNodeType)frmTable.Rows[frmTable.Rows.Length - 1].DataSource.NodeType).TypeName == "ARRAY")
-                    flag = true; //Если это хидер кратной формы, то детий не проверяем
+                    bRepeatingFormHeader = true; //Если это хидер кратной формы, то детий не проверяем
 
             // Children are checked only when no Summary table is backed by an ARRAY row; otherwise
             // the whole subtree is skipped.
-            if(!flag) // Если форма не кратная, то смотрим детей
+            if(!bRepeatingFormHeader) // Если форма не кратная, то смотрим детей
                 foreach (SmclNavTreeNode chNode in navNode.Children)
                     errCounter += CheckForm(chNode);
 

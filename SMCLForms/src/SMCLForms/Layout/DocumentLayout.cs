@@ -631,9 +631,9 @@ namespace SMCLForms.Layout
                 //файл в отладочном режиме
                 if (DebugOutput.Enabled)
                 {
-                    using (FileStream memStrm = DebugOutput.GetDumpFile("doc"))
+                    using (FileStream dumpStream = DebugOutput.GetDumpFile("doc"))
                     {
-                        smclDoc.Save(memStrm, false);
+                        smclDoc.Save(dumpStream, false);
                     }
                 }
 
