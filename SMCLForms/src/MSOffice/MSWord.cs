@@ -35,10 +35,10 @@ namespace MSOffice
                     if (app != null)
                     {
                         // First Quit argument false means Word closes without saving changes.
-                        object Type4False = false;
-                        object Type4ObjMissing1 = Type.Missing;
-                        object Type4ObjMissing2 = Type.Missing;
-                        app.Quit(ref Type4False, ref Type4ObjMissing1, ref Type4ObjMissing2);
+                        object saveChanges = false;
+                        object originalFormat = Type.Missing;
+                        object routeDocument = Type.Missing;
+                        app.Quit(ref saveChanges, ref originalFormat, ref routeDocument);
                     }
                 }
                 return version;
@@ -57,27 +57,27 @@ namespace MSOffice
                 Word.Document Doc = null;
                 // Passed in the ReadOnly position of Open so the source document is never
                 // modified.
-                object readOnlyType2True = true;
-                object missingType1 = Type.Missing;
+                object readOnly = true;
+                object missing = Type.Missing;
                 string s = app.Version;
                 app.WindowState = Word.WdWindowState.wdWindowStateNormal;
-                object InputFileNameType2 = FileNameInput;
+                object inputFileName = FileNameInput;
                 // Interop parameters are ref objects, so literals need boxed locals and unused
                 // ones take Type.Missing.
-                Doc = app.Documents.Open(ref InputFileNameType2, ref missingType1, ref readOnlyType2True,
-                    ref missingType1, ref missingType1, ref missingType1, ref missingType1, ref missingType1,
-                    ref missingType1, ref missingType1, ref missingType1, ref missingType1, ref missingType1,
-                    ref missingType1, ref missingType1);
-                object name2ws = FileNameRTF;
+                Doc = app.Documents.Open(ref inputFileName, ref missing, ref readOnly,
+                    ref missing, ref missing, ref missing, ref missing, ref missing,
+                    ref missing, ref missing, ref missing, ref missing, ref missing,
+                    ref missing, ref missing);
+                object outputFileName = FileNameRTF;
                 // Selects rich text as the save format; the output file name alone does not choose
                 // it.
-                object format2ws = Microsoft.Office.Interop.Word.WdSaveFormat.wdFormatRTF;
-                Doc.SaveAs(ref name2ws, ref format2ws, ref missingType1,
-                    ref missingType1,
-                    ref missingType1, ref missingType1, ref missingType1, ref missingType1,
-                    ref missingType1, ref missingType1,
-                    ref missingType1, ref missingType1, ref missingType1, ref missingType1,
-                    ref missingType1, ref missingType1);
+                object fileFormat = Microsoft.Office.Interop.Word.WdSaveFormat.wdFormatRTF;
+                Doc.SaveAs(ref outputFileName, ref fileFormat, ref missing,
+                    ref missing,
+                    ref missing, ref missing, ref missing, ref missing,
+                    ref missing, ref missing,
+                    ref missing, ref missing, ref missing, ref missing,
+                    ref missing, ref missing);
             }
             catch (Exception ex)
             {
@@ -90,10 +90,10 @@ namespace MSOffice
                 // written the RTF copy.
                 if (app != null)
                 {
-                    object Type4False = false;
-                    object Type4ObjMissing1 = Type.Missing;
-                    object Type4ObjMissing2 = Type.Missing;
-                    app.Quit(ref Type4False, ref Type4ObjMissing1, ref Type4ObjMissing2);
+                    object saveChanges = false;
+                    object originalFormat = Type.Missing;
+                    object routeDocument = Type.Missing;
+                    app.Quit(ref saveChanges, ref originalFormat, ref routeDocument);
                 }
             }
         }
