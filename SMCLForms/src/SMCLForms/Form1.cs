@@ -1334,9 +1334,9 @@ namespace SMCLForms
     /// </summary>
     public void FillTreeObject(SmclLayout smclLayout)
     {
-      // This assumes RootSubForm is an SmclVerticalLayout whose DataSource is an SmclNode.
-      // Anything else throws InvalidCastException.
-      string strCaption = ((SmclNode)((SmclVerticalLayout)smclLayout.RootSubForm).DataSource).NodeType.Title ;
+      // This assumes RootSubForm is an SmclVerticalLayout. Anything else throws
+      // InvalidCastException.
+      string strCaption = ((SmclVerticalLayout)smclLayout.RootSubForm).DataSource.NodeType.Title ;
 
       // Проверка наличия дочерних вершин
       TreeNode tnRootNode;

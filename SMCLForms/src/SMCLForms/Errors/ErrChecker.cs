@@ -132,7 +132,7 @@ namespace SMCLForms.Errors
                 if (frmTable.TableType.ToString() != "Summary")
                     errCounter += CheckTable(frmTable, navNode.Anchor);
                 // the last row is a data row; the first is the heading row of a summary with columns
-                else if (((SmclNodeType)frmTable.Rows[frmTable.Rows.Length - 1].DataSource.NodeType).TypeName == "ARRAY")
+                else if (frmTable.Rows[frmTable.Rows.Length - 1].DataSource.NodeType.TypeName == "ARRAY")
                     bRepeatingFormHeader = true; //Если это хидер кратной формы, то детий не проверяем
 
             // Children are checked only when no Summary table is backed by an ARRAY row; otherwise
