@@ -179,7 +179,7 @@ namespace SMCLForms
     private MenuItem menuExportHTMLWholeDoc;
     private MenuItem menuExportHTMLCurrentNode;
     private MenuItem menuExportRTFWholeDoc;
-    private MenuItem menuTxportRTFCurrentNode;
+    private MenuItem menuExportRTFCurrentNode;
     private MenuItem menuFixedTabLayout;
     private MenuItem menuItem7;
     private MenuItem menuHyphenate;
@@ -250,7 +250,7 @@ namespace SMCLForms
       SetPrintModeMenu();
 
       // если разрешено подписывать документы
-      menuSignature.Enabled = isSingingEnabled();
+      menuSignature.Enabled = isSigningEnabled();
 
       LogMessage("Form1():214");
 
@@ -400,7 +400,7 @@ namespace SMCLForms
       this.menuExportHTMLCurrentNode = new System.Windows.Forms.MenuItem();
       this.menuExportRTF = new System.Windows.Forms.MenuItem();
       this.menuExportRTFWholeDoc = new System.Windows.Forms.MenuItem();
-      this.menuTxportRTFCurrentNode = new System.Windows.Forms.MenuItem();
+      this.menuExportRTFCurrentNode = new System.Windows.Forms.MenuItem();
       this.menuSeparator4 = new System.Windows.Forms.MenuItem();
       this.menuRecentFile1 = new System.Windows.Forms.MenuItem();
       this.menuRecentFile2 = new System.Windows.Forms.MenuItem();
@@ -643,7 +643,7 @@ namespace SMCLForms
       this.menuExportRTF.Index = 1;
       this.menuExportRTF.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.menuExportRTFWholeDoc,
-            this.menuTxportRTFCurrentNode});
+            this.menuExportRTFCurrentNode});
       this.menuExportRTF.Text = "RTF";
       this.menuExportRTF.Click += new System.EventHandler(this.menuExportRTF_Click);
       // 
@@ -653,11 +653,11 @@ namespace SMCLForms
       this.menuExportRTFWholeDoc.Text = "Весь документ";
       this.menuExportRTFWholeDoc.Click += new System.EventHandler(this.menuExportRTFWholeDoc_Click);
       // 
-      // menuTxportRTFCurrentNode
+      // menuExportRTFCurrentNode
       // 
-      this.menuTxportRTFCurrentNode.Index = 1;
-      this.menuTxportRTFCurrentNode.Text = "Текущий раздел";
-      this.menuTxportRTFCurrentNode.Click += new System.EventHandler(this.menuTxportRTFCurrentNode_Click);
+      this.menuExportRTFCurrentNode.Index = 1;
+      this.menuExportRTFCurrentNode.Text = "Текущий раздел";
+      this.menuExportRTFCurrentNode.Click += new System.EventHandler(this.menuExportRTFCurrentNode_Click);
       // 
       // menuSeparator4
       // 
@@ -1306,8 +1306,7 @@ namespace SMCLForms
     {
       if (tvDoc.Nodes.Count == 0) return;
 
-      object obj = null;
-      obj = tvDoc.Tag;
+      object oldTag = tvDoc.Tag;
       // "NoAction" in tvDoc.Tag makes tvDoc_AfterSelect skip navigation while the tree is rebuilt.
       // The previous tag is restored at the end.
       tvDoc.Tag = "NoAction";
@@ -1327,7 +1326,7 @@ namespace SMCLForms
         foreach (SmclNavTreeNode child in navNode.Children)
           FillTreeObject(child, tnCurrNode);
 
-      tvDoc.Tag = obj;
+      tvDoc.Tag = oldTag;
     }
 
     /// <summary>
@@ -1335,9 +1334,9 @@ namespace SMCLForms
     /// </summary>
     public void FillTreeObject(SmclLayout smclLayout)
     {
-      // This assumes RootSubForm is an SmclVerticalLayout whose DataSource is an SmclNode.
-      // Anything else throws InvalidCastException.
-      string strCaption = ((SmclNode)((SmclVerticalLayout)smclLayout.RootSubForm).DataSource).NodeType.Title ;
+      // This assumes RootSubForm is an SmclVerticalLayout. Anything else throws
+      // InvalidCastException.
+      string strCaption = ((SmclVerticalLayout)smclLayout.RootSubForm).DataSource.NodeType.Title ;
 
       // Проверка наличия дочерних вершин
       TreeNode tnRootNode;
@@ -1427,13 +1426,12 @@ namespace SMCLForms
 
       if (tn != null)
       {
-        object obj = null;
-        obj = tvDoc.Tag;
+        object oldTag = tvDoc.Tag;
         // Selecting the node would otherwise run tvDoc_AfterSelect and call Navigate on the
         // position being synchronised again.
         tvDoc.Tag = "NoAction";
         tvDoc.SelectedNode = tn;
-        tvDoc.Tag = obj;
+        tvDoc.Tag = oldTag;
       }
     }
 
@@ -1773,14 +1771,14 @@ namespace SMCLForms
       for (int i = 0; i < errChecker.errorsList.Count; i++)
       {
         String strErrorDescription = ((ErrDescription)errChecker.errorsList[i]).Description;
-        long lErDocument = ((ErrDescription)errChecker.errorsList[i]).SimpleControlID;
+        long lControlID = ((ErrDescription)errChecker.errorsList[i]).SimpleControlID;
 
         ListViewItem item = new ListViewItem();
         item.Text = "Документ";
 
         item.SubItems.Add("Error").BackColor = Color.Red;
         item.SubItems.Add(strErrorDescription);
-        item.SubItems.Add(lErDocument.ToString());
+        item.SubItems.Add(lControlID.ToString());
         listViewErrors.Items.Add(item);
       }
 
@@ -2048,10 +2046,7 @@ namespace SMCLForms
     private void toolBarFiles_ButtonClick(object sender,
         System.Windows.Forms.ToolBarButtonClickEventArgs e)
     {
-      // Buttons are matched by their position in toolBarFiles.Buttons, which follows the AddRange
-      // order in InitializeComponent. Separators sit at 3, 8, 11, 15, 18 and 20. Adding or moving
-      // any button shifts every index below it.
-      if (e.Button == toolBarFiles.Buttons[0])//new
+      if (e.Button == toolBarButtonNewDocument)
       {
         DialogResult dialogResult = DialogResult.Yes;
 
@@ -2061,7 +2056,7 @@ namespace SMCLForms
             CreateNewFile();
         }
       }
-      else if (e.Button == toolBarFiles.Buttons[1])//open
+      else if (e.Button == toolBarButtonOpenDocument)
       {
         DialogResult dialogResult = DialogResult.Yes;
 
@@ -2071,27 +2066,27 @@ namespace SMCLForms
             OpenDocument();
         }
       }
-      else if (e.Button == toolBarFiles.Buttons[2])//save
+      else if (e.Button == toolBarButtonSaveDocument)
       {
         SaveDocument();
       }
-      else if (e.Button == toolBarFiles.Buttons[4])//cut
+      else if (e.Button == toolBarButtonCut)
       {
         docPanel.Cut(this.docPanel);
       }
-      else if (e.Button == toolBarFiles.Buttons[5])//copy
+      else if (e.Button == toolBarButtonCopy)
       {
         docPanel.Copy(this.docPanel);
       }
-      else if (e.Button == toolBarFiles.Buttons[6])//paste
+      else if (e.Button == toolBarButtonPaste)
       {
         docPanel.Paste(this.docPanel);
       }
-      else if (e.Button == toolBarFiles.Buttons[7])//undo
+      else if (e.Button == toolBarButtonUndo)
       {
         docPanel.Undo(this.docPanel);
       }
-      else if (e.Button == toolBarFiles.Buttons[9])//insert row
+      else if (e.Button == toolBarButtonInsertRow)
       {
         docLayout.LastRowOperation = "INSERT";
         // This needs a selected row on the visible panel.
@@ -2099,35 +2094,35 @@ namespace SMCLForms
         docPanel.InsertRow();
         docLayout.isDataDirty = true;
       }
-      else if (e.Button == toolBarFiles.Buttons[10])//delete row
+      else if (e.Button == toolBarButtonDeleteRow)
       {
         docLayout.LastRowOperation = "DELETE";
         docLayout.RowIDBefore = docPanel.SelectedRow.ID;
         docPanel.DeleteRow();
         docLayout.isDataDirty = true;
       }
-      else if (e.Button == toolBarFiles.Buttons[12])//check document
+      else if (e.Button == toolBarButtonCheck)
       {
         CheckDocument();
       }
-      else if (e.Button == toolBarFiles.Buttons[13])//next error
+      else if (e.Button == toolBarButtonNextError)
       {
         GoToNextError();
       }
-      else if (e.Button == toolBarFiles.Buttons[14])//prev error
+      else if (e.Button == toolBarButtonPrevError)
       {
         GoToPrevError();
       }
-      else if (e.Button == toolBarFiles.Buttons[16])//insert rows from excel
+      else if (e.Button == toolBarButtonInsertRows)
       {
         InsertTableFromExcel();
       }
-      else if (e.Button == toolBarFiles.Buttons[17])//copy excel
+      else if (e.Button == toolBarButtonExcel)
       {
         docLayout.isDataDirty = true;
         CopyTableFromExcel();
       }
-      else if (e.Button == toolBarFiles.Buttons[19])//help
+      else if (e.Button == toolBarButtonHelp)
       {
         string strHelpFile = Application.StartupPath + "\\SMCLForms.chm";
 
@@ -2174,16 +2169,16 @@ namespace SMCLForms
     /// </summary>
     private void InsertTableFromExcel()
     {
-      ExcelClipBoard o = new ExcelClipBoard();
+      ExcelClipBoard excelCB = new ExcelClipBoard();
 
-      if (o.Rows > 0 && o.Columns > 0)
+      if (excelCB.Rows > 0 && excelCB.Columns > 0)
       {
         DialogResult _dlgRes;
 
         // Confirmation is asked only when more than one row is being inserted.
-        if (o.Rows > 1)
+        if (excelCB.Rows > 1)
         {
-          _dlgRes = MessageBox.Show(this, "Вставить в таблицу новыe строки с данными из Excel (" + o.Rows.ToString() + " ) ?",
+          _dlgRes = MessageBox.Show(this, "Вставить в таблицу новыe строки с данными из Excel (" + excelCB.Rows.ToString() + " ) ?",
               "", MessageBoxButtons.YesNo, MessageBoxIcon.Question,
               MessageBoxDefaultButton.Button1);
         }
@@ -2197,7 +2192,7 @@ namespace SMCLForms
           docLayout.LastRowOperation = "INSERT_Excel";
           docLayout.RowIDBefore = docPanel.SelectedRow.ID;
           docLayout.isDataDirty = true;
-          docPanel.InsertExcelRows(o);
+          docPanel.InsertExcelRows(excelCB);
         }
       }
 
@@ -2208,12 +2203,12 @@ namespace SMCLForms
     /// </summary>
     private void CopyTableFromExcel()
     {
-      ExcelClipBoard o = new ExcelClipBoard();
+      ExcelClipBoard excelCB = new ExcelClipBoard();
 
       if (docPanel != null)
       {
         Cursor.Current = Cursors.WaitCursor;
-        docPanel.PasteDataFromExcel(o);
+        docPanel.PasteDataFromExcel(excelCB);
         Cursor.Current = Cursors.Default;
       }
 
@@ -2382,19 +2377,19 @@ namespace SMCLForms
     /// </summary>
     private bool CheckDocBeforeSave()
     {
-      ErrDataEventArgs o = docPanel.CheckAndSaveSimpleControls();
+      ErrDataEventArgs er = docPanel.CheckAndSaveSimpleControls();
 
-      if (o != null)
+      if (er != null)
       {
-        string errMsg = "Элемент \"" + o.Name + "\"\n" + o.Message
+        string errMsg = "Элемент \"" + er.Name + "\"\n" + er.Message
           + ".\nНеобходимо заполнить форму корректно\nперед записью на диск.\nНекоректная информация в файл не записывается";
 
         DialogResult dRes = MessageBox.Show(this, errMsg, "Ошибка",
               MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
 
 
-        o.tCell.HideError();
-        o.tCell.ActivateSimpleControl();
+        er.tCell.HideError();
+        er.tCell.ActivateSimpleControl();
 
         if (dRes == DialogResult.Cancel)
           return false;
@@ -2707,14 +2702,7 @@ namespace SMCLForms
 
       if (er != null && er.Message != null)
       {
-        string[] Paths = new string[5];
-        Paths[0] = "Элемент \"";
-        Paths[1] = er.Name;
-        Paths[2] = "\"";
-        Paths[3] = er.Message;
-        Paths[4] = ".\nНеобходимо заполнить элемент корректно\n";
-
-        errMsg = Paths[0] + Paths[1] + Paths[2] + Paths[3] + Paths[4];
+        errMsg = "Элемент \"" + er.Name + "\"" + er.Message + ".\nНеобходимо заполнить элемент корректно\n";
 
         MessageBox.Show(errMsg, "Ошибка", MessageBoxButtons.OK,
                         MessageBoxIcon.Error, MessageBoxDefaultButton.Button2);
@@ -2821,14 +2809,7 @@ namespace SMCLForms
 
       if (er != null && er.Message != null)
       {
-        string[] Paths = new string[5];
-        Paths[0] = "Элемент \"";
-        Paths[1] = er.Name;
-        Paths[2] = "\"";
-        Paths[3] = er.Message;
-        Paths[4] = ".\nНеобходимо заполнить элемент корректно\n";
-
-        errMsg = Paths[0] + Paths[1] + Paths[2] + Paths[3] + Paths[4];
+        errMsg = "Элемент \"" + er.Name + "\"" + er.Message + ".\nНеобходимо заполнить элемент корректно\n";
 
         MessageBox.Show(errMsg, "Ошибка",
          MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button2);
@@ -2877,13 +2858,7 @@ namespace SMCLForms
       string strErrMsg;
       if (er != null && er.Message != null)
       {
-        string[] Paths = new string[5];
-        Paths[0] = "Элемент \"";
-        Paths[1] = er.Name;
-        Paths[2] = "\"";
-        Paths[3] = er.Message;
-        Paths[4] = ".\nНеобходимо заполнить элемент корректно\n";
-        strErrMsg = Paths[0] + Paths[1] + Paths[2] + Paths[3] + Paths[4];
+        strErrMsg = "Элемент \"" + er.Name + "\"" + er.Message + ".\nНеобходимо заполнить элемент корректно\n";
 
         MessageBox.Show(strErrMsg, "Ошибка",
           MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button2);
@@ -2905,9 +2880,8 @@ namespace SMCLForms
       if (saveFileDialog.ShowDialog() == DialogResult.OK)
       {
         Cursor.Current = Cursors.WaitCursor;
-        // This holds the full target file path, not a folder.
-        string strSaveDirectory = saveFileDialog.FileName;
-        string strDirName = Path.GetDirectoryName(strSaveDirectory);
+        string strFileName = saveFileDialog.FileName;
+        string strDirName = Path.GetDirectoryName(strFileName);
         SetRegKey("LastDir", strDirName);
         SetPanelText("Преобразование документа в формат HTML ...");
         SmclSequenceNode rootNode = docLayout.GetLayout().DataSource;
@@ -2921,7 +2895,7 @@ namespace SMCLForms
         smclHtml.Hyphenation = menuHyphenate.Checked;
         smclHtml.FixedHTMLLayout = menuFixedTabLayout.Checked;
 
-        smclHtml.SaveAsHTML(strSaveDirectory, docLayout.visiblePanel.Font);
+        smclHtml.SaveAsHTML(strFileName, docLayout.visiblePanel.Font);
         SetPanelText("");
       }
       Cursor.Current = Cursors.Default;
@@ -2990,7 +2964,7 @@ namespace SMCLForms
     /// <summary>
     /// Чтение регистра
     /// </summary>
-    public bool isSingingEnabled()
+    public bool isSigningEnabled()
     {
       return GetBoolRegKey("SigningEnabled", false);
     }
@@ -3045,8 +3019,7 @@ namespace SMCLForms
     /// </summary>
     public void SetPanelText(string strText)
     {
-      // Panel 1 is statusBarPanelActionResult, per the AddRange order in InitializeComponent.
-      statusBar1.Panels[1].Text = strText;
+      statusBarPanelActionResult.Text = strText;
     }
 
     protected override void OnMouseWheel(MouseEventArgs mea)
@@ -3447,11 +3420,11 @@ namespace SMCLForms
       if (docLayout == null)
         return;
 
-      string fPath = "Имя шаблона \t" + docLayout.TemplateName
+      string strMessage = "Имя шаблона \t" + docLayout.TemplateName
         + "\nВерсия шаблона\t" + docLayout.TemplateVersion + "\nДата выпуска \t"
         + docLayout.TemplateDateCreated;
 
-      MessageBox.Show(this, fPath,
+      MessageBox.Show(this, strMessage,
                       "Параметры шаблона документа", MessageBoxButtons.OK, MessageBoxIcon.Information
                      );
     }
@@ -3569,7 +3542,7 @@ namespace SMCLForms
     /// <summary>
     /// Экспорт текущего раздела
     /// </summary>
-    private void menuTxportRTFCurrentNode_Click(object sender, EventArgs e)
+    private void menuExportRTFCurrentNode_Click(object sender, EventArgs e)
     {
       Cursor.Current = Cursors.WaitCursor;
       ExportToRTF(true);
